@@ -1,0 +1,8 @@
+namespace CsvLib
+{
+    public enum ImportCoordinateType
+    {
+        WGS84,
+        UTM
+    }
+}

@@ -1,0 +1,10 @@
+namespace CsvLib
+{
+    public enum ImportDegreesFormat
+    {
+        DD,
+        DM,
+        DMS
+    }
+
+}

@@ -1,0 +1,10 @@
+namespace CsvLib
+{
+    public enum ImportFileDelimiters
+    {
+        Tab,
+        Semicolon,
+        Comma,
+        Space
+    }
+}

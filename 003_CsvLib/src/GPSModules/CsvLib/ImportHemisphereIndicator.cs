@@ -1,0 +1,11 @@
+namespace CsvLib
+{
+    public enum ImportHemisphereIndicator
+    {
+        Sign,
+        PrependedENWS,
+        AppendedENWS,
+        FromColumn
+    }
+
+}

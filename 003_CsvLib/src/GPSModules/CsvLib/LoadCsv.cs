@@ -1,0 +1,9 @@
+namespace CsvLib
+{
+    public class LoadCsv
+    {
+        public static void Load(FileOpenDefinitions fileOpenDefinitions)
+        {
+        }
+    }
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+namespace GpxLib
+{
+    public class GpxRoute
+    {
+        public GpxRoute()
+        {
+            this._name = null;
+            this._cmt = null;
+            this._desc = null;
+            this._src = null;
+            this._link = null;
+            this._number = null;
+            this._type = null;
+            this._extensions = null;
+
+            this._rtept = null;
+        }
+
+        internal XmlNode Serialize(XmlDocument xml)
+        {
+            XmlNode node;
+
+            XmlNode xmlRoute = xml.CreateElement("rte");
+
+            // <name />
+            if (String.IsNullOrEmpty(this.Name) == false)
+            {
+                node = xml.CreateElement("name");
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Name);
+                xmlRoute.AppendChild(node);
+            }
+
+            // <cmt />
+            if (String.IsNullOrEmpty(this.Cmt) == false)
+            {
+                node = xml.CreateElement("cmt");
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Cmt);
+                xmlRoute.AppendChild(node);
+            }
+
+            // <desc />
+            if (String.IsNullOrEmpty(this.Desc) == false)
+            {
+                node = xml.CreateElement("desc");
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Desc);
+                xmlRoute.AppendChild(node);
+            }
+
+            // <src />
+            if (String.IsNullOrEmpty(this.Src) == false)
+            {
+                node = xml.CreateElement("src");
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Src);
+                xmlRoute.AppendChild(node);
+            }
+
+            // <link />
+            if (this.Links != null && this.Links.Count > 0)
+            {
+                foreach (GpxLink item in this.Links)
+                    xmlRoute.AppendChild(item.Serialize(xml));
+            }
+
+            // <number />
+            if (this.Number.HasValue)
+            {
+                node = xml.CreateElement("number");
+                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Number);
+                xmlRoute.AppendChild(node);
+            }
+
+            // <type />
+            if (String.IsNullOrEmpty(this.Type) == false)
+            {
+                node = xml.CreateElement("type");
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Type);
+                xmlRoute.AppendChild(node);
+            }
+
+            // <extension />
+            if (this.Extensions != null)
+            {
+                node = xml.CreateElement("extensions");
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Extensions);
+                xmlRoute.AppendChild(node);
+            }
+
+            if (this.RtePts != null && this.RtePts.Count > 0)
+            {
+                foreach (GpxWaypoint item in this.RtePts)
+                    xmlRoute.AppendChild(item.Serialize(xml, "rtept"));
+            }
+            
+
+            return xmlRoute;
+        }
+
+        private string _name;
+        public string Name
+        {
+            set { _name = value; }
+            get { return _name; }
+        }
+        private string _cmt;
+        public string Cmt
+        {
+            set { _cmt = value; }
+            get { return _cmt; }
+        }
+        private string _desc;
+        public string Desc
+        {
+            set { _desc = value; }
+            get { return _desc; }
+        }
+        private string _src;
+        public string Src
+        {
+            set { _src = value; }
+            get { return _src; }
+        }
+        private List<GpxLink> _link;
+        public List<GpxLink> Links
+        {
+            set { _link = value; }
+            get { return _link; }
+        }
+        private uint? _number;
+        public uint? Number
+        {
+            set { _number = value; }
+            get { return _number; }
+        }
+        private string _type;
+        public string Type
+        {
+            set { _type = value; }
+            get { return _type; }
+        }
+        private GpxExtensions _extensions;
+        public GpxExtensions Extensions
+        {
+            set { _extensions = value; }
+            get { return _extensions; }
+        }
+        private List<GpxWaypoint> _rtept;
+        public List<GpxWaypoint> RtePts
+        {
+            set { _rtept = value; }
+            get { return _rtept; }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GpxLib
+{
+	public enum GpsFix
+	{
+		none, _2d, _3d, dgps, pps
+	}
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Xml.Serialization;
+
+namespace com.aldatia.spacetime.KML
+{
+	/// <summary>
+	/// A list of KML coordinates
+	/// </summary>
+	[Serializable]
+	[XmlType(TypeName = "CoordinateType")]
+	public class Coordinate
+	{
+		private string coordinateField;
+
+		/// <summary>
+		/// Constructs an empty coordinate
+		/// </summary>
+		public Coordinate()
+		{
+		}
+
+		/// <summary>
+		/// Constructs a coordinate from a known format of double(lon), comma, double(lat)
+		/// </summary>
+		/// <param name="coords">A single lon/lat format coordinate</param>
+		public Coordinate(string coords)
+		{
+			coordinateField = coords;
+		}
+
+		/// <summary>
+		/// The Coordinate represented as a string
+		/// </summary>
+		[XmlText(DataType = "string")]
+		public string Coordinates
+		{
+			get { return coordinateField; }
+			set { coordinateField = value; }
+		}
+	}
+
+	/// <summary>
+	/// A KML point geometry
+	/// </summary>
+	[Serializable]
+	[XmlType(TypeName = "PointType")]
+	public class Point : GeometryElementsGeometry
+	{
+		private Coordinate coords;
+
+		/// <summary>
+		/// Constructs a point with an empty coordinate
+		/// </summary>
+		public Point()
+		{
+			coords = new Coordinate();
+		}
+
+		/// <summary>
+		/// Constructs a point from a coordinate
+		/// </summary>
+		public Point(Coordinate c)
+		{
+			coords = c;
+		}
+
+		/// <summary>
+		/// Constructs a point from a coordinate string
+		/// </summary>
+		public Point(string coord)
+		{
+			coords = new Coordinate(coord);
+		}
+
+		/// <summary>
+		/// The coordinate of this point
+		/// </summary>
+		[XmlElement(ElementName = "coordinates", Type = typeof(Coordinate))]
+		public Coordinate Coordinate
+		{
+			get { return coords; }
+			set { coords = value; }
+		}
+	}
+}

@@ -1,0 +1,21 @@
+namespace IgnoreThisKML22 {
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://earth.google.com/kml/2.2")]
+    [System.Xml.Serialization.XmlRootAttribute("refreshMode", Namespace="http://earth.google.com/kml/2.2", IsNullable=false)]
+    public enum refreshModeEnumType {
+        
+        /// <remarks/>
+        onChange,
+        
+        /// <remarks/>
+        onInterval,
+        
+        /// <remarks/>
+        onExpire,
+    }
+}

@@ -1,0 +1,24 @@
+namespace IgnoreThisKML22 {
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://earth.google.com/kml/2.2")]
+    [System.Xml.Serialization.XmlRootAttribute("viewRefreshMode", Namespace="http://earth.google.com/kml/2.2", IsNullable=false)]
+    public enum viewRefreshModeEnumType {
+        
+        /// <remarks/>
+        never,
+        
+        /// <remarks/>
+        onRequest,
+        
+        /// <remarks/>
+        onStop,
+        
+        /// <remarks/>
+        onRegion,
+    }
+}

@@ -1,0 +1,5 @@
+namespace Mapper
+{
+    public delegate void OnPathSelectedHandler(object sender, OnPathSelectedEventArgs e);
+   
+}
