@@ -1,0 +1,11 @@
+using System;
+using System.Windows.Input;
+
+namespace Shapes
+{
+    public class ShapeMouseEventArgs : EventArgs
+    {
+        public IShape Shape { get; set; }
+        public MouseButtonEventArgs MouseEventArgs { get; set; }
+    }
+}
