@@ -110,7 +110,7 @@ namespace ClientLib
             pipeProxy = pipeFactory.CreateChannel();
           }
           License.IsValid = Convert.ToBoolean(pipeProxy.GenericRequestWithParams("authenticate", pidNamePair.ToString()));
-					result = "authenticated";
+					result = (License.IsValid == true) ? "authenticated" : "Sorry, this program could not be authenticated";
         }
         catch (Exception e)
         {
