@@ -5,7 +5,6 @@ using CommonLib.HelperCode;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Globalization;
-using CommonLib.EventArguments;
 
 namespace CommonLib.Comms
 {

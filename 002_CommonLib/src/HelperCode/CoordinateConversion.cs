@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace Mapper.HelperCode
+namespace CommonLib.HelperCode
 {
 	public class CoordinateConversion
 	{

@@ -1,0 +1,87 @@
+namespace CommonLib.HelperCode.IO{
+	using System;
+	using System.IO;
+
+	/// <summary>
+	/// A stream that passes everything on to the stream it contains, so that a subclass can
+	/// watch or change one part of it.
+	/// </summary>
+	public class ContainerStream : Stream
+	{
+		private readonly Stream _stream;
+
+		public ContainerStream(Stream stream)
+		{
+			if (stream == null)
+			{
+				throw new ArgumentNullException("stream");
+			}
+			_stream = stream;
+		}
+
+		protected Stream ContainedStream
+		{
+			get { return _stream; }
+		}
+
+		public override bool CanRead
+		{
+			get { return _stream.CanRead; }
+		}
+
+		public override bool CanSeek
+		{
+			get { return _stream.CanSeek; }
+		}
+
+		public override bool CanWrite
+		{
+			get { return _stream.CanWrite; }
+		}
+
+		public override long Length
+		{
+			get { return _stream.Length; }
+		}
+
+		public override long Position
+		{
+			get { return _stream.Position; }
+			set { _stream.Position = value; }
+		}
+
+		public override void Flush()
+		{
+			_stream.Flush();
+		}
+
+		public override int Read(byte[] buffer, int offset, int count)
+		{
+			return _stream.Read(buffer, offset, count);
+		}
+
+		public override long Seek(long offset, SeekOrigin origin)
+		{
+			return _stream.Seek(offset, origin);
+		}
+
+		public override void SetLength(long value)
+		{
+			_stream.SetLength(value);
+		}
+
+		public override void Write(byte[] buffer, int offset, int count)
+		{
+			_stream.Write(buffer, offset, count);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				_stream.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace CommonLib.HelperCode
+{
+    /// <summary>
+    /// The units of area the user can choose.
+    /// </summary>
+    public enum AreaTypes
+    {
+        Hectares,
+        Acres
+    }
+}

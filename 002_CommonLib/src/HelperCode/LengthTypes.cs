@@ -1,0 +1,13 @@
+namespace CommonLib.HelperCode
+{
+    /// <summary>
+    /// The units of length the user can choose.
+    /// </summary>
+    public enum LengthTypes
+    {
+        Meters,
+        Feet,
+        Inches,
+        Millimeters
+    }
+}
