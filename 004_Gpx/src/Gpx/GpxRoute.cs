@@ -5,6 +5,8 @@ namespace GpxLib
 {
     public class GpxRoute
     {
+        private string _namespace = "http://www.topografix.com/GPX/1/1";
+
         public GpxRoute()
         {
             this._name = null;
@@ -23,12 +25,12 @@ namespace GpxLib
         {
             XmlNode node;
 
-            XmlNode xmlRoute = xml.CreateElement("rte");
+            XmlNode xmlRoute = xml.CreateElement("rte", _namespace);
 
             // <name />
             if (String.IsNullOrEmpty(this.Name) == false)
             {
-                node = xml.CreateElement("name");
+                node = xml.CreateElement("name", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Name);
                 xmlRoute.AppendChild(node);
             }
@@ -36,7 +38,7 @@ namespace GpxLib
             // <cmt />
             if (String.IsNullOrEmpty(this.Cmt) == false)
             {
-                node = xml.CreateElement("cmt");
+                node = xml.CreateElement("cmt", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Cmt);
                 xmlRoute.AppendChild(node);
             }
@@ -44,7 +46,7 @@ namespace GpxLib
             // <desc />
             if (String.IsNullOrEmpty(this.Desc) == false)
             {
-                node = xml.CreateElement("desc");
+                node = xml.CreateElement("desc", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Desc);
                 xmlRoute.AppendChild(node);
             }
@@ -52,7 +54,7 @@ namespace GpxLib
             // <src />
             if (String.IsNullOrEmpty(this.Src) == false)
             {
-                node = xml.CreateElement("src");
+                node = xml.CreateElement("src", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Src);
                 xmlRoute.AppendChild(node);
             }
@@ -67,7 +69,7 @@ namespace GpxLib
             // <number />
             if (this.Number.HasValue)
             {
-                node = xml.CreateElement("number");
+                node = xml.CreateElement("number", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString((object)this.Number);
                 xmlRoute.AppendChild(node);
             }
@@ -75,7 +77,7 @@ namespace GpxLib
             // <type />
             if (String.IsNullOrEmpty(this.Type) == false)
             {
-                node = xml.CreateElement("type");
+                node = xml.CreateElement("type", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Type);
                 xmlRoute.AppendChild(node);
             }
@@ -83,7 +85,7 @@ namespace GpxLib
             // <extension />
             if (this.Extensions != null)
             {
-                node = xml.CreateElement("extensions");
+                node = xml.CreateElement("extensions", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Extensions);
                 xmlRoute.AppendChild(node);
             }

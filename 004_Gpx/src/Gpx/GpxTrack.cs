@@ -7,6 +7,8 @@ namespace GpxLib
 {
     public class GpxTrack
     {
+        private string _namespace = "http://www.topografix.com/GPX/1/1";
+
         public GpxTrack()
         {
             this._name = null;
@@ -25,12 +27,12 @@ namespace GpxLib
         {
             XmlNode node;
 
-            XmlNode xmlTrack = xml.CreateElement("trk");
+            XmlNode xmlTrack = xml.CreateElement("trk", _namespace);
 
             // <name />
             if (String.IsNullOrEmpty(this.Name) == false)
             {
-                node = xml.CreateElement("name");
+                node = xml.CreateElement("name", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Name);
                 xmlTrack.AppendChild(node);
             }
@@ -38,7 +40,7 @@ namespace GpxLib
             // <cmt />
             if (String.IsNullOrEmpty(this.Cmt) == false)
             {
-                node = xml.CreateElement("cmt");
+                node = xml.CreateElement("cmt", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Cmt);
                 xmlTrack.AppendChild(node);
             }
@@ -46,7 +48,7 @@ namespace GpxLib
             // <desc />
             if (String.IsNullOrEmpty(this.Desc) == false)
             {
-                node = xml.CreateElement("desc");
+                node = xml.CreateElement("desc", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Desc);
                 xmlTrack.AppendChild(node);
             }
@@ -54,7 +56,7 @@ namespace GpxLib
             // <src />
             if (String.IsNullOrEmpty(this.Src) == false)
             {
-                node = xml.CreateElement("src");
+                node = xml.CreateElement("src", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Src);
                 xmlTrack.AppendChild(node);
             }
@@ -69,7 +71,7 @@ namespace GpxLib
             // <number />
             if (this.Number.HasValue)
             {
-                node = xml.CreateElement("number");
+                node = xml.CreateElement("number", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString((object)this.Number);
                 xmlTrack.AppendChild(node);
             }
@@ -77,7 +79,7 @@ namespace GpxLib
             // <type />
             if (String.IsNullOrEmpty(this.Type) == false)
             {
-                node = xml.CreateElement("type");
+                node = xml.CreateElement("type", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Type);
                 xmlTrack.AppendChild(node);
             }
@@ -85,7 +87,7 @@ namespace GpxLib
             // <extension />
             if (this.Extensions != null)
             {
-                node = xml.CreateElement("extensions");
+                node = xml.CreateElement("extensions", _namespace);
                 node.InnerText = StringFormatingHelper.ToXmlString(this.Extensions);
                 xmlTrack.AppendChild(node);
             }

@@ -6,6 +6,8 @@ namespace GpxLib
 {
     public class GpxTrackSegment
     {
+        private string _namespace = "http://www.topografix.com/GPX/1/1";
+
         public GpxTrackSegment()
         {
             this._trkpt = null;
@@ -14,7 +16,7 @@ namespace GpxLib
 
         internal XmlNode Serialize(XmlDocument xml)
         {
-            XmlNode xmlTrack = xml.CreateElement("trkseg");
+            XmlNode xmlTrack = xml.CreateElement("trkseg", _namespace);
 
             if (this.TrkPts != null && this.TrkPts.Count > 0)
             {

@@ -26,7 +26,7 @@ namespace GpxLib
 				return ((DateTime)obj).ToString("s");
 
 			} else if (obj.GetType().Equals(typeof(Int32))) {
-				return ((Int32)obj).ToString("N", nfi);
+				return ((Int32)obj).ToString("D", nfi);
 
 			} else if (obj.GetType().Equals(typeof(Decimal))) {
 				if((Decimal)obj == Decimal.Round((Decimal)obj))
@@ -42,7 +42,7 @@ namespace GpxLib
 				return obj.ToString().Replace("_", String.Empty);
 
 			} else if (obj.GetType().Equals(typeof(uint))) {
-				return ((uint)obj).ToString("N", nfi);
+				return ((uint)obj).ToString("D", nfi);
 
 			}
 

@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.Schema;
-using Aldatia.Spacetime.Base;
-using Aldatia.Spacetime.Base.GeometricObjects;
 using System.Xml.Serialization;
 using System.Collections;
 using System.ComponentModel;
