@@ -38,7 +38,7 @@ namespace Module_ModuleInstaller
         }
 
         #region DependencyProperties
-        public static readonly DependencyProperty MessageProperty = DependencyProperty.Register("Message", typeof(string), typeof(CommonWindows.WindowFloatingMessage),
+        public static readonly DependencyProperty MessageProperty = DependencyProperty.Register("Message", typeof(string), typeof(WindowMain),
             new UIPropertyMetadata(string.Empty));
 
         public string Message
@@ -47,7 +47,7 @@ namespace Module_ModuleInstaller
             set { SetValue(MessageProperty, value); }
         }
 
-        public static readonly DependencyProperty SecondaryMessageProperty = DependencyProperty.Register("SecondaryMessage", typeof(string), typeof(CommonWindows.WindowFloatingMessage),
+        public static readonly DependencyProperty SecondaryMessageProperty = DependencyProperty.Register("SecondaryMessage", typeof(string), typeof(WindowMain),
             new UIPropertyMetadata(string.Empty));
 
         public string SecondaryMessage
@@ -56,7 +56,7 @@ namespace Module_ModuleInstaller
             set { SetValue(SecondaryMessageProperty, value); }
         }
 
-        public static readonly DependencyProperty ProgressProperty = DependencyProperty.Register("Progress", typeof(int), typeof(CommonWindows.WindowFloatingMessage),
+        public static readonly DependencyProperty ProgressProperty = DependencyProperty.Register("Progress", typeof(int), typeof(WindowMain),
             new UIPropertyMetadata(0));
 
         public int Progress
@@ -291,7 +291,8 @@ namespace Module_ModuleInstaller
                             List<string> allmetafiles = new List<string>(Directory.GetFiles(tempArchiveUnpackDir, "*.xml"));
                             foreach (string filename1 in allmetafiles)
                             {
-                                ModuleMetaData mmd = LoadModuleMetaData(filename1);
+                                string metaDataError;
+                                ModuleMetaData mmd = ModuleMetaDataHelpers.LoadModuleMetaData(filename1, out metaDataError);
                                 if (mmd != null)
                                 {
                                     if (mmd.ModuleName.Length > 0)

@@ -91,6 +91,18 @@ namespace CalmeRia
 
         #endregion
 
+        #region LicenseServer
+
+        /// <summary>
+        /// The licence server's address: the appSettings value "LicenseServer", by default the vendor's.
+        /// </summary>
+        public static string LicenseServer
+        {
+            get { return System.Configuration.ConfigurationManager.AppSettings["LicenseServer"] ?? "http://licenses.example/"; }
+        }
+
+        #endregion
+
         public WindowLicenseManager(CommonLib.HelperCode.CredentialDetails userCredentials, string licenseAreaPath)
         {
             InitializeComponent();
@@ -229,7 +241,7 @@ namespace CalmeRia
                             client.Proxy = proxy;
                         }
                         client.CookiesRequest.Add(authorizedCookies);
-                        System.IO.Stream stream = client.OpenRead(new Uri("http://licenses.example/" +
+                        System.IO.Stream stream = client.OpenRead(new Uri(LicenseServer +
                             "GetLicenses.aspx?cn=" + CommonLib.HelperCode.ComputerProfile.GetComputeName()));
                         StreamReader sr = new StreamReader(stream);
                         string response = sr.ReadToEnd();
@@ -317,7 +329,7 @@ namespace CalmeRia
                         client.Proxy = proxy;
                     }
 
-                    serverReply = client.DownloadString(new Uri("http://licenses.example/" +
+                    serverReply = client.DownloadString(new Uri(LicenseServer +
                         "ServerTest.aspx?q=" + token));
                 }
             }
@@ -357,7 +369,7 @@ namespace CalmeRia
 
             this.Cursor = Cursors.Wait;
 
-            Uri address = new Uri("http://licenses.example/" +
+            Uri address = new Uri(LicenseServer +
                 "ClientAuth.aspx?u=" + Uri.EscapeDataString(UserCredentials.Username ?? string.Empty) +
                 "&p=" + Uri.EscapeDataString(UserCredentials.Password ?? string.Empty));
 

@@ -140,7 +140,7 @@ namespace CalmeRia.AppBrowser
         {
             Label label = sender as Label;
 			string archiveName = label.Tag.ToString ();
-			Window bw = new CommonWindows.WindowSinglePageBrowser (new Uri ("http://data.vendor.example/modulechangelog.aspx?v=016&archivename=" + archiveName), 
+			Window bw = new CommonWindows.WindowSinglePageBrowser (new Uri (ModuleServer + "modulechangelog.aspx?v=016&archivename=" + archiveName), 
 				"Change Log") {WindowStartupLocation = WindowStartupLocation.CenterOwner, WindowStyle  = WindowStyle.ToolWindow};
             bw.ShowDialog ();
         }
@@ -149,7 +149,7 @@ namespace CalmeRia.AppBrowser
         {
             Label label = sender as Label;
 			string archiveName = label.Tag.ToString ();
-			Window bw = new CommonWindows.WindowSinglePageBrowser (new Uri ("http://data.vendor.example/moduleinfo.aspx?archivename=" + archiveName + "&v=016"), 
+			Window bw = new CommonWindows.WindowSinglePageBrowser (new Uri (ModuleServer + "moduleinfo.aspx?archivename=" + archiveName + "&v=016"), 
 				"Module Info") {
 				WindowStartupLocation = WindowStartupLocation.CenterOwner, 
 				WindowStyle = WindowStyle.ToolWindow};
@@ -197,6 +197,14 @@ namespace CalmeRia.AppBrowser
         #endregion
 
         #region Custom Properties
+
+        /// <summary>
+        /// The module catalogue's address: the appSettings value "ModuleServer", by default the vendor's.
+        /// </summary>
+        public static string ModuleServer
+        {
+            get { return System.Configuration.ConfigurationManager.AppSettings["ModuleServer"] ?? "http://data.vendor.example/"; }
+        }
 
 		public string BootStrapProgramPath
 		{
@@ -319,7 +327,7 @@ namespace CalmeRia.AppBrowser
 		{
 			try
 			{
-				System.Net.Dns.GetHostEntry ("data.vendor.example");
+				System.Net.Dns.GetHostEntry (new Uri (ModuleServer).Host);
 				return true;
 			}
 			catch (System.Exception)
@@ -340,7 +348,7 @@ namespace CalmeRia.AppBrowser
             clientModules.Headers.Add("user-agent", "VA Gateway App Browser");
             clientModules.DownloadStringCompleted += new DownloadStringCompletedEventHandler(clientModules_DownloadStringCompleted);
             clientModules.DownloadProgressChanged += new DownloadProgressChangedEventHandler(clientModules_DownloadProgressChanged);
-            clientModules.DownloadStringAsync(new System.Uri("http://data.vendor.example/modulesearcher.aspx?v=016"));
+            clientModules.DownloadStringAsync(new System.Uri(ModuleServer + "modulesearcher.aspx?v=016"));
         }
 
         private void CheckLocalStatusOfFoundModules(List<SolneNex.ModuleDescription> list)
