@@ -47,7 +47,7 @@ namespace ClientLib
                     {
                         trimmedArg = trimmedArg.Remove(trimmedArg.Length - 1 , 1);
                     }
-                    string[] argPair = trimmedArg.Split('=');
+                    string[] argPair = trimmedArg.Split(new char[] { '=' }, 2);
                     if (argPair.Length >= 2)
                     {
                         ArgumentPairs.Add(argPair[0].ToLowerInvariant(), argPair[1]);
