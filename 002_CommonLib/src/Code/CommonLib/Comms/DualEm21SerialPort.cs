@@ -520,10 +520,7 @@ namespace CommonLib.Comms
             else
                 IncomingData += indata;
 
-            foreach (var data in indata.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
-            {
-                _dualEm21.AddData(indata);
-            }
+            _dualEm21.AddData(indata);
         }
 
         /// <summary>

@@ -575,10 +575,7 @@ namespace CommonLib.Comms
             }
 
             // move what we have received so far into our GPS reader for later processing when we have a full line's worth...
-            foreach (string s in readExisting.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
-            {
-                _gPS.AddData(readExisting);
-            }
+            _gPS.AddData(readExisting);
         }
 
         private void ParseNmeaGGAReading(NmeaGGAReading nmeaReading)

@@ -1,0 +1,13 @@
+namespace CommonLib.HelperCode
+{
+    public enum CurveFitMethods
+    {
+        None,
+        StraightLine,
+        Polynomial,
+        Exponential,
+        ExponentialWeighted,
+        Logarithmic,
+        Power
+    }
+}
