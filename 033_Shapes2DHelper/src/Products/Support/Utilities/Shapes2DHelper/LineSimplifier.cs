@@ -42,7 +42,7 @@ namespace Shapes2DHelper
             return points;
         }
 
-        public static List<Point> DouglasPeuckerReduction(List<Point> Points, double Tolerance)
+        public static List<Point> DouglasPeuckerReduction(List<Point> Points, double tolerance)
         {
             if (Points == null || Points.Count < 3)
                 return Points;
@@ -65,7 +65,7 @@ namespace Shapes2DHelper
 
             int depth = 0;
 
-            DouglasPeuckerReduction(Points, firstPoint, lastPoint, Tolerance, ref pointIndexsToKeep, depth);
+            DouglasPeuckerReduction(Points, firstPoint, lastPoint, tolerance, ref pointIndexsToKeep, depth);
 
             List<System.Windows.Point> returnPoints = new List<Point>();
             pointIndexsToKeep.Sort();
