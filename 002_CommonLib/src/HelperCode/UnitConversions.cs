@@ -848,14 +848,8 @@ namespace CommonLib.HelperCode
                       return 0;
               }
 
-              string tmpLatLongMinuteValue = Convert.ToString(Math.Abs(currentCoordinateValue));
-              if (tmpLatLongMinuteValue.IndexOf(".") < 0)
-              {
-                  tmpLatLongMinuteValue = tmpLatLongMinuteValue + ".00";
-              }
-
-              double decMinuteLatLongValue = Convert.ToDouble(tmpLatLongMinuteValue.Substring(tmpLatLongMinuteValue.IndexOf(".") - 2)) / 60;
-              double intMinuteLatLongValue = Math.Abs(Convert.ToDouble(tmpLatLongMinuteValue.Substring(0, tmpLatLongMinuteValue.IndexOf(".") - 2)));
+              double intMinuteLatLongValue = Math.Floor(Math.Abs(currentCoordinateValue) / 100);
+              double decMinuteLatLongValue = (Math.Abs(currentCoordinateValue) - (intMinuteLatLongValue * 100)) / 60;
 
               return transLatLongDir * (intMinuteLatLongValue + decMinuteLatLongValue);
           }
