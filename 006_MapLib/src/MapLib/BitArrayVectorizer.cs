@@ -1,7 +1,5 @@
 using CommonLib;
 using CommonLib.HelperCode;
-using Geometry.Shapes2DHelper;
-using Geometry.Shapes2DHelper.PLPCCWGon;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -564,6 +564,14 @@ namespace MapLib
 			}
 		}
 
+		/// <summary>
+		/// A bitmap of a grid whose cells hold packed ARGB colours (as read from a bitmap).
+		/// </summary>
+		public static WriteableBitmap CreateBitmapUsingContinuousColors(double[,] zValueArray, double nullValue)
+		{
+			return CreateBitmapUsingContinuousColors(zValueArray, nullValue, null, null, RasterDataTypes.ARGBByte);
+		}
+
 		public static WriteableBitmap CreateBitmapUsingContinuousColors(RasterStore rasterStore, DataStatistics dataStatistics)
 		{
 			return CreateBitmapUsingContinuousColors(rasterStore.GetGrid(), rasterStore.NullValue, dataStatistics, rasterStore.ContinuousColorTable, rasterStore.RasterDataType);

@@ -1,4 +1,3 @@
-using CommonLib.Extensions;
 using CommonLib.HelperCode;
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,3 @@
-using CommonLib.Extensions;
 using CommonLib.HelperCode;
 using CommonLib.HelperCode.Extensions;
 using System;

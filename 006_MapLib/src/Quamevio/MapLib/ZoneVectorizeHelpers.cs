@@ -1,7 +1,4 @@
-using CommonLib.Enums;
-using CommonLib.Extensions;
 using CommonLib.HelperCode;
-using ShapeFileHelper;
 using System;
 using System.Collections.Concurrent ; 
 using System.Collections.Generic;

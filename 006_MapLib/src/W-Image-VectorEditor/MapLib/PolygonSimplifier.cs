@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CommonLib.HelperCode;
-using CommonLib.HelperFunctions;
 using System.Windows;
 using System.ComponentModel;
 using System.Collections;

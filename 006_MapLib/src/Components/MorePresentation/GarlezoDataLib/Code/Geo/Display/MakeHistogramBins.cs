@@ -718,7 +718,7 @@ namespace MapLib
             }
             else
             {
-                sAssignValue = Math.Round(RasterMorphs.GetRasterValueConvertedToSelectedUnits(bin.BinValueActual, rasterStore.DataUnits, out sLabel), 2) + sLabel;
+                sAssignValue = Math.Round(RasterMorphs.GetRasterValueConvertedToSelectedUnits(bin.BinValueActual, rasterStore.DataUnits, ref sLabel), 2) + sLabel;
 
             }
 

@@ -1,0 +1,7 @@
+namespace MapLib
+{
+    public enum TerraCuttaWizardSteps
+    {
+        Undefined
+    }
+}

@@ -1,0 +1,9 @@
+namespace MapLib
+{
+    /// <summary>
+    /// A zone handed on with ExportShapefileEventArgs.
+    /// </summary>
+    public class ZoneInfo
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MapLib
+{
+    public enum TurnDirection
+    {
+        Left,
+        Right,
+        Straight,
+        Ahead,
+        Forward
+    }
+}
