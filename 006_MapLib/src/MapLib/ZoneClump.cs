@@ -208,7 +208,7 @@ namespace MapLib
         {
             int clumpIdWidth = clumpIdArray.GetLength(0);
             int clumpIdHeight = clumpIdArray.GetLength(1);
-            if (point.X > 0 && point.Y > 0 && point.X < clumpIdWidth - 1 && point.Y < clumpIdHeight - 1)
+            if (point.X >= 0 && point.Y >= 0 && point.X < clumpIdWidth && point.Y < clumpIdHeight)
             {
                 uint pointClumpId = clumpIdArray[point.X, point.Y];
                 if (!setOfNullClumpIds.Contains(pointClumpId) && pointClumpId != currClumpId)

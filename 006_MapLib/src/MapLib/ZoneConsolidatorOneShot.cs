@@ -395,10 +395,9 @@ namespace MapLib
 
                                 //assign the new clump membership to all values in clumpToMerge
                                 int oldClumpSum = System.Linq.Enumerable.Sum(this.OriginalClumpMembers[uniqueIdAsKey], x => x.Length);
-                                this.OriginalClumpMembers[uniqueIdAsKey].AddRange(this.OriginalClumpMembers[currentKeyToMerge]);
+                                ZoneClump.ChangeClumpId(currentKeyToMerge, uniqueIdAsKey, this.OriginalClumpMembers, this.OriginalClumpIdArray);
                                 int newClumpSum = System.Linq.Enumerable.Sum(this.OriginalClumpMembers[uniqueIdAsKey], x => x.Length);
 
-                                ZoneClump.ChangeClumpId(currentKeyToMerge, uniqueIdAsKey, this.OriginalClumpMembers, this.OriginalClumpIdArray);
 
                                 //get rid of clumpToMerge
                                 this.OriginalClumpValues.Remove(currentKeyToMerge);
