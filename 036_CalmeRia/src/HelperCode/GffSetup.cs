@@ -127,6 +127,22 @@ namespace CalmeRia.HelperCode
         }
 
         /// <summary>
+        /// Let the user choose the data root path and take its first grower / farm as the current ones
+        /// </summary>
+        public static void SelectDataDirectory(Window parentWindow)
+        {
+            string rootDataPath = ChooseDataDirectory();
+            if (rootDataPath.Length > 0)
+            {
+                GlobalProperties.Instance.VADataPath = rootDataPath;
+                Tuple<string, string, string> gff = GetDefaultGffInfo(rootDataPath, parentWindow);
+                GlobalProperties.Instance.LastGrower = gff.Item1;
+                GlobalProperties.Instance.LastFarm = gff.Item2;
+                GlobalProperties.Instance.LastField = gff.Item3;
+            }
+        }
+
+        /// <summary>
         /// Redirect the user to find the right data root path
         /// </summary>
         /// <returns></returns>

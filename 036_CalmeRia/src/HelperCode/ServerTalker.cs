@@ -25,6 +25,15 @@ namespace CalmeRia.HelperCode
         public static event EventHandler<GenericCommandEventArgs> GenericCommandEvent = (sender, e) => { };
         private static readonly ServerTalker instance = new ServerTalker();
 
+        //Host the singleton on net.pipe://localhost/<pipeName>, the modules are started with server=<pipeName>
+        public static ServiceHost OpenHost(string pipeName)
+        {
+            ServiceHost host = new ServiceHost(Instance, new Uri("net.pipe://localhost"));
+            host.AddServiceEndpoint(typeof(IModuleTalker), new NetNamedPipeBinding(), pipeName);
+            host.Open();
+            return host;
+        }
+
         public bool GenericCommand(string command)
         {
             GenericCommandEvent(this, new GenericCommandEventArgs(command, null));
@@ -73,7 +82,7 @@ namespace CalmeRia.HelperCode
             }
             catch (Exception e)
             {
-                MessageBox.Show("There was a problem with the GenericCommand '" + command + "'"
+                ShowMessage("There was a problem with the GenericCommand '" + command + "'"
                                 + Environment.NewLine + e.Message);
                 returnVal = false;
             }
@@ -156,7 +165,7 @@ namespace CalmeRia.HelperCode
             }
             catch (Exception e)
             {
-                MessageBox.Show("There was a problem with the GenericRequest '" + request + "'"
+                ShowMessage("There was a problem with the GenericRequest '" + request + "'"
                                 + Environment.NewLine + e.Message);
             }
 
@@ -200,9 +209,15 @@ namespace CalmeRia.HelperCode
         }
 
 
+        //MessageBox kept out of the requests so that they run without WPF loaded
+        private static void ShowMessage(string message)
+        {
+            MessageBox.Show(message);
+        }
+
         public void RequestShutdown()
         {
-            Application.Current.Shutdown();
+            Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown());
         }
 
         public int RequestProcessId()
