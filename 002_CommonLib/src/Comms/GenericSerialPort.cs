@@ -339,7 +339,7 @@ namespace CommonLib.Comms
                 try
                 {
                     serialPort.Open();   // throws exceptions IO if the port isn't available or UnauthorizedAccess if the port is open already.
-                    object baseStream = serialPort.BaseStream.GetType().GetField("commProp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(serialPort.BaseStream);
+                    object baseStream = serialPort.BaseStream.GetType().GetField("_commProp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(serialPort.BaseStream);
                     Int32 dwSettableBaud = (Int32)baseStream.GetType().GetField("dwSettableBaud", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(baseStream);
 
                     for (int i = 0; i < testRates.Length; i++)

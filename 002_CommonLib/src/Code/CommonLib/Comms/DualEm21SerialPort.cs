@@ -457,7 +457,7 @@ namespace CommonLib.Comms
             try
             {
                 serialPort.Open();
-                object dcb = serialPort.BaseStream.GetType().GetField("commProp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(serialPort.BaseStream);
+                object dcb = serialPort.BaseStream.GetType().GetField("_commProp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(serialPort.BaseStream);
                 Int32 dwSettableBaud = (Int32)dcb.GetType().GetField("dwSettableBaud", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(dcb);
                 for (int i = 0; i < 18; i++)
                 {

@@ -496,7 +496,7 @@ namespace CommonLib.Comms
                 {
                     _tempSerialPort.Open();
 
-                    var readObject = _tempSerialPort.BaseStream.GetType().GetField("commProp",
+                    var readObject = _tempSerialPort.BaseStream.GetType().GetField("_commProp",
                                                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_tempSerialPort.BaseStream);
 
                     int baudRatescapabilitie = (int)readObject.GetType().GetField("dwSettableBaud", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).GetValue(readObject);
