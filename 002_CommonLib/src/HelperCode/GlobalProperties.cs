@@ -31,17 +31,22 @@ namespace CommonLib.HelperCode
             _licenseAreaPath = Path.Combine(baseArea, "Licenses");
             _tempAreaPath = Path.Combine(Path.GetTempPath(), "BralaZa");
             _errorLogsPath = Path.Combine(baseArea, "ErrorLogs");
-            foreach (string folder in new[] { _licenseAreaPath, _tempAreaPath, _errorLogsPath })
+        }
+
+        /// <summary>
+        /// Makes the folder when it is missing, so that files can be written to it.
+        /// </summary>
+        private static string EnsureFolder(string folder)
+        {
+            try
             {
-                try
-                {
-                    Directory.CreateDirectory(folder);
-                }
-                catch (Exception)
-                {
-                    // the folder is made by the installer where the user may not write
-                }
+                Directory.CreateDirectory(folder);
             }
+            catch (Exception)
+            {
+                // the folder is made by the installer where the user may not write
+            }
+            return folder;
         }
 
         #endregion Singleton
@@ -89,21 +94,21 @@ namespace CommonLib.HelperCode
         private string _licenseAreaPath;
         public string LicenseAreaPath
         {
-            get { return _licenseAreaPath; }
+            get { return EnsureFolder(_licenseAreaPath); }
             set { Set(ref _licenseAreaPath, value); }
         }
 
         private string _tempAreaPath;
         public string TempAreaPath
         {
-            get { return _tempAreaPath; }
+            get { return EnsureFolder(_tempAreaPath); }
             set { Set(ref _tempAreaPath, value); }
         }
 
         private string _errorLogsPath;
         public string ErrorLogsPath
         {
-            get { return _errorLogsPath; }
+            get { return EnsureFolder(_errorLogsPath); }
             set { Set(ref _errorLogsPath, value); }
         }
 
