@@ -74,6 +74,18 @@ namespace CalmeRia.AppBrowser
 		{
 		}
 
+		// ctrlDownloader is a type of this assembly, so its (non-routed) events can't be hooked up in the DataTemplate's XAML
+		private void ModuleRow_Loaded (object sender, RoutedEventArgs e)
+		{
+			foreach (ctrlDownloader downloaderPanel in ((Grid)sender).FindVisualChildren<ctrlDownloader>())
+			{
+				downloaderPanel.OnDownloadCompleteEvent -= this.downloaderPanel_OnDownloadComplete;
+				downloaderPanel.OnDownloadCompleteEvent += this.downloaderPanel_OnDownloadComplete;
+				downloaderPanel.OnDownloadStarted -= this.downloaderPanel_OnDownloadStarted;
+				downloaderPanel.OnDownloadStarted += this.downloaderPanel_OnDownloadStarted;
+			}
+		}
+
 		private void downloaderPanel_OnDownloadComplete (object sender, System.EventArgs e)
 		{
 			this.DownloadsInProgressCount = CountDownloadsInProgress ();
