@@ -21,6 +21,25 @@ namespace VelroRa.HelperCode
                 }
                 return cs.ToArray();
             }
+            else if (compressionMethod == TordaraCompressionMethods.Deflate)
+            {
+                MemoryStream cs = new MemoryStream();
+                using (DeflateStream deflateStream = new DeflateStream(cs, CompressionMode.Compress))
+                {
+                    deflateStream.Write(data, 0, data.Length);
+                }
+                return cs.ToArray();
+            }
+            else if (compressionMethod == TordaraCompressionMethods.Zip)
+            {
+                MemoryStream cs = new MemoryStream();
+                using (ZipArchive archive = new ZipArchive(cs, ZipArchiveMode.Create))
+                using (Stream entryStream = archive.CreateEntry("data").Open())
+                {
+                    entryStream.Write(data, 0, data.Length);
+                }
+                return cs.ToArray();
+            }
             else
                 throw new System.NotSupportedException();
         }
@@ -44,6 +63,25 @@ namespace VelroRa.HelperCode
                         bytes = ms.ToArray();
                     }
                     return bytes;
+                }
+            }
+            else if (compressionMethod == TordaraCompressionMethods.Deflate)
+            {
+                using (DeflateStream deflateStream = new DeflateStream(new MemoryStream(zippedData), CompressionMode.Decompress))
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    deflateStream.CopyTo(ms);
+                    return ms.ToArray();
+                }
+            }
+            else if (compressionMethod == TordaraCompressionMethods.Zip)
+            {
+                using (ZipArchive archive = new ZipArchive(new MemoryStream(zippedData), ZipArchiveMode.Read))
+                using (Stream entryStream = archive.Entries[0].Open())
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    entryStream.CopyTo(ms);
+                    return ms.ToArray();
                 }
             }
             else

@@ -359,6 +359,8 @@ namespace VelroRa.HelperCode.FileComponents
     public enum TordaraCompressionMethods
     {
         None,
-        GZipStream
+        GZipStream,
+        Deflate,
+        Zip
     }
 }

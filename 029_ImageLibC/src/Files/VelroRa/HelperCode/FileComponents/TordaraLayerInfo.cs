@@ -29,7 +29,11 @@ namespace VelroRa.HelperCode.FileComponents
         /// <summary>
         /// This data is area based.
         /// </summary>
-        Area
+        Area,
+        /// <summary>
+        /// This data is derived from other layers, e.g. layers of several fields joined into one.
+        /// </summary>
+        Derived
     }
 
     public enum LayerCombinations
@@ -37,7 +41,8 @@ namespace VelroRa.HelperCode.FileComponents
         None,
         RGB,
         ARGB,
-        Subdivide
+        Subdivide,
+        SingleLayer = None
     }
 
     /// <summary>
@@ -101,13 +106,15 @@ namespace VelroRa.HelperCode.FileComponents
         Float,
         Double,
         RGB24bit,
-        ARGB32bit
+        ARGB32bit,
+        BINARY = Bit
     }
 
     public enum IndexTypes
     {
         None,
         Single,
-        Multiple
+        Multiple,
+        NoIndex = None
     }
 }

@@ -370,7 +370,7 @@ namespace VelroRa.HelperCode
                               {
                                  // determine number of values based on i and i+1
                                  var startPt = tordaraDocumentInfo.LengthInStringForm + tordaraDocumentInfo.DataLayers[layerIndex].DataStartByteOffset;
-                                 var endPt = tordaraDocumentInfo.NumberOfLayers > layerIndex + 1 ? tordaraDocumentInfo.LengthInStringForm + tordaraDocumentInfo.DataLayers[layerIndex + 1].DataStartByteOffset - 1 : decompressedData.Length - 1;
+                                 var endPt = tordaraDocumentInfo.NumberOfLayers > layerIndex + 1 ? tordaraDocumentInfo.LengthInStringForm + tordaraDocumentInfo.DataLayers[layerIndex + 1].BitmaskStartByteOffset - 1 : decompressedData.Length - 1;
 
                                  var singleLayerData = new byte[endPt - startPt + 1];
                                  Buffer.BlockCopy(decompressedData, (int)startPt, singleLayerData, 0,
@@ -501,7 +501,7 @@ namespace VelroRa.HelperCode
         // determine number of values based on i and i+1
         long startPt = 32768 + tordaraDocumentInfo.LengthInStringForm + tordaraDocumentInfo.DataLayers[layerIndex].DataStartByteOffset;
         long endPt = tordaraDocumentInfo.NumberOfLayers > layerIndex + 1 ?
-                     32768 + tordaraDocumentInfo.LengthInStringForm + tordaraDocumentInfo.DataLayers[layerIndex + 1].DataStartByteOffset - 1 : 
+                     32768 + tordaraDocumentInfo.LengthInStringForm + tordaraDocumentInfo.DataLayers[layerIndex + 1].BitmaskStartByteOffset - 1 : 
                      fileInfo.Length - 16 - 1;
 
         var wholeArray = FileIoHelpers.ReadByteArrayFromDisk(fileInfo.FullName, (int)startPt, (int)(endPt - startPt + 1));

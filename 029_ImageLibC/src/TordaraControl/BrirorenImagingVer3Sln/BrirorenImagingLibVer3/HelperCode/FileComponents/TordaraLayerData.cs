@@ -43,8 +43,11 @@ namespace VelroRa.HelperCode.FileComponents
                     case TordaraDataTypes.Bit:
                         throw new NotImplementedException();
 
-                    case TordaraDataTypes.Byte:
                     case TordaraDataTypes.Sbyte:
+                        byteArray[index] = (byte)Convert.ToSByte(this.Data[i]);
+                        break;
+
+                    case TordaraDataTypes.Byte:
                         byteArray[index] = Convert.ToByte(this.Data[i]);
                         break;
 
