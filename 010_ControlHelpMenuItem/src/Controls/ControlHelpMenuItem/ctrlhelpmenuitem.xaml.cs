@@ -163,14 +163,14 @@ namespace ControlHelpMenuItem
 
         private void menuItemSendFeedback(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("mailto:support@helpdesk.example?" +
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mailto:support@helpdesk.example?" +
                 "subject=" + ParentWindow.Title  + " feedback" + 
-                "&body=Type your message here");
+                "&body=Type your message here") { UseShellExecute = true });
         }
 
         private void menuItemFollowTwitter(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://twitter.com/Example_Product");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://twitter.com/Example_Product") { UseShellExecute = true });
         }
 
         private void menuItemDisplaySettings(object sender, RoutedEventArgs e)
