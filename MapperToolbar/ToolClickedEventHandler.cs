@@ -1,0 +1,4 @@
+namespace MapperToolbar
+{
+    public delegate void ToolClickedEventHandler(object sender, ToolClickEventArgs e);
+}
