@@ -410,7 +410,7 @@ namespace Module_FarmImportExport
                 {
                     if (MessageBox.Show("Would you like to browse the folder where the export file was saved?", "Export complete", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
-                        System.Diagnostics.Process.Start(Path.GetDirectoryName(exportFilename));
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.GetDirectoryName(exportFilename)) { UseShellExecute = true });
                     }
                     return;
                 }
@@ -489,7 +489,7 @@ namespace Module_FarmImportExport
                 {
                     if (MessageBox.Show("Would you like to browse the folder where the export file was saved?", "Export complete", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
-                        System.Diagnostics.Process.Start(Path.GetDirectoryName(exportFilename));
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.GetDirectoryName(exportFilename)) { UseShellExecute = true });
                     }
                     return;
                 }
@@ -574,9 +574,9 @@ namespace Module_FarmImportExport
 
         private void growerFarmFieldChooser_FieldSelectedEvent(object sender, EventArgs e)
         {
-            Settings.LastGrower = layerBrowser.SelectedGrower;
-            Settings.LastFarm = layerBrowser.SelectedFarm;
-            Settings.LastField = layerBrowser.SelectedField;
+            Settings.LastGrower = growerFarmFieldChooser.SelectedGrower;
+            Settings.LastFarm = growerFarmFieldChooser.SelectedFarm;
+            Settings.LastField = growerFarmFieldChooser.SelectedField;
         }
 
         #region Grower managment
