@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
+using System.IO;
 using System.Linq;
+using System.Text;
 using CommonLib.HelperCode;
 using CommonLib.HelperCode.Extensions;
 using Xunit;
@@ -118,6 +121,71 @@ namespace Tests
             BitArray back = new BitArray(70);
             back.SetInternalArrayUsingBytes(words);
             Assert.Equal(mask.Cast<bool>(), back.Cast<bool>());
+        }
+        [Fact]
+        public void ParseDBF_ReadsAShapefileAttributeTable()
+        {
+            string[] names = { "NAME", "YIELD", "COUNT" };
+            char[] types = { 'C', 'N', 'N' };
+            byte[] lengths = { 10, 8, 4 };
+            byte[] decimals = { 0, 2, 0 };
+            string[] records = { " Paddock 1    3.50  12", "*Deleted      1.00   1", " Paddock 2        " };
+
+            List<byte> dbf = new List<byte> { 0x03, 126, 1, 1 };
+            dbf.AddRange(BitConverter.GetBytes(records.Length));
+            dbf.AddRange(BitConverter.GetBytes((short)(32 + (32 * names.Length) + 1)));
+            dbf.AddRange(BitConverter.GetBytes((short)23));
+            dbf.AddRange(new byte[20]);
+            for (int i = 0; i < names.Length; i++)
+            {
+                byte[] descriptor = new byte[32];
+                Encoding.ASCII.GetBytes(names[i]).CopyTo(descriptor, 0);
+                descriptor[11] = (byte)types[i];
+                descriptor[16] = lengths[i];
+                descriptor[17] = decimals[i];
+                dbf.AddRange(descriptor);
+            }
+            dbf.Add(0x0D);
+            foreach (string record in records)
+            {
+                dbf.AddRange(Encoding.ASCII.GetBytes(record.PadRight(23)));
+            }
+            dbf.Add(0x1A);
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, dbf.ToArray());
+
+            DataTable table = ParseDBF.ReadDBF(file);
+
+            Assert.Equal(names, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(typeof(double), table.Columns["YIELD"].DataType);
+            Assert.Equal(typeof(int), table.Columns["COUNT"].DataType);
+            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal("Paddock 1", table.Rows[0]["NAME"]);
+            Assert.Equal(3.5, table.Rows[0]["YIELD"]);
+            Assert.Equal(12, table.Rows[0]["COUNT"]);
+            Assert.Equal(DBNull.Value, table.Rows[1]["YIELD"]);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void InferBestTypeColumns_GivesEachColumnTheNarrowestTypeItsValuesFit()
+        {
+            DataTable table = new DataTable();
+            table.Columns.Add("Id");
+            table.Columns.Add("Yield");
+            table.Columns.Add("Crop");
+            table.Rows.Add("1", "2.5", "Wheat");
+            table.Rows.Add("2", "", "3");
+
+            DataTable typed = table.InferBestTypeColumns();
+
+            Assert.Equal(typeof(int), typed.Columns["Id"].DataType);
+            Assert.Equal(typeof(double), typed.Columns["Yield"].DataType);
+            Assert.Equal(typeof(string), typed.Columns["Crop"].DataType);
+            Assert.Equal(2.5, typed.Rows[0]["Yield"]);
+            Assert.Equal(DBNull.Value, typed.Rows[1]["Yield"]);
+            Assert.True(new List<string> { "1", "-2.5", "3e2" }.EntriesAreAllNumeric());
+            Assert.False(new List<string> { "1", "two" }.EntriesAreAllNumeric());
         }
     }
 }
