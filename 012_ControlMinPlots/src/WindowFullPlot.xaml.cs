@@ -23,7 +23,7 @@ using Pen = System.Windows.Media.Pen;
 using Annotation = OxyPlot.Annotations.Annotation;
 using LogarithmicAxis = OxyPlot.Axes.LogarithmicAxis;
 using LinearAxis = OxyPlot.Axes.LinearAxis;
-using IDataPoint = OxyPlot.IDataPoint;
+using IDataPoint = OxyPlot.DataPoint;
 using ScatterPoint = OxyPlot.Series.ScatterPoint;
 using TextAnnotation = OxyPlot.Annotations.TextAnnotation;
 using TextualAnnotation = OxyPlot.Annotations.TextualAnnotation;
@@ -298,7 +298,7 @@ namespace ControlMinPlots
 
 		#endregion
 
-		private void scatterSeries1_MouseDown(object sender, OxyMouseEventArgs e)
+		private void scatterSeries1_MouseDown(object sender, OxyMouseDownEventArgs e)
 		{
 			Console.WriteLine("<<-----SS--------");
 
@@ -314,7 +314,7 @@ namespace ControlMinPlots
 			Console.WriteLine("-------SS------->>");
 		}
 
-		private void plotModel_MouseDown(object sender, OxyMouseEventArgs e)
+		private void plotModel_MouseDown(object sender, OxyMouseDownEventArgs e)
 		{
 			Console.WriteLine("<<------------------");
 			if (e.HitTestResult != null)
@@ -371,8 +371,10 @@ namespace ControlMinPlots
 
 			if (XAxisLog)
 			{
-				var xLogAxis = new LogarithmicAxis(OxyPlot.Axes.AxisPosition.Bottom, nameX)
+				var xLogAxis = new LogarithmicAxis
 				{
+					Position = OxyPlot.Axes.AxisPosition.Bottom,
+					Title = nameX,
 					MaximumPadding = 0.1,
 					MinimumPadding = 0.1,
 					MajorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139),
@@ -384,8 +386,10 @@ namespace ControlMinPlots
 			}
 			else
 			{
-				var xLinAxis = new LinearAxis(OxyPlot.Axes.AxisPosition.Bottom, nameX)
+				var xLinAxis = new LinearAxis
 				{
+					Position = OxyPlot.Axes.AxisPosition.Bottom,
+					Title = nameX,
 					MaximumPadding = 0.1,
 					MinimumPadding = 0.1,
 					MajorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139),
@@ -398,8 +402,10 @@ namespace ControlMinPlots
 
 			if (YAxisLog)
 			{
-				var yLogAxis = new LogarithmicAxis(OxyPlot.Axes.AxisPosition.Left, nameY)
+				var yLogAxis = new LogarithmicAxis
 				{
+					Position = OxyPlot.Axes.AxisPosition.Left,
+					Title = nameY,
 					MaximumPadding = 0.1,
 					MinimumPadding = 0.1,
 					MajorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139),
@@ -411,8 +417,10 @@ namespace ControlMinPlots
 			}
 			else
 			{
-				var yLinAxis = new LinearAxis(OxyPlot.Axes.AxisPosition.Left, nameY)
+				var yLinAxis = new LinearAxis
 				{
+					Position = OxyPlot.Axes.AxisPosition.Left,
+					Title = nameY,
 					MaximumPadding = 0.1,
 					MinimumPadding = 0.1,
 					MajorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139),
@@ -456,7 +464,7 @@ namespace ControlMinPlots
 					anno.Stroke = OxyColor.FromAColor(100, OxyColors.Gray);
 					anno.Background = OxyColor.FromAColor(50, OxyColors.Gray);
 
-					anno.Position = new DataPoint(point.X, point.Y);
+					anno.TextPosition = new DataPoint(point.X, point.Y);
 					anno.Text = GetAnnotation((int)point.Z, annotationName, annotations);
 					anno.Offset = new OxyPlot.ScreenVector(0, -5);
 
@@ -554,7 +562,7 @@ namespace ControlMinPlots
 
 			var series = GetStraightLineFit(points, (LinearBestFitParams)CurrentLinearBestFit);
 			series.Title = CurrentLinearBestFit.ToString();
-			series.Smooth = true;
+			series.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
 
 			return series;
 		}
@@ -577,7 +585,7 @@ namespace ControlMinPlots
 
 			var series = GetPolynomialFit(points, (PolynomialBestFitParams)CurrentLinearBestFit);
 			series.Title = CurrentLinearBestFit.ToString();
-			series.Smooth = true;
+			series.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
 
 			return series;
 		}
@@ -599,7 +607,7 @@ namespace ControlMinPlots
 			CurrentLinearBestFit = LineOfBestFit.GetExponentialBestFit(points);
 			var series = GetExponentialFit(points, (ExponentialBestFitParams)CurrentLinearBestFit);
 			series.Title = CurrentLinearBestFit.ToString();
-			series.Smooth = true;
+			series.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
 			return series;
 		}
 
@@ -643,7 +651,7 @@ namespace ControlMinPlots
 			str.Append(" [r2 = " + Math.Round(LineOfBestFit.ExponentialFitR2(yIntercept, slope, points), 2) + "]");
 
 			lineSeries.Title = str.ToString();
-			lineSeries.Smooth = true;
+			lineSeries.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
 
 			return lineSeries;
 		}
@@ -653,7 +661,7 @@ namespace ControlMinPlots
 			CurrentLinearBestFit = LineOfBestFit.GetLogarithmicBestFit(points);
 			var series = GetLogarithmicFit(points, (LogarithmicBestFitParams)CurrentLinearBestFit);
 			series.Title = CurrentLinearBestFit.ToString();
-			series.Smooth = true;
+			series.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
 			return series;
 		}
 
@@ -675,7 +683,7 @@ namespace ControlMinPlots
 			CurrentLinearBestFit = LineOfBestFit.GetPowerBestFit(points);
 			var series = GetPowerFit(points, (PowerBestFitParams)CurrentLinearBestFit);
 			series.Title = CurrentLinearBestFit.ToString();
-			series.Smooth = true;
+			series.InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline;
 			return series;
 		}
 
