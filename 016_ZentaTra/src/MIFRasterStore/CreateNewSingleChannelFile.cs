@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using ZentaTra.RecordHolders.ZentaTra;
+using RecordHolders.ZentaTra;
 using MapLib;
 
 namespace ZentaTra

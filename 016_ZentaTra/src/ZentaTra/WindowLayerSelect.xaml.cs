@@ -97,10 +97,11 @@ namespace ZentaTra
 
         void WindowLayerSelect_Loaded(object sender, RoutedEventArgs e)
         {
-            layerBrowser.LayerSelectedEvent += new ComboBrowser.ComboBrowser.LayerSelectedHandler(layerBrowser_LayerSelectedEvent);
-            layerBrowser.LayerUnselectedEvent += new ComboBrowser.ComboBrowser.LayerUnselectedHandler(layerBrowser_LayerUnselectedEvent);
+            layerBrowser.LayerSelectedEvent += new ComboBrowser.ComboBrowserOld.LayerSelectedHandler(layerBrowser_LayerSelectedEvent);
+            layerBrowser.LayerUnselectedEvent += new ComboBrowser.ComboBrowserOld.LayerUnselectedHandler(layerBrowser_LayerUnselectedEvent);
 
             layerBrowser.DataLayerRegexPattern = FilterRegex;
+            layerBrowser.AllowMultiLayerSelect = AllowMultiLayerSelect;
             if (_grower.Length > 0)
             {
                 layerBrowser.DefaultGrower = _grower;

@@ -399,7 +399,7 @@ namespace ZentaTra.ComboBrowser
                 List<string> newdirlist = new List<string>();
                 foreach (string dir in dirlist)
                 {
-                    if (!Path.GetFileName(dir).StartsWith("WELDAVIK_", StringComparison.InvariantCultureIgnoreCase))
+                    if (!Path.GetFileName(dir).StartsWith("DDS_", StringComparison.InvariantCultureIgnoreCase))
                     {
                         newdirlist.Add(Path.GetFileName(dir));
                     }
@@ -482,7 +482,7 @@ namespace ZentaTra.ComboBrowser
                 List<string> mifFileList = new List<string>();
                 if (Directory.Exists(imageFolder))
                 {
-                    mifFileList = new List<string>(Directory.GetFiles(imageFolder, "*.WELDAVIK_MIF"));
+                    mifFileList = new List<string>(Directory.GetFiles(imageFolder, "*.DDS_MIF"));
                 }
                 FindAllLayers(mifFileList);
             }

@@ -191,7 +191,7 @@ namespace TordaraDdsMifConversions
                 string processingMessages;
                 RasterStore rs = RasterStoreHelpers.GetRasterStoreFromMif(mifLayers[m].Filename, mifLayers[m].LayerIndex, out processingMessages);
                 double ndv = rs.NullValue;
-                double[] grid = rs.GetGrid();
+                double[,] grid = rs.GetGrid();
                 TordaraDataTypes dt = tordaraDocumentInfo.DataLayers[m].DataType;
                 BitArray ba = RasterStoreToTordara.GetBitmaskFromRasterStore(rs);
                 System.Buffer.BlockCopy(ba.GetInternalByteArray(), 0, dataSection, bitarrayByteCounter, bitmaskSectionByteLength);

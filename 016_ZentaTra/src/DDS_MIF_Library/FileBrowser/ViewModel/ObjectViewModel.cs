@@ -110,7 +110,7 @@ namespace ZentaTra.FileBrowser.ViewModel
                     Console.WriteLine(exe.Message);
                 }
             }
-            else if (_object.GetType().ToString() == "ZentaTra.FileBrowser.MifLayer")
+            else if (_object.GetType().ToString() == "ZentaTra.MifLayer")
             {
                 FarmLayerInfo = _object as ILayerPreviewInfo;
 
@@ -171,9 +171,9 @@ namespace ZentaTra.FileBrowser.ViewModel
                         name = ((DirectoryInfo)_object).Name;
                         break;
                     case "System.IO.FileInfo":
-                        name = Path.GetFileNameWithoutExtension(((FileInfo) _object).Name);
+                        name = System.IO.Path.GetFileNameWithoutExtension(((FileInfo) _object).Name);
                         break;
-                    case "ZentaTra.FileBrowser.MifLayer":
+                    case "ZentaTra.MifLayer":
                         name = ((ILayerPreviewInfo)_object).LayerName;
                         break;
                 }
@@ -243,7 +243,7 @@ namespace ZentaTra.FileBrowser.ViewModel
                     case "System.IO.FileInfo":
                         path = ((FileInfo) _object).FullName;
                         break;
-                    case "ZentaTra.FileBrowser.MifLayer":
+                    case "ZentaTra.MifLayer":
                         path = ((ILayerPreviewInfo)_object).Filename + "::" + ((ILayerPreviewInfo)_object).LayerIndex;
                         break;
                 }
@@ -286,7 +286,7 @@ namespace ZentaTra.FileBrowser.ViewModel
                             }
                         }
                         break;
-                    case "ZentaTra.FileBrowser.MifLayer":
+                    case "ZentaTra.MifLayer":
                         imgSource = (ImageSource)
                                         isc.ConvertFromString("pack://application:,,,/ZentaTra;component//images/VADataLayer1.png");
                         break;
