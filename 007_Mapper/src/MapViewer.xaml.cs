@@ -11,7 +11,6 @@ using System.Windows.Threading;
 
 using Mapper.Layers;
 using MapLib;
-using Mapper.Graphics;
 using Mapper.HelperCode;
 
 namespace Mapper
@@ -281,7 +280,7 @@ namespace Mapper
                         if ((Keyboard.GetKeyStates(Key.LeftShift) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightShift) == KeyStates.Down))
                             argsPoint.SelectToHere = true;
 
-                        if (this.bh != null) bh(this, argsPoint);							// method #3 directly invoke (single-cast)
+                        if (this.OnInspectEvent != null) OnInspectEvent(this, argsPoint);							// method #3 directly invoke (single-cast)
                         break;
                     #endregion
 
@@ -297,7 +296,7 @@ namespace Mapper
                         if ((Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
                             argsPass.ClearPreviousSelections = false;
 
-                        if (this.bh != null) bh(this, argsPass);								// method #3 directly invoke (single-cast)
+                        if (this.OnInspectEvent != null) OnInspectEvent(this, argsPass);								// method #3 directly invoke (single-cast)
                         break;
                     #endregion
 
@@ -369,21 +368,21 @@ namespace Mapper
                         OnPointPickedEventArgs argsPick = new OnPointPickedEventArgs();
                         argsPick.location_Real = realPtF;
 
-                        if (bi != null) bi(this, argsPick);
+                        if (OnPointPickedEvent != null) OnPointPickedEvent(this, argsPick);
                         break;
 
                     #endregion   
                     #region EyeDropper
                     case MappingCursorType.EyeDropper:
 
-                        if (bn != null)
+                        if (OnEyeDropperEvent != null)
                         {
                             OnPointPickedEventArgs argsEyeDropper = new OnPointPickedEventArgs();
 
                             argsEyeDropper.location_Real = realPtF;
                             argsEyeDropper.PressedButton = e.ChangedButton;
 
-                            bn(this, argsEyeDropper);
+                            OnEyeDropperEvent(this, argsEyeDropper);
                         }
 
                         break;
@@ -392,14 +391,14 @@ namespace Mapper
                     #region PaintBrush
                     case MappingCursorType.PaintBrush:
 
-                        if (bo != null)
+                        if (OnPaintBrushEvent != null)
                         {
                             OnPointPickedEventArgs argsPaintBrush = new OnPointPickedEventArgs();
 
                             argsPaintBrush.location_Real = realPtF;
                             argsPaintBrush.PressedButton = e.ChangedButton;
 
-                            bo(this, argsPaintBrush);
+                            OnPaintBrushEvent(this, argsPaintBrush);
                         }
 
                         break;
@@ -409,14 +408,14 @@ namespace Mapper
                     #region PaintBucket
                     case MappingCursorType.PaintBucket:
 
-                        if (bp != null)
+                        if (OnPaintBucketEvent != null)
                         {
                             OnPointPickedEventArgs argsPaintBrush = new OnPointPickedEventArgs();
 
                             argsPaintBrush.location_Real = realPtF;
                             argsPaintBrush.PressedButton = e.ChangedButton;
 
-                            bp(this, argsPaintBrush);
+                            OnPaintBucketEvent(this, argsPaintBrush);
                         }
 
                         break;
@@ -436,14 +435,14 @@ namespace Mapper
             }
             #region MouseDown event
             // Fires whenever a mouse button is pressed over the viewer
-            if (this.bd != null) // MouseDown event has subscribers attached
+            if (this.OnMouseDownEvent != null) // MouseDown event has subscribers attached
             {
                 OnMouseMoveEventArgs args = new OnMouseMoveEventArgs();
 
                 args.location_Pixel = new System.Windows.Point(e.GetPosition(gridView).X, e.GetPosition(gridView).Y);
                 args.location_Real = realPtF;
                 args.Flag = e.LeftButton == MouseButtonState.Pressed;
-                bd(this, args);							// method #3 directly invoke (single-cast)
+                OnMouseDownEvent(this, args);							// method #3 directly invoke (single-cast)
             }
             #endregion
         }
@@ -495,7 +494,7 @@ namespace Mapper
                     if ((Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
                         argsPass.ClearPreviousSelections = false;
 
-                    if (this.bh != null) bh(this, argsPass);								// method #3 directly invoke (single-cast)
+                    if (this.OnInspectEvent != null) OnInspectEvent(this, argsPass);								// method #3 directly invoke (single-cast)
                     break;
 
                 case MappingCursorType.InspectHeading:
@@ -549,12 +548,12 @@ namespace Mapper
             }
 
             // Fires whenever a mouse button is released over the viewer
-            if (this.be != null) // MouseUp event has subscribers attached
+            if (this.OnMouseUpEvent != null) // MouseUp event has subscribers attached
             {
                 OnMouseMoveEventArgs args = new OnMouseMoveEventArgs();
                 args.location_Pixel = new System.Windows.Point(e.GetPosition(gridView).X, e.GetPosition(gridView).Y);
                 args.location_Real = realPtF;
-                be(this, args);								// method #3 directly invoke (single-cast)
+                OnMouseUpEvent(this, args);								// method #3 directly invoke (single-cast)
 
             }
         }
@@ -600,7 +599,7 @@ namespace Mapper
                         if ((Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
                             argsPass.ClearPreviousSelections = false;
 
-                        if (this.bh != null) bh(this, argsPass);								// method #3 directly invoke (single-cast)
+                        if (this.OnInspectEvent != null) OnInspectEvent(this, argsPass);								// method #3 directly invoke (single-cast)
                         break;
 
                     case MappingCursorType.InspectHeading:
@@ -642,7 +641,7 @@ namespace Mapper
                         if (e.LeftButton == MouseButtonState.Pressed || e.RightButton == MouseButtonState.Pressed)
                         {
 
-                            if (bo != null)
+                            if (OnPaintBrushEvent != null)
                             {
                                 MouseButton pressedButton = MouseButton.XButton2;
                                 if (e.LeftButton == MouseButtonState.Pressed)
@@ -661,9 +660,15 @@ namespace Mapper
                                 argsPaintBrush.location_Real = ptMove;
                                 argsPaintBrush.PressedButton = pressedButton;
 
-                                bo(this, argsPaintBrush);
+                                OnPaintBrushEvent(this, argsPaintBrush);
                             }
                         }
+                        break;
+
+                    case MappingCursorType.DrawPath:
+                    case MappingCursorType.DrawPathFreehand:
+
+                        DrawPath_MouseMove(ptMove, new System.Windows.Point(e.GetPosition(gridView).X, e.GetPosition(gridView).Y), e);
                         break;
 
                     case MappingCursorType.Ruler:
@@ -679,12 +684,12 @@ namespace Mapper
 
 
                 // Fires whenever the mouse is moved across the viewer
-                if (this.bc != null) // MouseMove event has subscribers attached
+                if (this.OnMouseMoveEvent != null) // MouseMove event has subscribers attached
                 {
                     OnMouseMoveEventArgs args = new OnMouseMoveEventArgs();
                     args.location_Pixel = new System.Windows.Point(e.GetPosition(gridView).X, e.GetPosition(gridView).Y);
                     args.location_Real = ptMove;
-                    bc(this, args); // method #3 directly invoke (single-cast)
+                    OnMouseMoveEvent(this, args); // method #3 directly invoke (single-cast)
                 }
 
                 // Update crosshairs

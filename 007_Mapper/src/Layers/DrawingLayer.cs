@@ -272,7 +272,7 @@ namespace Mapper.Layers
 
 
             double safeArea = onePixel.Height * onePixel.Width;
-            KDTreeDLL.KDTree searchTree = new KDTreeDLL.KDTree(2);
+            TwoDTree.Double.TwoDTree<int> searchTree = new TwoDTree.Double.TwoDTree<int>();
          
             Hashtable htMyShapesTemporary = (Hashtable)_htShapes.Clone();        
             System.Collections.IDictionaryEnumerator de = htMyShapesTemporary.GetEnumerator();
@@ -315,9 +315,9 @@ namespace Mapper.Layers
                                 szCircle_inBitmapCoords.Height = 2;
                                 szCircle_inBitmapCoords.Width = 2;
 
-                                if (searchTree.search(new double[] { ptPixelApex.X, ptPixelApex.Y }) == null)
+                                if (!searchTree.Search(ptPixelApex.X, ptPixelApex.Y, out _))
                                 {
-                                    searchTree.insert(new double[] { ptPixelApex.X, ptPixelApex.Y }, 1);
+                                    searchTree.Insert(ptPixelApex.X, ptPixelApex.Y, 1);
                                     g1.FillEllipse(brush, (int)ptPixelApex.X, (int)ptPixelApex.Y, (int)szCircle_inBitmapCoords.Width, (int)szCircle_inBitmapCoords.Height);
                                     countCirclesAndPointsDrawn++;
                                 }
@@ -512,9 +512,9 @@ namespace Mapper.Layers
                             {
                                 System.Windows.Point ptCenter = new System.Windows.Point((poly.BoundingBox.X + poly.BoundingBox.Width/2), (poly.BoundingBox.Y + poly.BoundingBox.Height / 2));
                                 System.Windows.Point ptCenterPixels = this._coordConverter.RealToPixel_Point(ptCenter);
-                                if (searchTree.search(new double[] { ptCenterPixels.X, ptCenterPixels.Y }) == null)
+                                if (!searchTree.Search(ptCenterPixels.X, ptCenterPixels.Y, out _))
                                 {
-                                    searchTree.insert(new double[] { ptCenterPixels.X, ptCenterPixels.Y }, 1);
+                                    searchTree.Insert(ptCenterPixels.X, ptCenterPixels.Y, 1);
                                     g1.FillRectangle(brush, (int)ptCenterPixels.X, (int)ptCenterPixels.Y, 1, 1);
                                     countCirclesAndPointsDrawn++;
                                 }

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Mapper.MapData;
 using System.Collections.ObjectModel;
 using Mapper.Layers;
 

@@ -16,16 +16,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Windows.Media.Effects;
 using CommonLib.HelperCode;
-using CommonLib.MapLib;
-using Mapper.Layers.Kml;
-using ShapeFiles.ShapeFileHelper;
 using System.Timers;
-using CommonLib.HelperClasses;
 using MapLib.GeoReferenceTransforms;
 using KmzLib;
-using ShapeFiles.ShapeFileHelper.ShapeFileComponents;
-using Mapper.HelperClasses;
-using CommonLib.PathPlanning;
 using Shapes2DHelper;
 
 namespace Mapper
@@ -251,9 +244,9 @@ namespace Mapper
             }
             else
             { vecLayer.Update(ViewCoordinatesReal, boundariesList, color); }
-            if (bm != null)
+            if (DrawPathChangedEvent != null)
             {
-                bm(this, new OnDrawPathChangedEventArgs() { Path = vecLayer.DrawPathCoordinatesReal });
+                DrawPathChangedEvent(this, new OnDrawPathChangedEventArgs() { Path = vecLayer.DrawPathCoordinatesReal });
             }
         }
 
@@ -381,9 +374,9 @@ namespace Mapper
                 gridSelectionLayers.Children.Remove(layer);
                 layer = null;
             }
-            if (bt != null)
+            if (SelectionChangedEvent != null)
             {
-                bt(null, new EventArgs());
+                SelectionChangedEvent(null, new EventArgs());
             }
         }
         public void SetSelectionLayer(List<List<Point>> boundariesList)
@@ -394,9 +387,9 @@ namespace Mapper
             }
             SelectionLayer layer = GetSelectionLayer();
             layer.Update(ViewCoordinatesReal, boundariesList);
-            if (bt != null)
+            if (SelectionChangedEvent != null)
             {
-                bt(null, new EventArgs());
+                SelectionChangedEvent(null, new EventArgs());
             }
         }
         public void AddToSelectionLayer(List<Point> boundaryList)
@@ -407,9 +400,9 @@ namespace Mapper
             }
             SelectionLayer layer = GetSelectionLayer();
             layer.Add(ViewCoordinatesReal, boundaryList);
-            if (bt != null)
+            if (SelectionChangedEvent != null)
             {
-                bt(this, new EventArgs());
+                SelectionChangedEvent(this, new EventArgs());
             }
         }
         public List<List<Point>> GetSelectionBoundaries()
@@ -506,9 +499,9 @@ namespace Mapper
                 gridDrawPathLayers.Children.Remove(layer);
                 layer = null;
             }
-            if (bm != null)
+            if (DrawPathChangedEvent != null)
             {
-                bm(this, new OnDrawPathChangedEventArgs());
+                DrawPathChangedEvent(this, new OnDrawPathChangedEventArgs());
             }
         }
         public void SetDrawPathLayer(List<List<Point>> boundariesList)
@@ -519,9 +512,9 @@ namespace Mapper
             }
             DrawPathLayer layer = GetDrawPathLayer();
             layer.Update(ViewCoordinatesReal, boundariesList);
-            if (bm != null)
+            if (DrawPathChangedEvent != null)
             {
-                bm(this, new OnDrawPathChangedEventArgs() { Path = layer.DrawPathCoordinatesReal });
+                DrawPathChangedEvent(this, new OnDrawPathChangedEventArgs() { Path = layer.DrawPathCoordinatesReal });
             }
         }
         public void SetDrawPathLayerOpacity(double opacity)
@@ -540,9 +533,9 @@ namespace Mapper
             }
             DrawPathLayer layer = GetDrawPathLayer();
             layer.Add(ViewCoordinatesReal, boundaryList);
-            if (bm != null)
+            if (DrawPathChangedEvent != null)
             {
-                bm(this, new OnDrawPathChangedEventArgs() { Path = layer.DrawPathCoordinatesReal });
+                DrawPathChangedEvent(this, new OnDrawPathChangedEventArgs() { Path = layer.DrawPathCoordinatesReal });
             }
         }
         public List<List<Point>> GetDrawPathBoundaries() 
@@ -606,9 +599,9 @@ namespace Mapper
                 gridGridLinesLayers.Children.Remove(layer);
                 layer = null;
             }
-            if (bv != null)
+            if (GridLinesChangedEvent != null)
             {
-                bv(null, new EventArgs());
+                GridLinesChangedEvent(null, new EventArgs());
             }
         }
         public void SetGridLinesLayer(Point gridOrigin, double bearing, double width, Color foreground, Color background)
@@ -619,9 +612,9 @@ namespace Mapper
             }
             GridLinesLayer layer = GetGridLinesLayer();
             layer.Update(ViewCoordinatesReal, gridOrigin, bearing, width);
-            if (bv != null)
+            if (GridLinesChangedEvent != null)
             {
-                bv(null, new EventArgs());
+                GridLinesChangedEvent(null, new EventArgs());
             }
         }
         #endregion
@@ -685,9 +678,9 @@ namespace Mapper
                 gridABLinesLayers.Children.Remove(layer);
                 layer = null;
             }
-            if (bw != null)
+            if (ABLinesChangedEvent != null)
             {
-                bw(null, new EventArgs());
+                ABLinesChangedEvent(null, new EventArgs());
             }
         }
         public void DeleteABLinesLayers()
@@ -704,9 +697,9 @@ namespace Mapper
                     }
                 }
             }
-            if (bw != null)
+            if (ABLinesChangedEvent != null)
             {
-                bw(null, new EventArgs());
+                ABLinesChangedEvent(null, new EventArgs());
             }
         }
         public void SetABLinesLayer(KeyValuePair<Point[], double> aBParameters) 
@@ -721,9 +714,9 @@ namespace Mapper
             }
             ABLinesLayer layer = GetABLinesLayer(name);
             layer.Update(ViewCoordinatesReal, aBParameters);
-            if (bw != null)
+            if (ABLinesChangedEvent != null)
             {
-                bw(null, new EventArgs());
+                ABLinesChangedEvent(null, new EventArgs());
             }
         }
         public KeyValuePair<Point[], double> ABLinesParameters() 
@@ -774,9 +767,9 @@ namespace Mapper
                 gridTestStripsLayers.Children.Remove(layer);
                 layer = null;
             }
-            if (bx != null)
+            if (TestStripsChangedEvent != null)
             {
-                bx(null, new EventArgs());
+                TestStripsChangedEvent(null, new EventArgs());
             }
         }
         public void SetTestStripsLayer(TestStrips testStripsParameters)
@@ -787,9 +780,9 @@ namespace Mapper
             }
             TestStripsLayer layer = GetTestStripsLayer();
             layer.Update(ViewCoordinatesReal, testStripsParameters);
-            if (bx != null)
+            if (TestStripsChangedEvent != null)
             {
-                bx(null, new EventArgs());
+                TestStripsChangedEvent(null, new EventArgs());
             }
         }
         public TestStrips TestStripsParameters() 
@@ -837,9 +830,9 @@ namespace Mapper
                 gridDraggablePointsLayers.Children.Remove(layer);
                 layer = null;
             }
-            if (bz != null)
+            if (DraggablePointsChangedEvent != null)
             {
-                bz(null, new EventArgs());
+                DraggablePointsChangedEvent(null, new EventArgs());
             }
         }
         public void SetDraggablePointsLayer(string name, List<DraggablePoint> draggablePoints, bool pointsAreDraggable)
@@ -875,9 +868,9 @@ namespace Mapper
                 ScaleAndSetViewCoordinatesReal(new Rect(new Point(xmin - 10, ymin - 10), new Size(xmax - xmin + 20, ymax - ymin + 20)));
             }
             layer.Update(ViewCoordinatesReal, draggablePoints);
-            if (bz != null)
+            if (DraggablePointsChangedEvent != null)
             {
-                bz(null, new EventArgs());
+                DraggablePointsChangedEvent(null, new EventArgs());
             }
         }
         public void UpdateDraggablePointsLayer(string name, List<DraggablePoint> draggablePoints, bool pointsAreDraggable, bool movePointWhenDragged, double layerOpacityDuringDrag)
@@ -892,9 +885,9 @@ namespace Mapper
             layer.MovePointWhenDragged = movePointWhenDragged;
             layer.LayerOpacityDuringDrag = layerOpacityDuringDrag;            
             layer.UpdatePointPosition(ViewCoordinatesReal, draggablePoints);
-            if (bz != null)
+            if (DraggablePointsChangedEvent != null)
             {
-                bz(null, new EventArgs());
+                DraggablePointsChangedEvent(null, new EventArgs());
             }
         }
         public List<DraggablePoint> DraggablePoints(string name)
@@ -930,6 +923,19 @@ namespace Mapper
             else
                 return true;
         }
+        public void SetMeasurementLayer(List<Point> measurementCoordinatesReal)
+        {
+            if (!MeasurementLayerExists())
+            {
+                SetNewMeasurementLayer();
+            }
+            MeasurementLayer layer = GetMeasurementLayer();
+            layer.Update(ViewCoordinatesReal, measurementCoordinatesReal);
+            if (MeasurementChangedEvent != null)
+            {
+                MeasurementChangedEvent(this, new EventArgs());
+            }
+        }
         public void DeleteMeasurementLayer()
         {
             MeasurementLayer layer = GetMeasurementLayer();
@@ -938,9 +944,9 @@ namespace Mapper
                 gridMeasurementLayers.Children.Remove(layer);
                 layer = null;
             }
-            if (bu != null)
+            if (MeasurementChangedEvent != null)
             {
-                bu(this, new EventArgs());
+                MeasurementChangedEvent(this, new EventArgs());
             }
         }
         #endregion

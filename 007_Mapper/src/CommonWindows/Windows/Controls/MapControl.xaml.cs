@@ -33,6 +33,16 @@ namespace Mapper
     /// </summary>
     public partial class MapControl : UserControl, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+
         /// <summary>
         /// Save a snapshot image of a map.
         /// </summary>
@@ -259,6 +269,9 @@ namespace Mapper
             set { _rasterToSnapTo = value; }
         }
 
+        public static readonly DependencyProperty MapRotationProperty =
+            DependencyProperty.Register("MapRotation", typeof(double), typeof(MapControl), new PropertyMetadata(0.0, OnMapRotationChanged));
+
         /// <summary>
         /// Dependancy property to rotate the map.
         /// </summary>
@@ -413,9 +426,9 @@ namespace Mapper
         /// <param name="e">The event.</param>
         private void vectorLayer_ShapeMouseUp(object sender, ShapeMouseEventArgs e)
         {
-            if (ActiveVectorShape != null)
+            if (ce != null)
             {
-                ActiveVectorShape(this, e); // Pass the event on to my sub
+                ce(this, e); // Pass the event on to my sub
             }
         }
 
@@ -842,29 +855,29 @@ namespace Mapper
             {
                 var shapename = ((DraggablePointsLayer) sender).NameOfDragPoint;
 
-                if(EventPoint3MouseDownEvent != null)
-                    EventPoint3MouseDownEvent(sender, point);
+                if(DraggablePointMouseDownEvent != null)
+                    DraggablePointMouseDownEvent(sender, point);
             };
             newLayer.PointMouseUpEvent += (sender, point) =>
             {
                 var shapename = ((DraggablePointsLayer)sender).NameOfDragPoint;
 
-                if(EventPoint3MouseUpEvent != null)
-                    EventPoint3MouseUpEvent(sender, point);
+                if(DraggablePointMouseUpEvent != null)
+                    DraggablePointMouseUpEvent(sender, point);
             };
             newLayer.PointMouseDoubleClickEvent += (sender, point) =>
             {
                 var shapename = ((DraggablePointsLayer)sender).NameOfDragPoint;
 
-                if (EventPoint3MouseDoubleClickEvent != null)
-                    EventPoint3MouseDoubleClickEvent(sender, point);
+                if (cd != null)
+                    cd(sender, point);
             };
             newLayer.PointDraggedEvent += (sender, point) =>
             {
                 var shapename = ((DraggablePointsLayer)sender).NameOfDragPoint;
 
-                if (EventPoint3MouseMoveEvent != null)
-                    EventPoint3MouseMoveEvent(sender, point);
+                if (cc != null)
+                    cc(sender, point);
             };
 
             gridDraggablePointsLayers.Children.Add(newLayer);

@@ -834,7 +834,7 @@ namespace Mapper.Layers
             System.Drawing.Pen linePen = new System.Drawing.Pen(System.Drawing.Color.Azure);
 
             /* sparse image stuff */
-            KDTreeDLL.KDTree sparseTree = new KDTreeDLL.KDTree(2);
+            TwoDTree.Double.TwoDTree<int> sparseTree = new TwoDTree.Double.TwoDTree<int>();
             Size pixSize = coordConverter.PixelToReal_Size(new Size(1, 1));
             double minPolySize = pixSize.Height * pixSize.Width;
 
@@ -898,9 +898,9 @@ namespace Mapper.Layers
                                     {
                                         circleSizePixels.Height = 2;
                                         circleSizePixels.Width = 2;
-                                        if (sparseTree.search(new double[2] { rectUpLeftPixels.X, rectUpLeftPixels.Y }) == null)
+                                        if (!sparseTree.Search(rectUpLeftPixels.X, rectUpLeftPixels.Y, out _))
                                         {
-                                            sparseTree.insert(new double[2] { rectUpLeftPixels.X, rectUpLeftPixels.Y }, 1);
+                                            sparseTree.Insert(rectUpLeftPixels.X, rectUpLeftPixels.Y, 1);
 
                                             _graphics.FillEllipse(fillBrush, (int)rectUpLeftPixels.X, (int)rectUpLeftPixels.Y, (int)circleSizePixels.Width, (int)circleSizePixels.Height);
                                             pointsAddedSparse++;
@@ -952,9 +952,9 @@ namespace Mapper.Layers
                                     {
                                         circleSizePixels.Height = 2;
                                         circleSizePixels.Width = 2;
-                                        if (sparseTree.search(new double[2] { rectUpLeftPixels.X, rectUpLeftPixels.Y }) == null)
+                                        if (!sparseTree.Search(rectUpLeftPixels.X, rectUpLeftPixels.Y, out _))
                                         {
-                                            sparseTree.insert(new double[2] { rectUpLeftPixels.X, rectUpLeftPixels.Y }, 1);
+                                            sparseTree.Insert(rectUpLeftPixels.X, rectUpLeftPixels.Y, 1);
 
                                             _graphics.FillEllipse(Mapper.HelperCode.DrawingConversions.MediaSolidColorBrush2DrawingSolidBrush(circle.BoundaryBrush), (int)rectUpLeftPixels.X, (int)rectUpLeftPixels.Y, (int)circleSizePixels.Width, (int)circleSizePixels.Height);
                                             pointsAddedSparse++;
@@ -1156,9 +1156,9 @@ namespace Mapper.Layers
                                         Point unfilled = new Point(shPolyLine.BoundingBox.X + (shPolyLine.BoundingBox.Width / 2), shPolyLine.BoundingBox.Y + (shPolyLine.BoundingBox.Height / 2));
                                         Point pixUnfilled = coordConverter.RealToPixel_Point(unfilled);
 
-                                        if (sparseTree.search(new double[2] { pixUnfilled.X, pixUnfilled.Y }) == null)
+                                        if (!sparseTree.Search(pixUnfilled.X, pixUnfilled.Y, out _))
                                         {
-                                            sparseTree.insert(new double[2] { pixUnfilled.X, pixUnfilled.Y }, 1);
+                                            sparseTree.Insert(pixUnfilled.X, pixUnfilled.Y, 1);
 
                                             _graphics.FillRectangle(linePen2, (int)pixUnfilled.X, (int)pixUnfilled.Y, 1, 1);
                                             pointsAddedSparse++;

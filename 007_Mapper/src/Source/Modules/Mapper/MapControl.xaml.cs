@@ -1,15 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Mapper.HelperCode;
+using Shapes;
 using Point = System.Windows.Point;
 
 namespace Mapper
 {
-    public delegate void OnPathSelectedHandler();
-
     /// <summary>
     /// Interaction logic for MapControl.xaml
     /// </summary>
@@ -76,8 +77,8 @@ namespace Mapper
 
         public event EventHandler DraggablePointsChangedEvent;
 
-        public event PointDraggedEventHandler DraggablePointMouseDownEvent;
-        public event PointDraggedEventHandler DraggablePointMouseUpEvent;
+        public event Layers.DraggablePointsLayer.PointDraggedEventHandler DraggablePointMouseDownEvent;
+        public event Layers.DraggablePointsLayer.PointDraggedEventHandler DraggablePointMouseUpEvent;
 
         private CoordConverter _coordinateConverter;
 
@@ -98,36 +99,77 @@ namespace Mapper
         bool _isSelected;
         bool _settingShapes = false;
 
-        internal Grid RootGrid;
-        internal Grid gridView;
-        internal Grid gridInspectionAreaLayers;
-        internal Grid gridSelectionLayers;
-        internal Grid gridTemporaryDrawPathLayers;
-        internal Grid gridDrawPathLayers;
-        internal Grid gridABLinesLayers;
-        internal Grid gridGridLinesLayers;
-        internal Grid gridTestStripsLayers;
-        internal Grid gridDraggablePointsLayers;
-        internal Grid gridMeasurementLayers;
-        internal Grid gridCrosshairsLayers;
-        internal Canvas canvasScrollWheelPan;
-        internal Viewbox scrollWheelPanMarker;
-        internal Label annotationLabel;
-        internal Label annotationLabel2;
-        internal Label annotationLabel3;
-        internal System.Windows.Shapes.Path pathNorthArrow;
-        internal Border mapBorderBrush;
+        #region Delegates and EventArgs
+
+        public delegate void OnMouseMoveHandler(object sender, OnMouseMoveEventArgs e);
+        public delegate void OnMouseDownHandler(object sender, OnMouseMoveEventArgs e);
+        public delegate void OnMouseUpHandler(object sender, OnMouseMoveEventArgs e);
+        public delegate void OnMouseWheelHandler(object sender, OnMouseWheelEventArgs e);
+        public delegate void OnMouseLeaveHandler(object sender, MouseEventArgs e);
+        public delegate void OnInspectHandler(object sender, OnInspectEventArgs e);
+        public delegate void OnPointPickedHandler(object sender, OnPointPickedEventArgs e);
+        public delegate void OnRectangleAreaSelectedHandler(object sender, OnRectangleAreaSelectedEventArgs e);
+        public delegate void OnPolygonAreaSelectedHandler(object sender, OnPolygonAreaSelectedEventArgs e);
+        public delegate void OnDrawPathChangedHandler(object sender, OnDrawPathChangedEventArgs e);
+        public delegate void OnFirstResizeHandler(object sender, EventArgs e);
+        public delegate void OnSelectedAreaChangedHandler(object sender, double area);
+        public delegate void OnViewChangedChangedHandler(object sender, Rect viewCoordinatesReal);
+
+        public class OnMouseMoveEventArgs : EventArgs
+        {
+            public Point location_Pixel;
+            public Point location_Real;
+            public bool Flag;
+        }
+
+        public class OnMouseWheelEventArgs : EventArgs
+        {
+            public Point location_Pixel;
+            public Point location_Real;
+            public int Delta;
+        }
+
+        public class OnInspectEventArgs : EventArgs
+        {
+            public Point location_Pixel;
+            public Point location_Real;
+            public string InspectionType;
+            public Rect Rectangle_Real;
+            public bool ClearPreviousSelections = true;
+            public bool SelectToHere;
+            public double Heading;
+            public ShapePolyLine Polygon;
+            public bool InspectInside;
+            public MouseEventArgs MouseArgs;
+        }
+
+        public class OnPointPickedEventArgs : EventArgs
+        {
+            public Point location_Real;
+            public MouseButton PressedButton;
+            public ModifierKeys ModifierKeysKeyDown;
+        }
+
+        public class OnRectangleAreaSelectedEventArgs : EventArgs
+        {
+            public Rect Rectangle;
+            public ModifierKeys ModifierKeysKeyDown;
+            public MouseButton PressedButton;
+        }
+
+        public class OnPolygonAreaSelectedEventArgs : EventArgs
+        {
+            public List<Point> Boundary;
+            public ModifierKeys ModifierKeysKeyDown;
+            public MouseButton PressedButton;
+        }
+
+        public class OnDrawPathChangedEventArgs : EventArgs
+        {
+            public List<List<Point>> Path;
+        }
+
+        #endregion
     }
 
-    namespace HelperCode
-    {
-        public enum MappingCursorType
-        {
-            NoCursorSet,
-            WPCapture,
-            AreaCapture,
-            PathCapture,
-            OutputCapture
-        }
-    }
 }

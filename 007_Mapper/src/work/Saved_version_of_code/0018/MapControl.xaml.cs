@@ -36,7 +36,7 @@ namespace Mapper
         {
             if (e.ChangedButton == MouseButton.Left)
             {
-                if (bj != null)
+                if (MagicWandInitialPointSelectedEvent != null)
                 {
                     var ep = new OnPointPickedEventArgs
                     {
@@ -44,7 +44,7 @@ namespace Mapper
                         ModifierKeysKeyDown = Keyboard.Modifiers
                     };
 
-                    bj(this, ep);
+                    MagicWandInitialPointSelectedEvent(this, ep);
                 }
             }
             else
@@ -678,7 +678,7 @@ namespace Mapper
 
             string filename = System.IO.Path.Combine(tempPath, Guid.NewGuid().ToString() + ".kmz");
             KmzRelated.SaveImageAsKmz(filename, layerName, bmp, Colors.White, bounds, UTMZone + UTMNS);
-            Process.Start(filename);
+            Process.Start(new ProcessStartInfo(filename) { UseShellExecute = true });
         }
 
         #endregion save images - kmz export
@@ -808,7 +808,7 @@ namespace Mapper
                     worldFile.AppendLine("0");
                     worldFile.AppendLine((-1 * pixelSize.Height).ToString());
                     worldFile.AppendLine((bounds.X + pixelSize.Width / 2).ToString());
-                    worldFile.AppendLine((bounds.Y + (bounds.Height) - pixelSize.Width / 2).ToString());
+                    worldFile.AppendLine((bounds.Y + (bounds.Height) - pixelSize.Height / 2).ToString());
                 }
                 else redoImage = bmp;
                 SaveFileDialog saveFileDialog = new SaveFileDialog();

@@ -52,7 +52,29 @@ namespace Mapper.HelperCode
         EyeDropper,
         PaintBrush,
         PaintBucket, 
-        Ruler
+        Ruler,
+
+        // other names the callers use for the same tools
+        None = Default,
+        Pointer = Default,
+        Simple = Default,
+        Hand = Pan,
+        PAN = Pan,
+        Explore = Pan,
+        ZOOM_IN = Magnifier,
+        Zoom = Magnifier,
+        ZOOM_OUT = MagnifierMinus,
+        SELECT = InspectBox,
+        Select = InspectBox,
+        SelectRectangle = InspectBox,
+        SelectCircle = InspectCircle,
+        SelectPoint = InspectArea,
+        SelectFreehand = InspectAreaFreehand,
+        MagicWand = InspectAreaMagicWand,
+        Identify = InspectPoint,
+        MEASURE = Ruler,
+        Measure = Ruler,
+        editPoint = DragObject
     }
 
     public enum LayerPriorities

@@ -1,0 +1,10 @@
+using System;
+
+namespace Mapper
+{
+    public class OnPathSelectedEventArgs : EventArgs
+    {
+        public string PathName;
+        public bool Selected;
+    }
+}
