@@ -12,7 +12,8 @@ using Xunit;
 namespace Tests
 {
     // NaturalComparerAscending/Descending call shlwapi.dll (Windows only), so natural sort order is not tested here.
-    [Collection("GlobalProperties")]
+    // shares GlobalProperties.Instance with the gateway tests, so runs in their collection
+    [Collection("Test collection for Tests.ClientServerTests")]
     public class CommonLibTests
     {
         [Fact]
