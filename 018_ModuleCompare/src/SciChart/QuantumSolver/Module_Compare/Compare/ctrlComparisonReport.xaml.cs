@@ -1,12 +1,8 @@
 using System.Windows;
 using System.Windows.Media.Imaging;
-using MapperObjects.MapCode;
-using CommonClasses;
 using CommonWindows;
 using ClientLib;
 using ControlQuickCompare.HelperCode;
-using ControlRegionSelector.HelperCode;
-using ControlMapMorpher.HelperCode;
 using Microsoft.Win32;
 using System.Windows.Controls;
 
