@@ -19,11 +19,6 @@ namespace CommonLib.HelperCode.IO{
 			_stream = stream;
 		}
 
-		protected Stream ContainedStream
-		{
-			get { return _stream; }
-		}
-
 		public override bool CanRead
 		{
 			get { return _stream.CanRead; }
