@@ -23,6 +23,7 @@ using Mapper;
 using Mapper.HelperCode;
 using MapLib;
 using TordaraDdsMifConversions;
+using ZentaTra;
 
 namespace ControlMapMorpher
 {
@@ -44,6 +45,7 @@ namespace ControlMapMorpher
             DataContext = this;
 
             Loaded += ctrlMapMorpher_Loaded;
+            this.regionSelectorTool.MapControl = this.mapper;
             this.mapper.OnMouseMoveEvent += new MapControl.OnMouseMoveHandler(mapper_OnMouseMoveEvent);
             this.mapper.OnMouseLeaveEvent += new MapControl.OnMouseLeaveHandler(mapper_OnMouseLeaveEvent);
         }
@@ -254,6 +256,7 @@ namespace ControlMapMorpher
         private void OnSettingsPropertyChangedEvent()
         {
             // any items that need setting to the changed settings values go here
+            this.regionSelectorTool.Settings = Settings;
             if (Settings.LastGrower.Length > 0)
             {
                 GrowerName = Settings.LastGrower;
@@ -303,6 +306,7 @@ namespace ControlMapMorpher
         }
         private void OnRawChangedEvent()
         {
+            this.regionSelectorTool.CurrentRasterStore = this.ProcessedRasterStore == null ? this.RawRasterStore : this.ProcessedRasterStore;
             if (BaseLayerChangedEvent != null)
             {
                 BaseLayerChangedEvent(this, new EventArgs());
@@ -325,6 +329,7 @@ namespace ControlMapMorpher
         }
         private void OnProcessedChangedEvent()
         {
+            this.regionSelectorTool.CurrentRasterStore = this.ProcessedRasterStore == null ? this.RawRasterStore : this.ProcessedRasterStore;
             if (ProcessedLayerChangedEvent != null)
             {
                 ProcessedLayerChangedEvent(this, new EventArgs());
@@ -640,7 +645,6 @@ namespace ControlMapMorpher
                 }
 
                 // dont allow displays of either customer or location layers
-                winLayerSelect.AllowDisplayOfLocationLayers = false;
 
                 winLayerSelect.OnLayerSelectedEvent += new WindowLayerSelect.OnLayerSelectedHandler(Layer_OnLayerSelectedEvent);
                 winLayerSelect.AllowMultiLayerSelect = true;
@@ -1363,7 +1367,7 @@ namespace ControlMapMorpher
                         }
 
                         // % of worker progress = 100 * totalCountOfEvaluations / totalnumber of pixels
-                        tempCount = 100 * ((y * x) + x) / m_finalCount;
+                        tempCount = 100 * ((y * rowCount) + x) / m_finalCount;
 
                         if ((int)tempCount > counter + 1)
                         {

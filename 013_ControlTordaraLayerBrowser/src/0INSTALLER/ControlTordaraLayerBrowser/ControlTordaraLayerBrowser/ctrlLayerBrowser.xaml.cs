@@ -2,6 +2,7 @@ namespace ControlTordaraLayerBrowser {
 	using CommonLib.HelperCode;
 	using CommonWindows;
 	using ZentaTra;
+	using ZentaTra.ComboBrowser;
 	using KmzLib;
 	using MapLib;
 	using Microsoft.Win32;
@@ -319,7 +320,7 @@ namespace ControlTordaraLayerBrowser {
 				}
 				var output = PctvWrite.ExportPlacemarks(tempFilename, currentLayer.Filename, currentLayer.GrowerName, currentLayer.FarmName, currentLayer.FieldName, currentLayer.SeasonName, currentLayer.LayerName, attributeNamed, "kml");
 				if (output.Length == 0) {
-					System.Diagnostics.Process.Start(tempFilename);
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(tempFilename) { UseShellExecute = true });
 				} else {
 					MessageBox.Show(string.Concat("There was a problem with the export:", Environment.NewLine, Environment.NewLine, output));
 				}
@@ -753,7 +754,7 @@ namespace ControlTordaraLayerBrowser {
 			RasterStore rasterStore = DualReadWrite.GetRasterStore(currentLayer, out phonyPath);
 			//save in the default model-view for now...
 			KmzRelated.SaveRasterStoreAsKmz(tempFilename, currentLayer.FieldName + " " + currentLayer.LayerName + " " + currentLayer.SeasonName, rasterStore);
-			System.Diagnostics.Process.Start(tempFilename);
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(tempFilename) { UseShellExecute = true });
 		}
 
 		private void checkBoxDataLayer_Unchecked(object sender, RoutedEventArgs e) {
@@ -2281,7 +2282,7 @@ namespace ControlTordaraLayerBrowser {
 					double south = 0.0;
 					double west = 0.0;
 					double east = 0.0;
-					MemoryStream pngStream = KmzRelated.GetKmzPNGFromRasterStore(rasterStore, ref north, ref south, ref west, ref east);
+					MemoryStream pngStream = KmzRelated.GetKmzPNGFromRasterStore(rasterStore, out north, out south, out west, out east);
 					pngStream.Position = 0;
 					BitmapImage pngImage = new BitmapImage();
 					pngImage.BeginInit();
