@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Shapes2DHelper;
 using ProjNet.CoordinateSystems;
-using ProjNet.Converters.WellKnownText;
+using ProjNet.IO.CoordinateSystems;
 using System.IO;
 using CommonLib.HelperCode;
 
@@ -422,7 +422,7 @@ namespace ShapefileLib
                 ProjectedCoordinateSystem projectedCoordinateSystem = null;
                 try
                 {
-                    IInfo coorSys = ProjNet.Converters.WellKnownText.CoordinateSystemWktReader.Parse(esriProjection);
+                    IInfo coorSys = ProjNet.IO.CoordinateSystems.CoordinateSystemWktReader.Parse(esriProjection);
                     projectedCoordinateSystem = coorSys as ProjectedCoordinateSystem;
                 }
                 catch (Exception ex)
@@ -721,7 +721,7 @@ namespace ShapefileLib
                 ProjectedCoordinateSystem projectedCoordinateSystem = null;
                 try
                 {
-                    IInfo coorSys = ProjNet.Converters.WellKnownText.CoordinateSystemWktReader.Parse(esriProjection);
+                    IInfo coorSys = ProjNet.IO.CoordinateSystems.CoordinateSystemWktReader.Parse(esriProjection);
                     projectedCoordinateSystem = coorSys as ProjectedCoordinateSystem;
                 }
                 catch (Exception ex)
