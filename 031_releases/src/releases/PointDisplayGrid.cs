@@ -3,7 +3,6 @@ namespace PointDisplayGrid
     using CommonLib.HelperCode;
     using CommonLib.HelperCode.Extensions;
     using CommonLib.HelperCode.IO;
-    using CommonLib.HelperCode.MappingClasses;
     using CommonWindows;
     using CsvLib;
     using GpxLib;
@@ -275,7 +274,7 @@ namespace PointDisplayGrid
                     myDoc.WriteToFile(filename);
                     if (System.Windows.MessageBox.Show("Would you like to browse the folder containing " + filename + "?", "Kml saved!", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
                     {
-                        Process.Start(System.IO.Path.GetDirectoryName(filename));
+                        Process.Start(new ProcessStartInfo(System.IO.Path.GetDirectoryName(filename)) { UseShellExecute = true });
                     }
                 }
                 catch (Exception e)
@@ -314,7 +313,7 @@ namespace PointDisplayGrid
                 writer.Close();
                 if (System.Windows.MessageBox.Show("Would you like to browse the folder containing " + filename + "?", "CSV saved!", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
                 {
-                    Process.Start(System.IO.Path.GetDirectoryName(filename));
+                    Process.Start(new ProcessStartInfo(System.IO.Path.GetDirectoryName(filename)) { UseShellExecute = true });
                 }
             }
             catch (Exception e)
@@ -363,7 +362,7 @@ namespace PointDisplayGrid
                 writer.Close();
                 if (System.Windows.MessageBox.Show("Would you like to browse the folder containing " + filename + "?", "File saved!", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
                 {
-                    Process.Start(System.IO.Path.GetDirectoryName(filename));
+                    Process.Start(new ProcessStartInfo(System.IO.Path.GetDirectoryName(filename)) { UseShellExecute = true });
                 }
             }
             catch (Exception e)
@@ -382,7 +381,7 @@ namespace PointDisplayGrid
                     System.IO.File.WriteAllText(filename, this.GetDataAsGpxString());
                     if (System.Windows.MessageBox.Show("Would you like to browse the folder containing " + filename + "?", "GPX saved!", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
                     {
-                        Process.Start(System.IO.Path.GetDirectoryName(filename));
+                        Process.Start(new ProcessStartInfo(System.IO.Path.GetDirectoryName(filename)) { UseShellExecute = true });
                     }
                 }
                 catch (Exception e)
@@ -496,7 +495,7 @@ namespace PointDisplayGrid
                             {
                                 string latHemisphere = string.Empty;
                                 string lonHemisphere = string.Empty;
-                                if (fileOpenDefinitions.HemisphereIndicator == ImportHemisphereIndicator.diffColumns)
+                                if (fileOpenDefinitions.HemisphereIndicator == ImportHemisphereIndicator.FromColumn)
                                 {
                                     latHemisphere = items[fileOpenDefinitions.LatitudeHemisphereIndex].Trim();
                                     lonHemisphere = items[fileOpenDefinitions.LongitudeHemisphereIndex].Trim();
@@ -506,7 +505,7 @@ namespace PointDisplayGrid
 
                                 switch (fileOpenDefinitions.CoordinateType)
                                 {
-                                    case ImportCoordinateType.lonLat:
+                                    case ImportCoordinateType.WGS84:
                                         if (utmZone == -1)
                                         {
                                             // get utm zone from the initial values
@@ -516,22 +515,22 @@ namespace PointDisplayGrid
                                         // now convert these values to utm values
                                         switch (fileOpenDefinitions.DegreesFormat)
                                         {
-                                            case ImportDegreesFormat.decimalDegrees:
+                                            case ImportDegreesFormat.DD:
                                                 break;
-                                            case ImportDegreesFormat.decimalMinutes:
+                                            case ImportDegreesFormat.DM:
                                                 break;
-                                            case ImportDegreesFormat.degreesMinutesSeconds:
+                                            case ImportDegreesFormat.DMS:
                                                 break;
                                         }
                                         conv.iLatLon2UTM(y, x, ref northing, ref easting, ref dummyZone);
                                         y = northing;
                                         x = easting;
                                         break;
-                                    case ImportCoordinateType.easting:
+                                    case ImportCoordinateType.UTM:
                                         // need to get the utmZone
                                         if (utmZone == -1)
                                         {
-                                            if (fileOpenDefinitions.UtmZoneChoice == ImportUtmZoneChoice.manual)
+                                            if (fileOpenDefinitions.UtmZoneChoice == ImportUtmZoneChoice.Manual)
                                             {
                                                 utmZone = fileOpenDefinitions.ManualUtmZone;
                                             }
