@@ -388,7 +388,7 @@ namespace Module_GoogleViewer
                 {
                     TordaraLayerInfo layerInfo = TordaraDocumentInfo.DataLayers[CurrentDataLayerPreviewInfo.LayerIndex];
                     layerInfo.Comments = LayerComments;
-                    TordaraLayerData layerData = VelroRa.HelperCode.TordaraRead.ReadTordaraLayerDataSection(CurrentDataLayerPreviewInfo.Filename, CurrentDataLayerPreviewInfo.LayerIndex, TordaraDocumentInfo, ref errStr);
+                    TordaraLayerData layerData = VelroRa.HelperCode.TordaraRead.ReadTordaraLayerDataSection(CurrentDataLayerPreviewInfo.Filename, CurrentDataLayerPreviewInfo.LayerIndex, TordaraDocumentInfo, out errStr);
                     if(errStr.Length == 0)
                     {
                         VelroRa.HelperCode.TordaraAlter.ReplaceLayer(CurrentDataLayerPreviewInfo.Filename, CurrentDataLayerPreviewInfo.LayerIndex, layerInfo, layerData);
@@ -851,7 +851,7 @@ namespace Module_GoogleViewer
             cCon.UTMZone = CurrentRasterStore.UTMZone;
             double latitude = 0.0;
             double longitude = 0.0;
-            cCon.iLatLon2UTM(location.Y, location.X, ref longitude, ref latitude, ref unused);
+            cCon.iLatLon2UTM(location.Y, location.X, ref latitude, ref longitude, ref unused);
             CursorLocation = new Point(longitude, latitude);
 
             double value = RasterMorphs.GetRasterValue(CurrentRasterStore, longitude, latitude);

@@ -704,7 +704,7 @@ namespace Module_LayerReporter
             if (!layerIsOnList)
             {
               string errorText = null;
-              var rs = DualReadWrite.GetRasterStore(lpi, ref errorText);
+              var rs = DualReadWrite.GetRasterStore(lpi, out errorText);
               if (errorText.Length > 0)
               {
                 System.Windows.MessageBox.Show("There was a problem reading " + lpi.LayerName + "(" + lpi.Filename + ")" 
