@@ -25,6 +25,7 @@ using System.Windows.Controls;
 
 using Point = System.Windows.Point;
 using Style = SharpKml.Dom.Style;
+using Polygon = SharpKml.Dom.Polygon;
 
 namespace TalveTor.HelperCode
 {
