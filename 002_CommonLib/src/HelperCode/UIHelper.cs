@@ -13,7 +13,7 @@ namespace CommonLib.HelperCode
         /// <summary>
         /// Finds the nearest parent of the given type, or null.
         /// </summary>
-        public static T TryFindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T TryFindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             DependencyObject parent = GetParentObject(child);
             while (parent != null)
