@@ -266,6 +266,27 @@ namespace ControlQuickCompare.HelperCode
         public static readonly DependencyProperty ListOfProfitPerAreaByZoneProperty = System.Windows.DependencyProperty.Register("ListOfProfitPerAreaByZone", typeof(Dictionary<double, double>), typeof(CompareGraphsModel),
             new UIPropertyMetadata(null));
 
+        /// <summary>
+        /// Gets or sets the revenue, cost and profit of each zone, in total and per area, as the revenue charts show them.
+        /// </summary>
+        public List<CostRevenueZoneData> CostRevenueData
+        {
+            get
+            {
+                return (List<CostRevenueZoneData>)GetValue(CostRevenueDataProperty);
+            }
+            set
+            {
+                SetValue(CostRevenueDataProperty, value);
+            }
+        }
+
+        /// <summary>
+        /// Property that holds the revenue, cost and profit of each zone.
+        /// </summary>
+        public static readonly DependencyProperty CostRevenueDataProperty = System.Windows.DependencyProperty.Register("CostRevenueData", typeof(List<CostRevenueZoneData>), typeof(CompareGraphsModel),
+            new UIPropertyMetadata(null));
+
 
         /// <summary>
         /// Gets or sets the list of true areas by zone.
@@ -971,6 +992,8 @@ namespace ControlQuickCompare.HelperCode
             ListOfRevenuePerAreaByZone = sumOfRevAreaPerZoneDict;
             ListOfCostPerAreaByZone = sumOfCostAreaPerZoneDict;
             ListOfProfitPerAreaByZone = sumOfProfitAreaPerZoneDict;
+            CostRevenueData = sumOfRevPerZoneDict.Keys.Select(zone => new CostRevenueZoneData(zone, sumOfRevPerZoneDict[zone], sumOfCostPerZoneDict[zone], sumOfProfitPerZoneDict[zone],
+                                                                                       sumOfRevAreaPerZoneDict[zone], sumOfProfitAreaPerZoneDict[zone])).ToList();
         }
         #endregion
 

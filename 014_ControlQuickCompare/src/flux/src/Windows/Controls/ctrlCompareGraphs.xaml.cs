@@ -5,6 +5,7 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.DataVisualization;
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Documents;
 using System.Windows.Input;
@@ -206,7 +207,7 @@ namespace ControlQuickCompare
             CategoryAxis xAxis = this.XAxis;
             object xValue = xAxis.GetCategoryAtPosition(new UnitValue(position.X, Unit.Pixels));
 
-            Point vector = new Point((double)xValue, (double)yValue);
+            Point vector = new Point(Convert.ToDouble(xValue), Convert.ToDouble(yValue));
             return vector;
         }
 

@@ -1,0 +1,7 @@
+// Stands in for System.Windows.Controls.DataVisualization.Legend of the WPF Toolkit (not served): a header and the titles of the chart's series.
+namespace System.Windows.Controls.DataVisualization
+{
+    public class Legend : HeaderedItemsControl
+    {
+    }
+}
