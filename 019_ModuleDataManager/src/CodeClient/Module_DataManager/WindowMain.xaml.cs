@@ -22,6 +22,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Module_DataManager.DownloadCode;
+using ZentaTra.HelperCode;
+using CommonWindows;
 
 namespace Module_DataManager
 {
@@ -87,7 +89,7 @@ namespace Module_DataManager
 
         void WindowMain_Loaded(object sender, RoutedEventArgs e)
         {
-            this.FileServerUrl = "http://data.fileserver.example";
+            this.FileServerUrl = System.Configuration.ConfigurationManager.AppSettings["FileServer"] ?? "http://data.fileserver.example";
             ReloadLocalFilesInfo();
             this.DataContext = this;
 
@@ -219,6 +221,9 @@ namespace Module_DataManager
             Login.loginDetails.RememberPassword = RememberPassword;
             Login.Owner = this;
             Login.ShowDialog();
+            Username = Login.loginDetails.Username ?? string.Empty;
+            Password = Login.loginDetails.Password ?? string.Empty;
+            RememberPassword = Login.loginDetails.RememberPassword;
             
             if (Username.Length > 0 && Password.Length > 0)
             {
@@ -351,7 +356,7 @@ namespace Module_DataManager
                             onlineObjectViewModel.Type = OnlineObjectType.File;
                             onlineObjectViewModel.Id = System.Convert.ToInt64(dataRow["FileId"]);
                             onlineObjectViewModel.Size = System.Convert.ToInt64(dataRow["Size"]);
-                            onlineObjectViewModel.Modified = Convert.ToDateTime(dataRow["DateModified"]);
+                            onlineObjectViewModel.Modified = new DateTime(Convert.ToInt64(dataRow["DateModified"]));
                             break;
                         }
                 }
@@ -1136,7 +1141,7 @@ namespace Module_DataManager
                                 continue;   // keep ignoring it in upload list
                             }
 
-                            uploadList.Add(file.Path, objectViewModel);
+                            uploadList.Add(file.Path, file);
                             //Only deal with the first generation child folders.  All others will be dealt with in the next iteration as selectedObjectViewModel
                         }
                     }

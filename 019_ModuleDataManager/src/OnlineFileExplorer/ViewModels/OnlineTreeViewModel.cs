@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Module_DataManager.HelperCode;
+using ZentaTra.HelperCode;
 
 namespace Module_DataManager.Controls.OnlineFileExplorer.ViewModel
 {

@@ -3,7 +3,7 @@ using SolneNex;
 
 namespace Module_DataManager.HelperCode
 {
-    public enum TransferStatusMessages { Pending, Paused, InProgress, Cancelled, Complete, Error}
+    public enum TransferStatusMessages { Pending, Paused, InProgress, Cancelled, Complete, Error, Waiting = Pending }
 
     
     

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
-using System.Runtime.Remoting.Messaging;
 using System.Text;
 using System.Threading;
 using Microsoft.Win32;
@@ -315,7 +314,8 @@ namespace Module_DataManager.Controls
 
                     GetResponseDel d = new GetResponseDel(GetResponse);
                     var requestData = new ResponseData { del = d };
-                    d.BeginInvoke(wr, new AsyncCallback(EndGetResponse), requestData);
+                    object response = d(wr); // delegate BeginInvoke is not supported on .NET; this worker thread may wait
+                    requestData.responseString = response is WebResponse ? new StreamReader(((WebResponse)response).GetResponseStream()).ReadToEnd() : ((WebException)response).Message;
 
                     while (!wr.HaveResponse)
                     {

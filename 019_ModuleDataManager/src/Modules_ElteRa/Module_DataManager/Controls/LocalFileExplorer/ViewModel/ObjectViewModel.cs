@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media;
 using Module_DataManager.HelperCode;
+using ZentaTra.HelperCode;
 
 namespace Module_DataManager.Controls.LocalFileExplorer.ViewModel
 {
