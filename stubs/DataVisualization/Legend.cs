@@ -3,5 +3,9 @@ namespace System.Windows.Controls.DataVisualization
 {
     public class Legend : HeaderedItemsControl
     {
+        static Legend()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(Legend), new FrameworkPropertyMetadata(typeof(Legend)));
+        }
     }
 }
