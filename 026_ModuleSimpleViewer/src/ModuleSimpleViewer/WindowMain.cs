@@ -400,7 +400,7 @@ namespace Module_SimpleViewer
                 {
                     TordaraLayerInfo tordaraLayerInfo = tordaraDocumentInfo.DataLayers[CurrentDataLayerPreviewInfo.LayerIndex];
                     tordaraLayerInfo.Comments = LayerComments;
-                    TordaraLayerData tordaraLayerData = TordaraRead.ReadTordaraLayerDataSection(CurrentDataLayerPreviewInfo.Filename, CurrentDataLayerPreviewInfo.LayerIndex, tordaraDocumentInfo, ref errMsg);
+                    TordaraLayerData tordaraLayerData = TordaraRead.ReadTordaraLayerDataSection(CurrentDataLayerPreviewInfo.Filename, CurrentDataLayerPreviewInfo.LayerIndex, tordaraDocumentInfo, out errMsg);
                     if (errMsg.Length == 0)
                     {
                         VelroRa.HelperCode.TordaraAlter.ReplaceLayer(CurrentDataLayerPreviewInfo.Filename, CurrentDataLayerPreviewInfo.LayerIndex, tordaraLayerInfo, tordaraLayerData);
@@ -1256,7 +1256,7 @@ namespace Module_SimpleViewer
 
             BitmapSource bitmap = mapper.SnapShot;
 
-            pageContent.AddChild(GetFixedPage(1, CurrentDataLayerPreviewInfo, new ctrlContent(bitmap, mapHistoChart.DataLegendBins, MapInfo, false)));
+            ((IAddChild)pageContent).AddChild(GetFixedPage(1, CurrentDataLayerPreviewInfo, new ctrlContent(bitmap, mapHistoChart.DataLegendBins, MapInfo, false)));
 
             return fixedDocument;
         }
