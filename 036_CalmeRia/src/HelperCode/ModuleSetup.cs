@@ -2,8 +2,10 @@ using ClientServerLib;
 using CommonLib.HelperCode;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using License = ClientServerLib.License;
 
@@ -32,7 +34,7 @@ namespace CalmeRia.HelperCode
         #region [Modules and licences] - (statics)
         /// <summary>
         /// Read the installed modules (<modulesPath>\<ModuleName>\*.xml) and the licences of the licence area
-        /// into CredentialsAndLicenses, and mark each module that may run as Licensed
+        /// into CredentialsAndLicenses, and mark each module that may run as Licensed; list the print templates of VA Resources
         /// </summary>
         public static void ScanModules(string clientModulesPath, string licenseAreaPath)
         {
@@ -67,6 +69,14 @@ namespace CalmeRia.HelperCode
                 }
             }
             CredentialsAndLicenses.Instance.ClientModules = clientModules;
+
+            //the print templates the modules load come with the VA Resources module
+            string printTemplatesPath = Path.Combine(clientModulesPath, "VA Resources", "Resources", "PrintTemplates");
+            GlobalProperties.Instance.PageTemplates = new ObservableCollection<string>(Directory.Exists(printTemplatesPath) ? Directory.GetFiles(printTemplatesPath, "*.xaml").Select(Path.GetFileNameWithoutExtension) : new string[0]);
+            if (string.IsNullOrEmpty(GlobalProperties.Instance.SelectedPageTemplate) && GlobalProperties.Instance.PageTemplates.Count > 0)
+            {
+                GlobalProperties.Instance.SelectedPageTemplate = GlobalProperties.Instance.PageTemplates[0];
+            }
         }
 
         /// <summary>
