@@ -16,44 +16,19 @@ namespace Module_FarmImportExport
     {
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            bool requireLicense = true;
-
             ComandLineArgs.ProcessComandLineArgs(Environment.GetCommandLineArgs());
+
+            // the program starts only once the server has authenticated its licence
+            string response = ServerPipe.CheckLicense(new PidNamePair(Process.GetCurrentProcess().Id, AssemblyInfoHelper.AssemblyProductRemote(Assembly.GetExecutingAssembly())));
+            if (response != "authenticated")
+            {
+                MessageBox.Show(response);
+                Application.Current.Shutdown();
+                return;
+            }
+
             WindowMain mainWindow = new WindowMain();
-
-            if (ComandLineArgs.ArgumentPairs.ContainsKey("requireslicense"))
-            {
-                if (ComandLineArgs.ArgumentPairs["requireslicense"].ToLowerInvariant() == "false")
-                {
-                    requireLicense = false;
-                }
-            }
-
-            if (requireLicense)
-            {
-                if (ClientLib.License.IsValid == false)
-                {
-                    string response = ServerPipe.CheckLicense(new PidNamePair(Process.GetCurrentProcess().Id, AssemblyInfoHelper.AssemblyProductRemote(Assembly.GetExecutingAssembly())));
-                    if (response != "authenticated")
-                    {
-                        MessageBox.Show(response);
-                        Application.Current.Shutdown();
-                        return;
-                    }
-                    ClientLib.License.IsValid = true;
-                }
-
-                if (ClientLib.License.IsValid == true)
-                    mainWindow.Show();
-                else
-                {
-                    MessageBox.Show("Sorry, this program could not be authenticated");
-                    Application.Current.Shutdown();
-                    return;
-                }
-            }
-            else
-                mainWindow.Show();
+            mainWindow.Show();
         }
 
         private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
