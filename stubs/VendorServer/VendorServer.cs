@@ -3,7 +3,8 @@
 // - the licence server (http://licenses.example/, WindowLicenseManager): it always refuses. ServerTest.aspx echoes its token
 //   reversed, so the licence manager sees the server as reachable; ClientAuth.aspx answers "Not Ok"; GetLicenses.aspx "not found".
 // - the module catalogue (http://data.vendor.example/, WindowAppBrowser): modulesearcher.aspx lists the module archives (*.zip)
-//   of a folder as ModuleDescriptions, read from each archive's ModuleMetaData xml; moduledownload.aspx?archivename=X serves X.zip.
+//   of a folder as ModuleDescriptions, read from each archive's ModuleMetaData xml; moduledownload.aspx?archivename=X serves X.zip;
+//   moduleinfo.aspx and modulechangelog.aspx?archivename=X show X.zip's module details and change log as plain HTML.
 // Usage: VendorServer <archive folder> [port]   (port 8080 by default)
 using System;
 using System.Collections.Generic;
@@ -83,8 +84,18 @@ namespace VendorServer
                     Send(stream, "200 OK", "text/xml; charset=utf-8", ListModules(archiveFolder));
                     break;
                 case "/moduledownload.aspx":
+                case "/moduleinfo.aspx":
+                case "/modulechangelog.aspx":
                     string archive = Path.Combine(archiveFolder, Path.GetFileName(query["archivename"] ?? string.Empty) + ".zip");
-                    if (File.Exists(archive))
+                    if (File.Exists(archive) && uri.AbsolutePath.ToLowerInvariant() == "/moduleinfo.aspx")
+                    {
+                        Send(stream, "200 OK", "text/html; charset=utf-8", ModuleInfoPage(archive));
+                    }
+                    else if (File.Exists(archive) && uri.AbsolutePath.ToLowerInvariant() == "/modulechangelog.aspx")
+                    {
+                        Send(stream, "200 OK", "text/html; charset=utf-8", ChangeLogPage(archive));
+                    }
+                    else if (File.Exists(archive))
                     {
                         Send(stream, "200 OK", "application/zip", File.ReadAllBytes(archive));
                     }
@@ -140,31 +151,12 @@ namespace VendorServer
                 }
                 else
                 {
-                    foreach (ZipArchiveEntry entry in zip.Entries)
+                    XElement metaData = ReadMetaData(zip);
+                    if (metaData != null)
                     {
-                        if (entry.FullName.Contains("/") || !entry.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
-                        {
-                            continue;
-                        }
-                        XElement metaData;
-                        try
-                        {
-                            using (Stream s = entry.Open())
-                            {
-                                metaData = XElement.Load(s);
-                            }
-                        }
-                        catch (XmlException)
-                        {
-                            continue;
-                        }
-                        if (metaData.Name.LocalName == "ModuleMetaData")
-                        {
-                            md.ProductName = (string)metaData.Element("ModuleName");
-                            md.ModuleGroup = (string)metaData.Element("ModuleGroup");
-                            executable = (string)metaData.Element("Executable");
-                            break;
-                        }
+                        md.ProductName = (string)metaData.Element("ModuleName");
+                        md.ModuleGroup = (string)metaData.Element("ModuleGroup");
+                        executable = (string)metaData.Element("Executable");
                     }
                 }
                 if (md.ProductName == null)
@@ -176,6 +168,82 @@ namespace VendorServer
                 md.Version = FileVersionOf(zip, executable) ?? FileVersionOf(zip, Path.ChangeExtension(executable ?? string.Empty, ".dll")) ?? "0.0";
                 return md;
             }
+        }
+
+        private static XElement ReadMetaData(ZipArchive zip)
+        {
+            foreach (ZipArchiveEntry entry in zip.Entries)
+            {
+                if (entry.FullName.Contains("/") || !entry.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                XElement metaData;
+                try
+                {
+                    using (Stream s = entry.Open())
+                    {
+                        metaData = XElement.Load(s);
+                    }
+                }
+                catch (XmlException)
+                {
+                    continue;
+                }
+                if (metaData.Name.LocalName == "ModuleMetaData")
+                {
+                    return metaData;
+                }
+            }
+            return null;
+        }
+
+        // moduleinfo.aspx: the module's name, groups, version and date, as plain HTML
+        private static byte[] ModuleInfoPage(string archive)
+        {
+            ModuleDescription md = DescribeArchive(archive);
+            XElement metaData;
+            using (ZipArchive zip = ZipFile.OpenRead(archive))
+            {
+                metaData = ReadMetaData(zip);
+            }
+            StringBuilder html = new StringBuilder("<html><body><h2>" + WebUtility.HtmlEncode(md == null ? Path.GetFileNameWithoutExtension(archive) : md.ProductName) + "</h2><table>");
+            if (md != null)
+            {
+                html.Append("<tr><td>Group</td><td>" + WebUtility.HtmlEncode(md.ModuleGroup) + "</td></tr>");
+                if (metaData != null)
+                {
+                    html.Append("<tr><td>Primary group</td><td>" + WebUtility.HtmlEncode((string)metaData.Element("PrimaryGroup")) + "</td></tr>");
+                    html.Append("<tr><td>Secondary group</td><td>" + WebUtility.HtmlEncode((string)metaData.Element("SecondaryGroup")) + "</td></tr>");
+                }
+                html.Append("<tr><td>Version</td><td>" + WebUtility.HtmlEncode(md.Version) + "</td></tr>");
+                html.Append("<tr><td>Date</td><td>" + md.CompileDate.ToString("yyyy-MM-dd") + "</td></tr>");
+            }
+            html.Append("</table></body></html>");
+            return Encoding.UTF8.GetBytes(html.ToString());
+        }
+
+        // modulechangelog.aspx: the archive's change-log text file (a .txt whose name holds "changelog" or "change log"), as plain HTML
+        private static byte[] ChangeLogPage(string archive)
+        {
+            string changeLog = null;
+            using (ZipArchive zip = ZipFile.OpenRead(archive))
+            {
+                foreach (ZipArchiveEntry entry in zip.Entries)
+                {
+                    string name = entry.Name.ToLowerInvariant().Replace(" ", string.Empty).Replace("-", string.Empty).Replace("_", string.Empty);
+                    if (name.EndsWith(".txt") && name.Contains("changelog"))
+                    {
+                        using (StreamReader reader = new StreamReader(entry.Open()))
+                        {
+                            changeLog = reader.ReadToEnd();
+                        }
+                        break;
+                    }
+                }
+            }
+            string body = changeLog == null ? "<p>This archive holds no change log.</p>" : "<pre>" + WebUtility.HtmlEncode(changeLog) + "</pre>";
+            return Encoding.UTF8.GetBytes("<html><body><h2>" + WebUtility.HtmlEncode(Path.GetFileNameWithoutExtension(archive)) + "</h2>" + body + "</body></html>");
         }
 
         // The version of an archived program, from the exe or (an apphost built off Windows has none) its dll.

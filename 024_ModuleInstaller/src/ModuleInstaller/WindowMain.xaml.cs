@@ -291,8 +291,7 @@ namespace Module_ModuleInstaller
                             List<string> allmetafiles = new List<string>(Directory.GetFiles(tempArchiveUnpackDir, "*.xml"));
                             foreach (string filename1 in allmetafiles)
                             {
-                                string metaDataError;
-                                ModuleMetaData mmd = ModuleMetaDataHelpers.LoadModuleMetaData(filename1, out metaDataError);
+                                ModuleMetaData mmd = LoadModuleMetaData(filename1);
                                 if (mmd != null)
                                 {
                                     if (mmd.ModuleName.Length > 0)
