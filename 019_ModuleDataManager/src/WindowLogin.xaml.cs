@@ -24,7 +24,7 @@ namespace Module_DataManager
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
             loginDetails.Password = passwordBox.Password;
-            this.Close();
+            this.DialogResult = true;
         }
     }
 }

@@ -221,6 +221,10 @@ namespace Module_DataManager
             Login.loginDetails.RememberPassword = RememberPassword;
             Login.Owner = this;
             Login.ShowDialog();
+            if (Login.DialogResult != true)
+            {
+                return;
+            }
             Username = Login.loginDetails.Username ?? string.Empty;
             Password = Login.loginDetails.Password ?? string.Empty;
             RememberPassword = Login.loginDetails.RememberPassword;

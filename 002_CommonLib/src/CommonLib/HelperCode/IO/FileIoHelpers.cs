@@ -92,10 +92,13 @@ namespace CommonLib.HelperCode.IO{
 		public static string SerializeToString<T>(T obj)
 		{
 			XmlSerializer serializer = new XmlSerializer(obj.GetType());
-			using (StringWriter writer = new StringWriter())
+			using (MemoryStream stream = new MemoryStream())
 			{
+				// a UTF-8 writer, so that the declaration says utf-8 as the text is stored
+				StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false));
 				serializer.Serialize(writer, obj);
-				return writer.ToString();
+				writer.Flush();
+				return Encoding.UTF8.GetString(stream.ToArray());
 			}
 		}
 

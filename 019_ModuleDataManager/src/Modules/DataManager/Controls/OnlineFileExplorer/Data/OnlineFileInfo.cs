@@ -64,11 +64,11 @@ namespace Module_DataManager.HelperCode
                     if (args.Error != null)
                     {
                         System.Windows.MessageBox.Show("The server's folder list could not be read." + System.Environment.NewLine + args.Error.Message, "oops!");
-                        return;
                     }
-                    if (args.Result != null && LoadingFinishedEvent != null)
+                    if (LoadingFinishedEvent != null)
                     {
-                        LoadingFinishedEvent(this, (DataTable)args.Result);
+                        // a failed listing hands on an empty table, so the callers' own handling runs
+                        LoadingFinishedEvent(this, (args.Error == null ? (DataTable)args.Result : null) ?? new DataTable());
                     }
                 }
             );
