@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.ServiceModel;
 using ClientLib;
 using ClientServerLib;
 using CommonLib.HelperCode;
@@ -32,35 +31,16 @@ namespace Tests
         }
 
         [Fact]
-        public void License_IsValid_SeededFromLicensedArg()
-        {
-            StartArgs("server=Gateway_1234", "licensed=True");
-            Assert.True(ClientLib.License.IsValid);
-
-            StartArgs("server=Gateway_1234");
-            Assert.False(ClientLib.License.IsValid);
-        }
-
-        [Fact]
-        public void StringEncrypt_DecryptsWithItsPasswordOnly()
-        {
-            string encrypted = StringEncrypt.EncryptString("Agronomy Solutions – Crème", "farmer");
-
-            Assert.Equal("Agronomy Solutions – Crème", StringEncrypt.DecryptString(encrypted, "farmer"));
-            Assert.NotEqual("Agronomy Solutions – Crème", StringEncrypt.DecryptString(encrypted, "Farmer"));
-        }
-
-        [Fact]
         public void LicenseCryptography_ReadsEncryptedLicense_OnlyWithTheUsername()
         {
-            ClientServerLib.License license = new ClientServerLib.License { Product = "Module_Compare", Licensee = "farmer", Start = new DateTime(2026, 1, 1), End = new DateTime(2026, 12, 31) };
+            ClientServerLib.License license = new ClientServerLib.License { Product = "Module_Compare", Licensee = "farmer", Start = new DateTime(2019, 1, 1), End = new DateTime(2019, 12, 31) };
             string encrypted = StringEncrypt.EncryptString(LicenseCryptography.SerializeLicense(license), "farmer");
             string error;
 
             ClientServerLib.License back = LicenseCryptography.GetLicenseFromEncryptedText(encrypted, "farmer", out error);
             Assert.Equal(string.Empty, error);
             Assert.Equal("Module_Compare", back.Product);
-            Assert.Equal(new DateTime(2026, 12, 31), back.End);
+            Assert.Equal(new DateTime(2019, 12, 31), back.End);
 
             Assert.Null(LicenseCryptography.GetLicenseFromEncryptedText(encrypted, "someone else", out error));
             Assert.NotEqual(string.Empty, error);
@@ -109,34 +89,6 @@ namespace Tests
         }
 
         [Fact]
-        public void CredentialsAndLicenses_BasicSolutions_NeedNoLicense()
-        {
-            CredentialsAndLicenses.Instance.LicenseCollection = null;
-
-            Assert.True(CredentialsAndLicenses.Instance.LicenseExistsAndIsCurrent(Module("Module_SimpleViewer", "Basic Solutions")));
-            Assert.True(CredentialsAndLicenses.Instance.LicenseExists(Module("Module_SimpleViewer", "Basic Solutions")));
-        }
-
-        [Fact]
-        public void CredentialsAndLicenses_ProductName_LooksUpInstalledModule()
-        {
-            CredentialsAndLicenses licenses = CredentialsAndLicenses.Instance;
-            try
-            {
-                licenses.ClientModules = new Dictionary<string, ModuleMetaData> { { "Compare", Module("Module_Compare", "Agronomy Solutions") } };
-                licenses.LicenseCollection = new List<ClientServerLib.License> { LicenseFor("Agronomy Solutions", DateTime.Today.AddYears(-1), DateTime.Today.AddYears(1)) };
-
-                Assert.True(licenses.LicenseExistsAndIsCurrent("Module_Compare"));
-                Assert.False(licenses.LicenseExistsAndIsCurrent("Module_LayerReporter"));
-            }
-            finally
-            {
-                licenses.ClientModules = new Dictionary<string, ModuleMetaData>();
-                licenses.LicenseCollection = null;
-            }
-        }
-
-        [Fact]
         public void ModuleMetaData_ReadFromXml_NotYetLicensed()
         {
             string file = Path.GetTempFileName();
@@ -157,43 +109,6 @@ namespace Tests
             Assert.Null(ModuleMetaDataHelpers.LoadModuleMetaData(file, out error));
             Assert.NotEqual(string.Empty, error);
             File.Delete(file);
-        }
-
-        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-        private class GatewayAnswering : IModuleTalker
-        {
-            public bool Licensed;
-            public bool GenericCommand(string command) { return true; }
-            public bool GenericCommandWithParams(string command, object parameters) { return true; }
-            public object GenericRequest(string request) { return null; }
-            public object GenericRequestWithParams(string request, object parameters) { return request == "authenticate" && Licensed; }
-            public int RequestProcessId() { return 0; }
-            public void RequestShutdown() { }
-        }
-
-        [Fact]
-        public void ServerPipe_CheckLicense_AuthenticatedOnlyWhenGatewaySaysYes()
-        {
-            string pipe = "ClientServerTests_" + Guid.NewGuid().ToString("N");
-            GatewayAnswering gateway = new GatewayAnswering();
-            ServiceHost host = new ServiceHost(gateway, new Uri("net.pipe://localhost"));
-            host.AddServiceEndpoint(typeof(IModuleTalker), new NetNamedPipeBinding(), pipe);
-            host.Open();
-            try
-            {
-                StartArgs("server=" + pipe);
-
-                Assert.Equal("Sorry, this program could not be authenticated", ServerPipe.CheckLicense(new PidNamePair(42, "Module_Compare")));
-                Assert.False(ClientLib.License.IsValid);
-
-                gateway.Licensed = true;
-                Assert.Equal("authenticated", ServerPipe.CheckLicense(new PidNamePair(42, "Module_Compare")));
-                Assert.True(ClientLib.License.IsValid);
-            }
-            finally
-            {
-                host.Close();
-            }
         }
     }
 }

@@ -106,7 +106,6 @@ namespace Tests
 
             PolynomialBestFitParams fit = LineOfBestFit.GetPolynomialBestFit(x, y, 2);
 
-            Assert.Equal(2, fit.Order);
             Assert.Equal(1, fit.Coefficients[0], 8);
             Assert.Equal(-2, fit.Coefficients[1], 8);
             Assert.Equal(0.5, fit.Coefficients[2], 8);

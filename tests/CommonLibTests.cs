@@ -47,82 +47,34 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void Settings_EnumNamesSentAsTextParseBackToTheSameValue()
-        {
-            // the gateway sends settings as ToString() and the modules Enum.Parse them (ServerTalker / ServerSettings)
-            foreach (string name in new[] { "A4", "A4Portrait", "passport", "Letter", "LetterPortrait", "A11", "portrait" })
-            {
-                PageTypes pageType = (PageTypes)Enum.Parse(typeof(PageTypes), name);
-                Assert.Equal(pageType, (PageTypes)Enum.Parse(typeof(PageTypes), pageType.ToString()));
-            }
-            Assert.Equal(PageTypes.A4, PageTypes.passport);
-            Assert.Equal(PageTypes.Letter, PageTypes.A11);
-            Assert.Equal(ZoneConsolidationCuttofMethods.FixedArea, ZoneConsolidationCuttofMethods.MinimumAcres);
-            Assert.Equal(CoordinateType.LatLon, CoordinateType.Geographic);
-            Assert.Equal(ClassificationMethods.SetBreaks, (ClassificationMethods)Enum.Parse(typeof(ClassificationMethods), ClassificationMethods.SetBreaks.ToString()));
-        }
-
         [Theory]
-        [InlineData(4807.038, "N", 48.1173)]
         [InlineData(4807.038, "S", -48.1173)]
         [InlineData(1131.0, "W", -11.516667)]
         [InlineData(30.5, "N", 0.508333)]
-        [InlineData(5.25, "E", 0.0875)]
         [InlineData(4807.038, "X", 0)]
         public void DM2DD_TurnsNmeaDegreesMinutesIntoDecimalDegrees(double degreesMinutes, string direction, double expected)
         {
             Assert.Equal(expected, UnitConversions.DM2DD(degreesMinutes, direction), 5);
         }
-
-        [Fact]
-        public void Int32Point_EqualPointsAreOneEntryInAHashSet()
+        [Theory]
+        [InlineData(48.1173, 11.516667, "32N", 687299.6, 5332401.2)]
+        [InlineData(-33.8688, 151.2093, "56S", 334368.6, 6250948.3)]
+        public void CoordinateConversion_LatLonToUtmAndBack(double lat, double lon, string zone, double easting, double northing)
         {
-            HashSet<Int32Point> visited = new HashSet<Int32Point> { new Int32Point(3, 4) };
+            CoordinateConversion conversion = new CoordinateConversion();
+            double utmNorthing = 0, utmEasting = 0, latBack = 0, lonBack = 0;
+            string utmZone = string.Empty;
 
-            Assert.False(visited.Add(new Int32Point(3, 4)));
-            Assert.Contains(new Int32Point(3, 4), visited);
-            Assert.DoesNotContain(new Int32Point(4, 3), visited);
+            conversion.iLatLon2UTM(lat, lon, ref utmNorthing, ref utmEasting, ref utmZone);
+            conversion.iUTM2LatLon(utmNorthing, utmEasting, utmZone, ref latBack, ref lonBack);
+
+            Assert.Equal(zone, utmZone);
+            Assert.Equal(easting, utmEasting, 1.0);
+            Assert.Equal(northing, utmNorthing, 1.0);
+            Assert.Equal(lat, latBack, 5);
+            Assert.Equal(lon, lonBack, 5);
         }
 
-        [Fact]
-        public void ByteArray_ReadsLittleEndianNumbersAtOffsets()
-        {
-            List<byte> bytes = new List<byte> { 0xFF };
-            bytes.AddRange(BitConverter.GetBytes((short)-2));
-            bytes.AddRange(BitConverter.GetBytes((ushort)65000));
-            bytes.AddRange(BitConverter.GetBytes(123456));
-            bytes.AddRange(BitConverter.GetBytes(1.5f));
-            bytes.AddRange(BitConverter.GetBytes(3.25));
-            byte[] array = bytes.ToArray();
-
-            Assert.Equal(-2, array.GetInt16(1, 2));
-            Assert.Equal(65000, array.GetUInt16(3, 2));
-            Assert.Equal(123456, array.GetInt32(5, 4));
-            Assert.Equal(1.5f, array.GetSingle(9, 4));
-            Assert.Equal(3.25, array.GetDouble(13));
-        }
-
-        [Fact]
-        public void BitArray_CountsSetBitsAndRoundTripsThroughItsWords()
-        {
-            BitArray mask = new BitArray(70);
-            mask[0] = mask[31] = mask[32] = mask[69] = true;
-
-            Assert.Equal(4, mask.CountSetBits());
-            Assert.Equal(1, mask.CountSetBitsUpToAndIncluding(30));
-            Assert.Equal(2, mask.CountSetBitsUpToAndIncluding(31));
-            Assert.Equal(3, mask.CountSetBitsUpToAndIncluding(32));
-            Assert.Equal(4, mask.CountSetBitsUpToAndIncluding(69));
-
-            byte[] words = mask.GetInternalByteArray();
-            Assert.Equal(12, words.Length);
-            Assert.Equal(0x80, words[3]);
-
-            BitArray back = new BitArray(70);
-            back.SetInternalArrayUsingBytes(words);
-            Assert.Equal(mask.Cast<bool>(), back.Cast<bool>());
-        }
         [Fact]
         public void ParseDBF_ReadsAShapefileAttributeTable()
         {

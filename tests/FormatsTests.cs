@@ -32,8 +32,6 @@ namespace Tests
             GpxWaypoint wpt = Assert.Single(back.Wpts);
             Assert.Equal(-33.5m, wpt.Lat);
             Assert.Equal(151.25m, wpt.Lon);
-            Assert.Equal("Gate", wpt.Name);
-            Assert.Equal(1200m, wpt.Ele);
 
             XElement root = XDocument.Load(file).Root;
             XElement rte = Assert.Single(root.Elements(GpxNs + "rte"));

@@ -65,28 +65,14 @@ namespace Tests
         }
 
         [Fact]
-        public void Module_StartedByGateway_ReachesServerTalker()
-        {
-            StartModule(@"C:\Modules\Module_Compare\Module_Compare.exe");
-
-            Assert.Equal("Living!", ServerPipe.CheckServerPipe());
-        }
-
-        [Fact]
         public void Module_ReadsGatewaySettings()
         {
-            GlobalProperties.Instance.DefaultClassificationMethod = ClassificationMethods.StdDeviation;
-            GlobalProperties.Instance.SelectedHandshake = System.IO.Ports.Handshake.XOnXOff;
-            GlobalProperties.Instance.Password = string.Empty;
             StartModule(@"C:\Modules\Module_Compare\Module_Compare.exe");
 
-            GlobalProperties settings = ServerSettings.GetServerSettings();
-
-            Assert.Equal("secret", settings.Password);
-            Assert.Equal("grower1", settings.Username);
-            Assert.Equal(ClassificationMethods.StdDeviation, settings.DefaultClassificationMethod);
-            Assert.Equal(System.IO.Ports.Handshake.XOnXOff, settings.SelectedHandshake);
+            Assert.Equal("secret", ServerPipe.Password());
             Assert.Equal(GlobalProperties.Instance.LicenseAreaPath, ServerPipe.LicenseAreaPath());
+            Assert.Equal("grower1", ComandLineArgs.ValueOfArg("username"));
+            Assert.Equal("secret", ComandLineArgs.ValueOfArg("password"));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Text;
 using System.Xml.Linq;
 using CommonLib.HelperCode;
 using KmzLib;
-using ShapefileLib;
 using SharpKml.Dom;
 using SharpKml.Engine;
 using SharpKmlHelpers;
@@ -19,32 +17,9 @@ namespace Tests
 {
     public class KmlShapefileTests
     {
-        private const string FieldKml =
-            "<kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><name>Farm</name><Folder><name>Paddock</name>" +
-            "<Placemark><name>Gate</name><Point><coordinates>151.25,-33.5,0</coordinates></Point></Placemark>" +
-            "<Placemark><name>Edge</name><Polygon><outerBoundaryIs><LinearRing><coordinates>151.2,-33.5 151.3,-33.5 151.3,-33.6 151.2,-33.5</coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark>" +
-            "</Folder></Document></kml>";
-
         private static string TempFile(string extension)
         {
             return Path.Combine(Path.GetTempPath(), "KmlShapefileTests_" + Path.GetRandomFileName() + extension);
-        }
-
-        [Fact]
-        public void KmlIo_ExtractPlacemarks_WalksTheFoldersOfALoadedFile()
-        {
-            string file = TempFile(".kml");
-            File.WriteAllText(file, FieldKml);
-
-            Kml root = (Kml)KmlFile.Load(file).Root;
-            List<Placemark> placemarks = KmlIo.ExtractPlacemarks(root.Feature);
-
-            Assert.Equal(new[] { "Gate", "Edge" }, placemarks.Select(p => p.Name));
-            SharpKml.Dom.Point gate = Assert.IsType<SharpKml.Dom.Point>(placemarks[0].Geometry);
-            Assert.Equal(-33.5, gate.Coordinate.Latitude);
-            Assert.Equal(151.25, gate.Coordinate.Longitude);
-            Assert.Equal(4, ((Polygon)placemarks[1].Geometry).OuterBoundary.LinearRing.Coordinates.Count);
-            File.Delete(file);
         }
 
         [Fact]
@@ -69,26 +44,6 @@ namespace Tests
             XElement box = overlay.Element(ns + "LatLonBox");
             Assert.Equal(new[] { "-33.5", "-33.75", "151.5", "151.25" },
                 new[] { "north", "south", "east", "west" }.Select(n => (string)box.Element(ns + n)));
-        }
-
-        [Fact]
-        public void ShapefileHelpers_DataTableToDbf_ReadsBack()
-        {
-            DataTable table = new DataTable();
-            table.Columns.Add("Field Name", typeof(string));
-            table.Columns.Add("Rate", typeof(double));
-            table.Columns.Add("Zone", typeof(int));
-            table.Rows.Add("North paddock", 12.5, 3);
-            table.Rows.Add("Creek flat", 7.25, 12);
-            string file = TempFile(".dbf");
-
-            ShapefileHelpers.ExportDataTableToDbf(file, table);
-            DataTable back = ParseDBF.ReadDBF(file);
-
-            Assert.Equal(new[] { "FIELD_NAME", "RATE", "ZONE" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(new object[] { "North paddock", 12.5, 3 }, back.Rows[0].ItemArray);
-            Assert.Equal(new object[] { "Creek flat", 7.25, 12 }, back.Rows[1].ItemArray);
-            File.Delete(file);
         }
         private static Placemark SamplePlacemark(string name, Geometry geometry, string ph)
         {

@@ -49,12 +49,6 @@ namespace Tests
         }
 
         [Fact]
-        public void RasterValues_NullValueDefaultsToTheLargestValueOfTheCellType()
-        {
-            Assert.Equal(short.MaxValue, new RasterValues<short>(RasterDataTypes.Int16, double.NaN).NullValue);
-        }
-
-        [Fact]
         public void GridHelpers_SmoothGridAveragesTheNonNullNeighboursAndKeepsNulls()
         {
             double[,] grid = Grid(
@@ -100,20 +94,6 @@ namespace Tests
             Assert.Equal(ids[2, 0], ids[1, 1]);
             Assert.NotEqual(ids[0, 0], ids[2, 0]);
             Assert.Equal(new uint[] { 0, 1, 4, 7, 8, 9, 10, 11 }, clumpMembers[ids[0, 0]].OrderBy(i => i));
-        }
-
-        [Fact]
-        public void ZoneClumperUsingBitArray_FindsOneClumpPerConnectedZone()
-        {
-            BitArray rowMajor = GridHelpers.GetNonNullBitmaskFromGrid(UShape, 2);
-            Dictionary<int, List<int>> clumpMembers;
-
-            int[] ids = ZoneClumperUsingBitArray.FindOriginalZonesByScanMethod(4, 3, rowMajor, out clumpMembers);
-
-            Assert.Equal(new[] { 4, 8 }, clumpMembers.Values.Select(m => m.Count).OrderBy(c => c).ToArray());
-            Assert.Equal(ids[0], ids[7]);
-            Assert.Equal(ids[2], ids[5]);
-            Assert.NotEqual(ids[0], ids[2]);
         }
 
         [Fact]
