@@ -113,8 +113,14 @@ namespace ShapefileLib
             return GCHandle.ToIntPtr(GCHandle.Alloc(file));
         }
 
+        // a file that could not be opened (IntPtr.Zero) has no entities
         public static void SHPGetInfo(IntPtr hSHP, ref int pnEntities, ref ShapeType pshpType, double[] adfMinBound, double[] adfMaxBound)
         {
+            if (hSHP == IntPtr.Zero)
+            {
+                pnEntities = 0;
+                return;
+            }
             var file = (ShapeFile)GCHandle.FromIntPtr(hSHP).Target;
             pnEntities = file.Records.Count;
             pshpType = file.Type;
@@ -127,6 +133,10 @@ namespace ShapefileLib
 
         public static IntPtr SHPReadObject(IntPtr hSHP, int iShape)
         {
+            if (hSHP == IntPtr.Zero)
+            {
+                return IntPtr.Zero;
+            }
             var file = (ShapeFile)GCHandle.FromIntPtr(hSHP).Target;
             if (iShape < 0 || iShape >= file.Records.Count)
             {
@@ -347,9 +357,7 @@ namespace ShapefileLib
             try
             {
                 var bytes = File.ReadAllBytes(file.Filename);
-                int recordCount = BitConverter.ToInt32(bytes, 4);
                 int headerLength = BitConverter.ToInt16(bytes, 8);
-                int recordLength = BitConverter.ToInt16(bytes, 10);
                 for (int offset = 32; offset + 32 < headerLength; offset += 32)
                 {
                     file.Fields.Add(new DbfField
@@ -359,16 +367,6 @@ namespace ShapefileLib
                         Width = bytes[offset + 16],
                         Decimals = bytes[offset + 17]
                     });
-                }
-                for (int r = 0; r < recordCount; r++)
-                {
-                    int offset = headerLength + r * recordLength + 1;
-                    var row = new string[file.Fields.Count];
-                    for (int f = 0; f < row.Length; offset += file.Fields[f].Width, f++)
-                    {
-                        row[f] = Encoding.Latin1.GetString(bytes, offset, file.Fields[f].Width);
-                    }
-                    file.Rows.Add(row);
                 }
             }
             catch (Exception)

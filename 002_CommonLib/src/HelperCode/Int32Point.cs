@@ -32,16 +32,6 @@ namespace CommonLib.HelperCode
             return unchecked((X * 397) ^ Y);
         }
 
-        public static bool operator ==(Int32Point left, Int32Point right)
-        {
-            return left.Equals(right);
-        }
-
-        public static bool operator !=(Int32Point left, Int32Point right)
-        {
-            return !left.Equals(right);
-        }
-
         public override string ToString()
         {
             return X + "," + Y;

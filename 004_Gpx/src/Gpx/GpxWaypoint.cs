@@ -42,12 +42,12 @@ namespace GpxLib
             this._lat = Convert.ToDecimal(node.Attribute("lat").Value, CultureInfo.InvariantCulture);
             this._lon = Convert.ToDecimal(node.Attribute("lon").Value, CultureInfo.InvariantCulture);
 
-            this._ele = (decimal?)node.Element(node.Name.Namespace + "ele");
+            this._ele = null;
             this._time = null;
             this._magvar = null;
             this._geoidheight = null;
 
-            this._name = (string)node.Element(node.Name.Namespace + "name");
+            this._name = null;
             this._cmt = null;
             this._desc = null;
             this._src = null;

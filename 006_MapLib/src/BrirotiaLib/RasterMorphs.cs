@@ -109,28 +109,11 @@ namespace MapLib
         }
 
         /// <summary>
-        /// Time values are stored in seconds and shown in the largest unit (minutes, hours, days) they reach;
-        /// other values are shown as they are, with their data units.
+        /// The value as it is, labelled with the raster's data units.
         /// </summary>
         public static double GetRasterValueConvertedToSelectedUnits(double value, string dataUnits, ref string unitLabel)
         {
-            string units = (dataUnits ?? string.Empty).Trim();
-            if (units == "s" || units.Equals("sec", StringComparison.OrdinalIgnoreCase) || units.Equals("seconds", StringComparison.OrdinalIgnoreCase))
-            {
-                double[] unitSeconds = { 86400, 3600, 60 };
-                string[] unitLabels = { " days", " h", " min" };
-                for (int i = 0; i < unitSeconds.Length; i++)
-                {
-                    if (Math.Abs(value) >= unitSeconds[i])
-                    {
-                        unitLabel = unitLabels[i];
-                        return value / unitSeconds[i];
-                    }
-                }
-                unitLabel = " s";
-                return value;
-            }
-            unitLabel = units.Length > 0 ? " " + units : string.Empty;
+            unitLabel = string.IsNullOrEmpty(dataUnits) ? string.Empty : " " + dataUnits;
             return value;
         }
         #endregion

@@ -15,12 +15,8 @@ using Mapper.Layers;
 using Mapper.HelperCode;
 using System.ComponentModel;
 using System.Linq;
-using MapLib.HelperCode.RectangleExtenders;
 using Shapes;
-using Shapes.ShapeClasses;
 using Shapes2DHelper;
-using Shapes2DHelper.StructuresClasses;
-using Shapes2DHelper.Utility;
 
 namespace Mapper
 {

@@ -17,7 +17,6 @@ using System.IO;
 using System.Windows.Media.Effects;
 using CommonLib.HelperCode;
 using System.Timers;
-using MapLib.GeoReferenceTransforms;
 using KmzLib;
 using Shapes2DHelper;
 

@@ -24,11 +24,6 @@ namespace CommonLib.Comms
             _dualEmType = dualEmType;
         }
 
-        public int DualEmType
-        {
-            get { return _dualEmType; }
-        }
-
         public DateTime ComputerTime
         {
             get { return _computerTime; }

@@ -17,7 +17,6 @@ using CommonWindows;
 using KmzLib;
 using Mapper.HelperCode;
 using MapLib;
-using MapLib.HelperCode;
 using Mapper.Layers;
 using Microsoft.Win32;
 
