@@ -151,6 +151,11 @@ namespace Mapper
 
                         DrawPath_DoubleClick(realPtF, new System.Windows.Point(e.GetPosition(gridView).X, e.GetPosition(gridView).Y), e, false);
                         break;
+
+                    case MappingCursorType.Ruler:
+
+                        Ruler_DoubleClick(realPtF, new System.Windows.Point(e.GetPosition(gridView).X, e.GetPosition(gridView).Y), e);
+                        break;
                 }
             }
         }

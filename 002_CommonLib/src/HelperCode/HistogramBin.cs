@@ -27,7 +27,20 @@ namespace CommonLib.HelperCode
         /// </summary>
         public double BinValueActual { get; set; }
 
-        public Brush BinColor { get; set; }
+        private Brush _binColor;
+        /// <summary>
+        /// Frozen, so that bins made on a worker thread can be drawn on the UI thread.
+        /// </summary>
+        public Brush BinColor
+        {
+            get { return _binColor; }
+            set
+            {
+                _binColor = value;
+                if (value != null)
+                    value.Freeze();
+            }
+        }
 
         public double BinArea { get; set; }
 

@@ -645,6 +645,7 @@ namespace ControlMapMorpher
                 }
 
                 // dont allow displays of either customer or location layers
+                winLayerSelect.AllowDisplayOfLocationLayers = false;
 
                 winLayerSelect.OnLayerSelectedEvent += new WindowLayerSelect.OnLayerSelectedHandler(Layer_OnLayerSelectedEvent);
                 winLayerSelect.AllowMultiLayerSelect = true;

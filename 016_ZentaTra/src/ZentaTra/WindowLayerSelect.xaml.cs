@@ -159,5 +159,18 @@ namespace ZentaTra
                 SetValue(AllowMultiLayerSelectProperty, value);
             }
         }
+
+        public static readonly DependencyProperty AllowDisplayOfLocationLayersProperty = DependencyProperty.Register("AllowDisplayOfLocationLayers", typeof(bool), typeof(WindowLayerSelect), new UIPropertyMetadata(true, null));
+        public bool AllowDisplayOfLocationLayers
+        {
+            get
+            {
+                return (bool)GetValue(AllowDisplayOfLocationLayersProperty);
+            }
+            set
+            {
+                SetValue(AllowDisplayOfLocationLayersProperty, value);
+            }
+        }
     }
 }

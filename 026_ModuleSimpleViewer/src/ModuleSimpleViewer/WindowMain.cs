@@ -1228,7 +1228,7 @@ namespace Module_SimpleViewer
         {
             if (SelectedLocationDataTable == null || SelectedLocationDataTable.Rows.Count == 0)
             {
-                pointsGrid.PointsDataTable = null;
+                pointsGrid.PointsDataTable = new DataTable();
             }
             else
             {

@@ -23,7 +23,7 @@ namespace MapLib
 
         public override string ToString()
         {
-            return Attribute + ": " + Value;
+            return Attribute + ": " + Value + (Value2 != null ? " / " + Value2 : "");
         }
     }
 }

@@ -102,6 +102,22 @@ namespace Mapper
         private void Ruler_MouseUp(Point currPointD, Point currPoint, MouseButtonEventArgs e)
         {
         }
+        private void Ruler_DoubleClick(Point currPointD, Point currPoint, MouseButtonEventArgs e)
+        {
+            if (_rulerAreaBoundary != null)
+            {
+                if (_rulerAreaBoundary.Count > 1)
+                {
+                    if (e.LeftButton == MouseButtonState.Pressed)
+                    {
+                        _rulerAreaJustMadeSoDontStartAnotherOnDoubleClick = true;
+                        SetMeasurementLayer(new List<Point>(_rulerAreaBoundary));
+                    }
+                }
+
+                _rulerAreaBoundary = null;
+            }
+        }
         #endregion Ruler
 
         #region path drawing
