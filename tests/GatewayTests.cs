@@ -69,6 +69,9 @@ namespace Tests
         {
             StartModule(@"C:\Modules\Module_Compare\Module_Compare.exe");
 
+            // as a module's start reads them, through ServerPipe.CheckServerPipe first
+            ServerSettings.GetServerSettings();
+
             Assert.Equal("secret", ServerPipe.Password());
             Assert.Equal(GlobalProperties.Instance.LicenseAreaPath, ServerPipe.LicenseAreaPath());
             Assert.Equal("grower1", ComandLineArgs.ValueOfArg("username"));
