@@ -459,7 +459,7 @@ namespace CommonLib.Comms
                 serialPort.Open();
                 object dcb = serialPort.BaseStream.GetType().GetField("_commProp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(serialPort.BaseStream);
                 Int32 dwSettableBaud = (Int32)dcb.GetType().GetField("dwSettableBaud", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(dcb);
-                for (int i = 0; i < 18; i++)
+                for (int i = 0; i < allBaudRates.Length; i++)
                 {
                     Int32 allowedBaudRateMask = 1;
                     if ((dwSettableBaud & allowedBaudRateMask) == 1)
