@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml.Serialization;
 using System.Windows;
 using System.IO;
+using System.Globalization;
 
 namespace CommonLib.HelperCode
 {
@@ -58,8 +59,8 @@ namespace CommonLib.HelperCode
         public override string ToString()
         {
             if ((Tag != null) && (!String.IsNullOrEmpty(Tag.ToString())))
-                return String.Format("{0},{1},{2},{3}", X, Y, Z, Tag);
-            return String.Format("{0},{1},{2}", X, Y, Z);
+                return String.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", X, Y, Z, Tag);
+            return String.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
         }
         public void ResetPoint()
         {
@@ -116,7 +117,7 @@ namespace CommonLib.HelperCode
         public override string ToString()
         {
             string pointDisp = string.Format("[{0}, {1}", X, Y);
-            for (int i = 0; i < Z.Count; i++)
+            for (int i = 0; Z != null && i < Z.Count; i++)
             {
                 pointDisp += ", " + Z[i];
             }
@@ -188,9 +189,9 @@ namespace CommonLib.HelperCode
             {
                 string[] values = lines[l].Split(new char[] { ',' });
                 if (values.Length > 3)
-                    returnPoints.Add(new XYZPoint<double>(Convert.ToDouble(values[0]), Convert.ToDouble(values[1]), Convert.ToDouble(values[2])) { Tag = string.Join(",", values, 3, values.Length - 3) }); 
+                    returnPoints.Add(new XYZPoint<double>(Convert.ToDouble(values[0], CultureInfo.InvariantCulture), Convert.ToDouble(values[1], CultureInfo.InvariantCulture), Convert.ToDouble(values[2], CultureInfo.InvariantCulture)) { Tag = string.Join(",", values, 3, values.Length - 3) }); 
                 else
-                    returnPoints.Add(new XYZPoint<double>(Convert.ToDouble(values[0]), Convert.ToDouble(values[1]), Convert.ToDouble(values[2])));
+                    returnPoints.Add(new XYZPoint<double>(Convert.ToDouble(values[0], CultureInfo.InvariantCulture), Convert.ToDouble(values[1], CultureInfo.InvariantCulture), Convert.ToDouble(values[2], CultureInfo.InvariantCulture)));
             }
             return returnPoints;
         }
