@@ -388,6 +388,7 @@ namespace CommonLib.Comms
 
         private void HandleData(string readExisting)
         {
+            DataStatus = new Data_Status() { SecondsSinceLastReading = 0 };
             // Check if IncomingData is over 1000 chars to prevent memory bloat
             if (this.IncomingData.Length > 1000)
             {
