@@ -94,7 +94,7 @@ namespace CommonLib.HelperCode
             set
             {
                 _uTMZone = value;
-                CentralMeridian = dSet_CentralMeridian_from_UtmZone(_uTMZone);
+                CentralMeridian = (_uTMZone == -1) ? double.MinValue : dSet_CentralMeridian_from_UtmZone(_uTMZone);
             }
         }
 
