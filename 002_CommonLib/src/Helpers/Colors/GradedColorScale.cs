@@ -145,7 +145,8 @@ namespace CommonLib.HelperCode
                 L = StartL + (percent * diff);
             }
 
-            return ColorHelpers.HSL2RGB(H, StartS, L);
+            double S = StartS + (percent * (EndS - StartS)); // saturation correction variable.
+            return ColorHelpers.HSL2RGB(H, S, L);
         }
     }
 }
