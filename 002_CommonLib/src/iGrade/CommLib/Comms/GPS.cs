@@ -190,25 +190,25 @@ namespace CommonLib.Comms
 
       myReading.UtcTime = System.DateTime.ParseExact(nmeaPositionArrary[1], dateTimeFormats, provider, DateTimeStyles.None);
       
-      myReading.LatitudeDDMM = Convert.ToDouble(nmeaPositionArrary[2]);
+      myReading.LatitudeDDMM = Convert.ToDouble(nmeaPositionArrary[2], provider);
       myReading.NorthDirection = nmeaPositionArrary[3];
-      myReading.LatitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[2]), nmeaPositionArrary[3]);
+      myReading.LatitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[2], provider), nmeaPositionArrary[3]);
 
-      myReading.LongitudeDDMM = Convert.ToDouble(nmeaPositionArrary[4]);
+      myReading.LongitudeDDMM = Convert.ToDouble(nmeaPositionArrary[4], provider);
       myReading.EastDirection = nmeaPositionArrary[5];
-      myReading.LongitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[4]), nmeaPositionArrary[5]);
+      myReading.LongitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[4], provider), nmeaPositionArrary[5]);
 
       myReading.GpsQuality = Convert.ToInt32(nmeaPositionArrary[6]);
       myReading.NumberOfSatellites = Convert.ToInt32(nmeaPositionArrary[7]);
-      myReading.DOP = Convert.ToDouble(nmeaPositionArrary[8]);
+      myReading.DOP = Convert.ToDouble(nmeaPositionArrary[8], provider);
 
-      myReading.Altitude = Convert.ToDouble(nmeaPositionArrary[9]);
+      myReading.Altitude = Convert.ToDouble(nmeaPositionArrary[9], provider);
       myReading.AltitudeUnits = nmeaPositionArrary[10];
 
       try
       {
         if (nmeaPositionArrary[11].Length > 0)
-          myReading.GeoidalSeparation = Convert.ToDouble(nmeaPositionArrary[11]);
+          myReading.GeoidalSeparation = Convert.ToDouble(nmeaPositionArrary[11], provider);
         myReading.GeoidalSeparationUnits = nmeaPositionArrary[12];
       }
       catch (Exception e)
@@ -217,7 +217,7 @@ namespace CommonLib.Comms
       }
 
       if (nmeaPositionArrary[13].Length > 0)
-        myReading.DifferentialTime = Convert.ToDouble(nmeaPositionArrary[13]);
+        myReading.DifferentialTime = Convert.ToDouble(nmeaPositionArrary[13], provider);
       else
         myReading.DifferentialTime = double.NaN; //No Age of Diff Corrections
 
@@ -261,15 +261,15 @@ namespace CommonLib.Comms
           myReading.Satellites[11] = string.IsNullOrWhiteSpace(nmeaPositionArrary[14]) ? Int16.MinValue : ConvertToInt16OrMinValue(nmeaPositionArrary[14]);
 
           double pdop;
-          if (double.TryParse(nmeaPositionArrary[15], out pdop))
+          if (double.TryParse(nmeaPositionArrary[15], NumberStyles.Float | NumberStyles.AllowThousands, provider, out pdop))
           {
             myReading.PDOP = pdop;
             double hdop;
-            if (double.TryParse(nmeaPositionArrary[16], out hdop))
+            if (double.TryParse(nmeaPositionArrary[16], NumberStyles.Float | NumberStyles.AllowThousands, provider, out hdop))
             {
               myReading.HDOP = hdop;
               double vdop;
-              if (double.TryParse(nmeaPositionArrary[17], out vdop))
+              if (double.TryParse(nmeaPositionArrary[17], NumberStyles.Float | NumberStyles.AllowThousands, provider, out vdop))
               {
                 myReading.VDOP = vdop;
                 if (GSA_NMEAEvent != null)
@@ -305,8 +305,8 @@ namespace CommonLib.Comms
 
       myReading.ComputerTime = System.DateTime.Now;
 
-      myReading.LatitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[2]), nmeaPositionArrary[3]);
-      myReading.LongitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[4]), nmeaPositionArrary[5]);
+      myReading.LatitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[2], provider), nmeaPositionArrary[3]);
+      myReading.LongitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[4], provider), nmeaPositionArrary[5]);
 
       myReading.UtcTime = System.DateTime.ParseExact(nmeaPositionArrary[6], dateTimeFormats, provider, DateTimeStyles.None);
       
@@ -330,8 +330,8 @@ namespace CommonLib.Comms
         NmeaSDDPTReading myReading = new NmeaSDDPTReading();
 
         myReading.ComputerTime = DateTime.Now;
-        myReading.DepthInMeters = string.IsNullOrWhiteSpace(nmeaPositionArrary[1]) ? 0 : Convert.ToDouble(nmeaPositionArrary[1]);
-        myReading.OffsetFromTransducer = string.IsNullOrWhiteSpace(nmeaPositionArrary[2]) ? 0 : Convert.ToDouble(nmeaPositionArrary[2]);
+        myReading.DepthInMeters = string.IsNullOrWhiteSpace(nmeaPositionArrary[1]) ? 0 : Convert.ToDouble(nmeaPositionArrary[1], provider);
+        myReading.OffsetFromTransducer = string.IsNullOrWhiteSpace(nmeaPositionArrary[2]) ? 0 : Convert.ToDouble(nmeaPositionArrary[2], provider);
 
         if (SDDPT_NMEAEvent != null && !double.IsNaN(myReading.DepthInMeters) && !double.IsNaN(myReading.OffsetFromTransducer))
           SDDPT_NMEAEvent(this, myReading);
@@ -359,9 +359,9 @@ namespace CommonLib.Comms
 
         myReading.ComputerTime = System.DateTime.Now;
 
-        myReading.LatitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[2]), nmeaPositionArrary[3]);
-        myReading.LongitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[4]), nmeaPositionArrary[5]);
-        myReading.Altitude = Convert.ToDouble(nmeaPositionArrary[6]);
+        myReading.LatitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[2], provider), nmeaPositionArrary[3]);
+        myReading.LongitudeDD = UnitConversions.DM2DD(Convert.ToDouble(nmeaPositionArrary[4], provider), nmeaPositionArrary[5]);
+        myReading.Altitude = Convert.ToDouble(nmeaPositionArrary[6], provider);
         myReading.Good = nmeaPositionArrary[7].StartsWith("1");
 
         if (JdBackalt_NMEAEvent != null)
