@@ -39,7 +39,7 @@ namespace GpxLib
         private void LoadFromXml(XmlDocument xml)
         {
             XDocument doc = XDocument.Load(new XmlNodeReader(xml));
-            XElement gpx = doc.Element("{" + _namespace + "}gpx");
+            XElement gpx = doc.Root;
 
             XNamespace ns = gpx.Name.Namespace;
             List<GpxWaypoint> waypointsNoNamespace = gpx.Elements(ns + "wpt").Select(x => new GpxWaypoint(x)).ToList();
@@ -48,7 +48,7 @@ namespace GpxLib
             List<GpxWaypoint> waypoints = new List<GpxWaypoint>();
 
             if (waypointsNoNamespace.Count > 0) waypoints.AddRange(waypointsNoNamespace);
-            if (waypointsWithNamespace.Count > 0) waypoints.AddRange(waypointsWithNamespace);
+            if (waypointsWithNamespace.Count > 0 && ns != XNamespace.None) waypoints.AddRange(waypointsWithNamespace);
 
             this.Wpts = waypoints;
         }
