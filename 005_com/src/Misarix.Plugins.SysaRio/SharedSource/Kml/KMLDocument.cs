@@ -151,7 +151,7 @@ namespace com.aldatia.spacetime.KML
 		public void Write(Stream kmlStream)
 		{
 			string kmldoc = this.WriteToString();
-			ASCIIEncoding ae = new ASCIIEncoding();
+			UTF8Encoding ae = new UTF8Encoding();
 			byte[] fbytes = ae.GetBytes(kmldoc);
 			kmlStream.Write(fbytes, 0, fbytes.Length);
 		}
