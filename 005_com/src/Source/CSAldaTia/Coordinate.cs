@@ -25,9 +25,9 @@ namespace com.aldatia.spacetime.KML
                 string[] bits = coord.Split(',');
                 if (bits.Length >= 2)
                 {
-                    this.Longitude = double.Parse(bits[0]);
-                    this.Latitude = double.Parse(bits[1]);
-                    if (bits.Length >= 3) this.Altitude = double.Parse(bits[2]);
+                    this.Longitude = double.Parse(bits[0], System.Globalization.CultureInfo.InvariantCulture);
+                    this.Latitude = double.Parse(bits[1], System.Globalization.CultureInfo.InvariantCulture);
+                    if (bits.Length >= 3) this.Altitude = double.Parse(bits[2], System.Globalization.CultureInfo.InvariantCulture);
                     else this.Altitude = 0;
                 }
             }
@@ -36,7 +36,7 @@ namespace com.aldatia.spacetime.KML
 
         [System.Xml.Serialization.XmlText(DataType="string")]
         public string Serialized {
-            get{ return lon.ToString() + "," + lat.ToString() + "," + alt.ToString();}
+            get{ return lon.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + alt.ToString(System.Globalization.CultureInfo.InvariantCulture);}
             set {this.initialize(value);}
         }
 
