@@ -34,6 +34,7 @@ namespace com.aldatia.spacetime.KML
                while (tokens[i].Contains(",")) {
                    string lon = tokens[i].Substring(0, tokens[i].IndexOf(","));
                    tokens[i] = tokens[i].Substring(lon.Length + 1);
+                   if (!tokens[i].Contains(",")) break;
 
                    string lat = tokens[i].Substring(0, tokens[i].IndexOf(","));
                    tokens[i] = tokens[i].Substring(lat.Length + 1);
