@@ -11,8 +11,8 @@ namespace com.aldatia.spacetime.KML
         public LatLonBox()
         {
             // default is viewable entire globe.
-           this.North = 180;
-           this.South = -180;
+           this.North = 90;
+           this.South = -90;
            this.East = 180;
            this.West = -180;
         }
@@ -39,14 +39,14 @@ namespace com.aldatia.spacetime.KML
         public double North
         {
             get { return this.northField; }
-            set { this.northField = Coordinate.NormalizeToRepeatingLimits(value, -180, 180); }
+            set { this.northField = Math.Max(-90, Math.Min(90, value)); }
         }
         [XmlElement(ElementName = "south", DataType = "double")]
         [System.ComponentModel.DefaultValue(-181)]
         public double South
         {
             get { return this.southField; }
-            set { this.southField = Coordinate.NormalizeToRepeatingLimits(value, -180, 180); }
+            set { this.southField = Math.Max(-90, Math.Min(90, value)); }
         }
         [System.ComponentModel.DefaultValue(181)]
         [XmlElement(ElementName = "east", DataType = "double")]
