@@ -330,8 +330,8 @@ namespace MapLib
                 return null;
             }
             JointLayerInfo jointLayerInfo = new JointLayerInfo();
-            jointLayerInfo.LayerKeys = rasterStores.Keys.ToList();
-            jointLayerInfo.JointLayerId = string.Join("+", jointLayerInfo.LayerKeys);
+            jointLayerInfo.LayerKeys = rasterStores.Where(kvp => kvp.Value.Value != null).Select(kvp => kvp.Key).ToList();
+            jointLayerInfo.JointLayerId = string.Join("+", rasterStores.Keys);
             jointLayerInfo.Values = new List<double>();
             foreach (RasterStore rs in stores)
             {
