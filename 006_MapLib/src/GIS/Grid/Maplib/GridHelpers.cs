@@ -256,13 +256,13 @@ namespace MapLib
             int count = 0;
             for (var x2 = x - range; x2 <= x + range; x2++)
             {
-                if (x2 > -1 && x2 < _gridWidth - range -1) 
+                if (x2 > -1 && x2 < _gridWidth) 
                 {
                     if (x2 == x - range || x2 == x + range)
                     {
                         for (var y2 = y - range; y2 <= y + range; y2++)
                         {
-                            if (y2 > -1 && y2 < _gridHeight -range - 1 && grid[x2, y2].CompareTo(float.MaxValue) != 0)
+                            if (y2 > -1 && y2 < _gridHeight && grid[x2, y2].CompareTo(float.MaxValue) != 0)
                             {
                                 total += grid[x2, y2];
                                 count++;
@@ -303,13 +303,13 @@ namespace MapLib
             
             for (var x2 = x - range; x2 <= x + range; x2++)
             {
-                if (x2 > -1 && x2 < _gridWidth - range - 1)
+                if (x2 > -1 && x2 < _gridWidth)
                 {
                     if (x2 == x - range || x2 == x + range)
                     {
                         for (var y2 = y - range; y2 <= y + range; y2++)
                         {
-                            if (y2 > -1 && y2 < _gridHeight-range-1 && grid[x2, y2].CompareTo(float.MaxValue) != 0)
+                            if (y2 > -1 && y2 < _gridHeight && grid[x2, y2].CompareTo(float.MaxValue) != 0)
                             {
                                 weight = upDirection ? ((grid[x2, y2] - min) / delta) : ((max - grid[x2, y2]) / delta);
                                 total = total + (weight * grid[x2, y2]);
