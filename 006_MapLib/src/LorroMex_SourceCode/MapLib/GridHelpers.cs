@@ -874,7 +874,7 @@ namespace MapLib
 
         public static List<double> GetListOfDistinctGridValuesParallel(double[,] grid)
         {
-            ConcurrentBag<double> values = new ConcurrentBag<double>();
+            ConcurrentDictionary<double, byte> values = new ConcurrentDictionary<double, byte>();
 
             int columnCount = grid.GetLength(0);
             int rowCount = grid.GetLength(1);
@@ -883,15 +883,12 @@ namespace MapLib
             {
                 for (int i = 0; i < rowCount; i++)
                 {
-                    if (!values.Contains(grid[x, i]))
-                    {
-                        values.Add(grid[x, i]);
-                    }
+                    values.TryAdd(grid[x, i], 0);
                 }
             }
             );
 
-            return values.ToList();
+            return values.Keys.ToList();
         }
 
         public static HashSet<double> GetHashSetOfDistinctGridValues(double[,] grid)
