@@ -50,7 +50,7 @@ namespace MapLib
                         }
                         else
                         {
-                            if (rowId > startIndex % numberOfColumns)
+                            if (columnId > startIndex % numberOfColumns)
                                 break;
                             else
                             {
@@ -60,7 +60,7 @@ namespace MapLib
                         }
                     }
                 }
-                if(startIndex % numberOfColumns == 0)
+                if(startIndex != bitArray.Count && startIndex % numberOfColumns == 0)
                 {
                     break;
                 }
@@ -69,7 +69,10 @@ namespace MapLib
                     break;
             }
             if (startIndex == bitArray.Count)
+            {
                 Console.WriteLine("is there no set pixels in the bit array?");
+                return new List<DirectionalEdge>();
+            }
             List<DirectionalEdge> directionalEdgeList = new List<DirectionalEdge>();
             DirectionalEdge firstEdge = new DirectionalEdge(GridHelpers.GetRowMajorOrderPointWithoutBoundsChecks(numberOfColumns, numberOfRows, Convert.ToUInt32(startIndex)), Edge.East, Direction.NorthToSouth);
             directionalEdgeList.Add(firstEdge);
