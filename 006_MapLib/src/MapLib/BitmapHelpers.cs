@@ -224,7 +224,7 @@ namespace MapLib
 			int height = zValueArray.GetLength(1);
 
 			// Define the bitmap we are going to create...
-			WriteableBitmap wbm = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgr32, null);
+			WriteableBitmap wbm = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
 
 			// each of the (B,G,R) color components is a byte, alpha is a byte
 			// so there are 32 bits per pixel or 4 bytes total per pixel...
@@ -287,7 +287,7 @@ namespace MapLib
 			int height = zValueArray.GetLength(1);
 
 			// Define the bitmap we are going to create...
-			WriteableBitmap wbm = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgr32, null);
+			WriteableBitmap wbm = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
 
 			// each of the (B,G,R) color components is a byte, alpha is a byte
 			// so there are 32 bits per pixel or 4 bytes total per pixel...
@@ -1055,7 +1055,8 @@ namespace MapLib
 				}
 			}
 
-			bounds = new Int32Rect(minX, minY, (maxX - minX), (maxY - minY));
+			if (maxX < minX) { minX = 0; minY = 0; maxX = width - 1; maxY = height - 1; } // nothing but edge colour: keep the whole image
+			bounds = new Int32Rect(minX, minY, (maxX - minX + 1), (maxY - minY + 1));
 
 			return (CroppedBitmapToBitmapSource(new CroppedBitmap(source, bounds)));
 		}
@@ -1069,6 +1070,7 @@ namespace MapLib
 
 			MemoryStream memoryStream = new MemoryStream();
 			encoder.Save(memoryStream);
+			memoryStream.Position = 0;
 
 			bitmapImage.BeginInit();
 			bitmapImage.StreamSource = memoryStream;
