@@ -8,7 +8,7 @@ using CommonLib.HelperCode.Extensions;
 
 namespace MapLib
 {
-    public class GridClassifier
+    public class GridClassifier : INotifyPropertyChanged
     {
         public delegate void ClassificationUpdatedHandler(object sender, EventArgs e);
         public event ClassificationUpdatedHandler ClassificationUpdatedEvent;
@@ -55,6 +55,7 @@ namespace MapLib
                 switch (ClassificationMethod)
                 {
                     case ClassificationMethods.Manual: // Don't set the breaks. They should be manually entered.
+                        classBreaks = _classBreaks;
                         break;
                     case ClassificationMethods.StdDeviation:
                         if (IntervalForStdDev > 0)
@@ -196,7 +197,7 @@ namespace MapLib
                 count++;
                 if (count > intervalForEqualArea * newCountToAdd)
                 {
-                    maximumValueForClass.Add(Convert.ToDouble(originalList[c - 1]));
+                    maximumValueForClass.Add(Convert.ToDouble(originalList[Math.Max(c - 1, 0)]));
                     newCountToAdd++;
                     if (newCountToAdd == intervalCount)
                     {
