@@ -303,6 +303,7 @@ namespace MapLib
             }
 
             Points.Add(point);
+            PointsTwoDTree = null; // Set null so it gets recreated with the new point
 
             // Reset on stats for all fields
             XStats = null;
