@@ -177,6 +177,7 @@ namespace MapLib
         public void AddPointXYZPoint(XYZPoint<double> point)
         {
             Points.Add(point);
+            _pointsTwoDTree = null; // Set null so it gets recreated with the new point
 
             // Update stats
             UpdateStats(point);
