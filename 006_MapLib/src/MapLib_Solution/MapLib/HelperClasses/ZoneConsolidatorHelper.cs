@@ -437,7 +437,7 @@ namespace MapLib
                         break;
 
                     Hashtable surroundingClumps = GetSurroundingClumps(currId);
-                    if (surroundingClumps.Count == 0) break;
+                    if (surroundingClumps.Count == 0) continue;
 
                     //create array to sorting 
                     double[][] tempArray = new double[surroundingClumps.Count][];
@@ -488,7 +488,7 @@ namespace MapLib
                         break;
 
                     Hashtable surroundingClumps = GetSurroundingClumps(currId);
-                    if (surroundingClumps.Count == 0) break;
+                    if (surroundingClumps.Count == 0) continue;
 
                     //create array to sorting 
                     double[][] tempArray = new double[surroundingClumps.Count][];
@@ -554,7 +554,7 @@ namespace MapLib
 
         private void ExaminePointOfInterest(double[,] grid, Int32Point point, double value, UInt32 currClumpId, ref Hashtable surroundingClumps)
         {
-            if (point.X > 0 && point.Y > 0 && point.X < this.OriginalRasterStore.ColumnCount - 1 && point.Y < this.OriginalRasterStore.RowCount - 1)
+            if (point.X >= 0 && point.Y >= 0 && point.X < this.OriginalRasterStore.ColumnCount && point.Y < this.OriginalRasterStore.RowCount)
             {
                 UInt32 id = GetClumpIdOfPoint(point);
                 if (!IsNull(grid[point.X, point.Y]) && id != currClumpId)
