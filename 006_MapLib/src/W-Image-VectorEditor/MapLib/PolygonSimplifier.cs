@@ -522,8 +522,6 @@ namespace MapLib
         // Main simplification method
         public void SimplifyPolygons()
         {
-            if (DPTolerance == 0 && SimplificationMethod == SimplificationMethods.Combinatorial_Reduction2_DPR) return;
-
             CurrentPolygons = CopyPolygonList(OriginalPolygons);
 
             CurrentComponentPolygonIds = new Hashtable();
@@ -555,6 +553,7 @@ namespace MapLib
                     RemoveXYColinearPoints();
                     break;
                 case SimplificationMethods.Combinatorial_Reduction2_DPR:
+                    if (DPTolerance == 0) break;
                     RemoveXYColinearPoints();
                     DouglasPeuckerReduce();
                     break;
@@ -584,13 +583,14 @@ namespace MapLib
             {
                 if (sortPolys.Keys[i].Contains("_"))
                 {
-                    if (sortPolys[sortPolys.Keys[i]].GrossArea > 0)
+                    if (sortPolys[sortPolys.Keys[i]].GrossArea > 0 && currentOuterRingIndex >= 0)
                     {
                         polys[currentOuterRingIndex].AddInnerRing(sortPolys[sortPolys.Keys[i]]);
                     }
                 }
                 else
                 {
+                    currentOuterRingIndex = -1;
                     if (sortPolys.Values[i].GrossArea > 0)
                     {
                         polys.Add(new Polygon(sortPolys.Values[i].PolyCoords));
