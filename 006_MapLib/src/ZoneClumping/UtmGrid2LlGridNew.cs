@@ -260,8 +260,8 @@ namespace MapLib
                     }
                     else
                     {
-                        utmX = Convert.ToInt32(Math.Round(utmGridY * (ux1 - envelope.X) / ux2, 0));
-                        utmY = Convert.ToInt32(Math.Round(utmGridX * (dummSy - uy1) / uy2, 0));
+                        utmX = Convert.ToInt32(Math.Floor(utmGridY * (ux1 - envelope.X) / ux2));
+                        utmY = Convert.ToInt32(Math.Floor(utmGridX * (dummSy - uy1) / uy2));
                         //Hack to prevent errors when the raster is exactly the size of a single utm zone, so that the final x and y will round down below zero.
                         if (utmX > utmGridY - 1)
                         {
