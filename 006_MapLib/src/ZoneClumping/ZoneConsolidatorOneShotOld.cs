@@ -476,11 +476,9 @@ namespace MapLib
                     //The following should guarantee a unique key...
                     uint dominantZoneId = (uint)surroundingZonesArray[surroundingZonesArray.Length - 1][0];
 
-                    //Add members to new dominant clump
+                    //Count members of new dominant clump; members are added in ChangeOriginalClumpId
                     int origMemberCount = OriginalClumpMembers[dominantZoneId].Count;
-                    foreach (uint member in OriginalClumpMembers[currentId])
-                    { OriginalClumpMembers[dominantZoneId].Add(member); }
-                    int newMemberCount = OriginalClumpMembers[dominantZoneId].Count;
+                    int newMemberCount = origMemberCount + OriginalClumpMembers[currentId].Count;
                     //Remove from the clump array and the clump dictionary so there is 
                     //no confusion later with old clump ids
                     ChangeOriginalClumpId(currentId, dominantZoneId);
@@ -586,8 +584,8 @@ namespace MapLib
         private void ExaminePointOfInterest(Int32Point point, 
             double value, uint currClumpId, ref System.Collections.Hashtable surroundingClumps)
         {
-            if((point.X > 0) && (point.Y>0) &&
-               (point.X < OriginalRasterStore.ColumnCount - 1)  && (point.Y < OriginalRasterStore.RowCount - 1))
+            if((point.X >= 0) && (point.Y>=0) &&
+               (point.X < OriginalRasterStore.ColumnCount)  && (point.Y < OriginalRasterStore.RowCount))
             {
                 uint oldId = OriginalClumpIdArray[point.X, point.Y];
                 if(!IsNull(OriginalRasterStoreGrid[point.X, point.Y]) && oldId != currClumpId)
