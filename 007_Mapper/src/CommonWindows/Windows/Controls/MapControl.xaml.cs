@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -119,12 +120,12 @@ namespace Mapper
             if (coordinateType == CoordinateType.UTM)
             {
                 // set the size of the pixels
-                sb.AppendLine(pixels.Width.ToString());         // Line 1: A-value: pixel size in x-direction in map units/pixel
+                sb.AppendLine(pixels.Width.ToString(CultureInfo.InvariantCulture));         // Line 1: A-value: pixel size in x-direction in map units/pixel
                 sb.AppendLine("0");                             // Line 2: D-value: rotation about y-axis
                 sb.AppendLine("0");                             // Line 3: B-value: rotation about x-axis
-                sb.AppendLine((-1*pixels.Height).ToString());   // Line 4: E-value: pixel size in y-direction in map units, almost always negative[3]
-                sb.AppendLine((rctVeiw.X + pixels.Width/2.0).ToString());  // Line 5: C(?)-value: x-coordinate of the center of the upper left pixel
-                sb.AppendLine((rctVeiw.Y + rctVeiw.Height - pixels.Width/2.0).ToString());   // Line 6: F(?)-value: y-coordinate of the center of the upper left pixel
+                sb.AppendLine((-1*pixels.Height).ToString(CultureInfo.InvariantCulture));   // Line 4: E-value: pixel size in y-direction in map units, almost always negative[3]
+                sb.AppendLine((rctVeiw.X + pixels.Width/2.0).ToString(CultureInfo.InvariantCulture));  // Line 5: C(?)-value: x-coordinate of the center of the upper left pixel
+                sb.AppendLine((rctVeiw.Y + rctVeiw.Height - pixels.Width/2.0).ToString(CultureInfo.InvariantCulture));   // Line 6: F(?)-value: y-coordinate of the center of the upper left pixel
             }
             else
             {
@@ -166,12 +167,12 @@ namespace Mapper
                 double length_of_pixel_x = Math.Abs(eastings_max - west);
 
                 // set the size of the pixels
-                sb.AppendLine(length_of_pixel_x.ToString());            // Line 1: A-value: pixel size in x-direction in map units/pixel
+                sb.AppendLine(length_of_pixel_x.ToString(CultureInfo.InvariantCulture));            // Line 1: A-value: pixel size in x-direction in map units/pixel
                 sb.AppendLine("0");                                     // Line 2: D-value: rotation about y-axis
                 sb.AppendLine("0");                                     // Line 3: B-value: rotation about x-axis
-                sb.AppendLine((-1 * length_of_pixel_y).ToString());     // Line 4: E-value: pixel size in y-direction in map units, almost always negative[3]
-                sb.AppendLine((easting_min + length_of_pixel_x / 2).ToString());     // Line 5: C(?)-value: x-coordinate of the center of the upper left pixel
-                sb.AppendLine((northing_min - length_of_pixel_y / 2).ToString());     // Line 6: F(?)-value: y-coordinate of the center of the upper left pixel
+                sb.AppendLine((-1 * length_of_pixel_y).ToString(CultureInfo.InvariantCulture));     // Line 4: E-value: pixel size in y-direction in map units, almost always negative[3]
+                sb.AppendLine((easting_min + length_of_pixel_x / 2).ToString(CultureInfo.InvariantCulture));     // Line 5: C(?)-value: x-coordinate of the center of the upper left pixel
+                sb.AppendLine((northing_min - length_of_pixel_y / 2).ToString(CultureInfo.InvariantCulture));     // Line 6: F(?)-value: y-coordinate of the center of the upper left pixel
             }
 
             SaveSnapshotWorldfile(filename, sb.ToString());
@@ -901,7 +902,7 @@ namespace Mapper
             if (lr != null)
             {
                 ListOfRasterLayers.Remove(lr);
-                SetNewRasterLayer(name, targetIndex);
+                SetNewRasterLayer(lr, targetIndex);
             }
         }
         /// <summary>
