@@ -56,7 +56,7 @@ namespace Mapper.HelperCode
         {
             Rect rectReal;
             rectReal = new Rect();
-            Point pointPixel = rectPixel.Location;
+            Point pointPixel = new Point(rectPixel.X, rectPixel.Y + rectPixel.Height);
             Point pointReal = this.PixelToReal_Point(pointPixel);
             Size sizePixel = rectPixel.Size;
             Size sizeGeo = this.PixelToReal_Size(sizePixel);
