@@ -120,6 +120,8 @@ namespace Mapper
                 return;
             }
             _settingShapes = true;
+            try
+            {
             if (slMapLayers.ContainsKey(drawingLayerName))
             {
                 MapLayer mapLayer = (MapLayer)slMapLayers[drawingLayerName];
@@ -144,7 +146,11 @@ namespace Mapper
                 shapesLayer = null;
                 mapLayer = null;
             }
-            _settingShapes = false;
+            }
+            finally
+            {
+                _settingShapes = false;
+            }
         }
         public ShapePolygon[] GetPolygons(string drawingLayerName)
         {
@@ -848,7 +854,7 @@ namespace Mapper
             layer.PointsAreDraggable = pointsAreDraggable;
             layer.MovePointWhenDragged = movePointWhenDragged;
             layer.LayerOpacityDuringDrag = layerOpacityDuringDrag;
-            if (ViewCoordinatesReal == Rect.Empty)
+            if (ViewCoordinatesReal == Rect.Empty && draggablePoints.Count > 0)
             {
                 double xmin = draggablePoints[0].CenterUtm.X;
                 double xmax = draggablePoints[0].CenterUtm.X;
