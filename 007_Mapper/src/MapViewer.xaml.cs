@@ -279,10 +279,10 @@ namespace Mapper
                         argsPoint.location_Real = realPtF;
                         argsPoint.InspectionType = "InspectPoint";
 
-                        if ((Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
+                        if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                             argsPoint.ClearPreviousSelections = false;
 
-                        if ((Keyboard.GetKeyStates(Key.LeftShift) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightShift) == KeyStates.Down))
+                        if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
                             argsPoint.SelectToHere = true;
 
                         if (this.OnInspectEvent != null) OnInspectEvent(this, argsPoint);							// method #3 directly invoke (single-cast)
@@ -298,7 +298,7 @@ namespace Mapper
                         argsPass.location_Real = realPtF;
                         argsPass.InspectionType = "InspectPass";
 
-                        if ((Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
+                        if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                             argsPass.ClearPreviousSelections = false;
 
                         if (this.OnInspectEvent != null) OnInspectEvent(this, argsPass);								// method #3 directly invoke (single-cast)
@@ -496,7 +496,7 @@ namespace Mapper
                     argsPass.location_Real = realPtF;
                     argsPass.InspectionType = "InspectPassMouseUp";
 
-                    if ((Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
+                    if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                         argsPass.ClearPreviousSelections = false;
 
                     if (this.OnInspectEvent != null) OnInspectEvent(this, argsPass);								// method #3 directly invoke (single-cast)
@@ -601,7 +601,7 @@ namespace Mapper
                         argsPass.InspectionType = "InspectPassMouseMove";
                         argsPass.MouseArgs = e;
 
-                        if ((Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down) || (Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
+                        if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                             argsPass.ClearPreviousSelections = false;
 
                         if (this.OnInspectEvent != null) OnInspectEvent(this, argsPass);								// method #3 directly invoke (single-cast)
