@@ -94,6 +94,10 @@ namespace Mapper.Layers
 
         private void SelectionLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (_coordConverter != null)
+            {
+                _coordConverter = new CoordConverter(new Rect(0, 0, this.ActualWidth, this.ActualHeight), ViewCoordinatesReal);
+            }
             UpdateShapesLayout(true);
         }
 
@@ -258,6 +262,7 @@ namespace Mapper.Layers
                     if (!Shapes.ContainsKey(key))
                     {
                         this.Children.Remove(Paths[key]);
+                        RemoveTextBlock(key.ToString());
                         removeKeys.Add(key);
                     }
                 }
@@ -468,7 +473,7 @@ namespace Mapper.Layers
                                     double width = box.MaxX - box.MinX;
                                     Size convertedSize = _coordConverter.RealToPixel_Size(new Size(width, height));
 
-                                    RectangleGeometry eg = new RectangleGeometry(new Rect(new Point(startPoint.X - width / 2.0, startPoint.Y -height/2.0), new Point(startPoint.X + width / 2.0, startPoint.Y + height / 2.0)));
+                                    RectangleGeometry eg = new RectangleGeometry(new Rect(new Point(startPoint.X - convertedSize.Width / 2.0, startPoint.Y - convertedSize.Height / 2.0), new Point(startPoint.X + convertedSize.Width / 2.0, startPoint.Y + convertedSize.Height / 2.0)));
                                     Path p1 = GetNewPath(box, box.LineColor, new SolidColorBrush(Colors.Black), box.LineWidth, eg, box.Id);
 
                                     if (Paths.ContainsKey(shape.Id))
