@@ -69,6 +69,8 @@ namespace Mapper.Layers
 
         private void MeasurementLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (!_viewCoordinatesReal.IsEmpty)
+                _coordConverter = new CoordConverter(new Rect(0, 0, ActualWidth, ActualHeight), ViewCoordinatesReal);
             UpdateMeasurementLocation();
         }
 
