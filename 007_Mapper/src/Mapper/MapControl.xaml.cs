@@ -222,7 +222,7 @@ namespace Mapper
         string SetBackgroundImageFile(string sFileName)
         {
             string sStatus = string.Empty;
-            string sWorldFile = (sFileName.Substring(0, sFileName.IndexOf(".jpg"))) + ".jgw";
+            string sWorldFile = System.IO.Path.ChangeExtension(sFileName, ".jgw");
             if (!System.IO.File.Exists(sWorldFile))
             {
                 System.Windows.MessageBox.Show("No geographic coordinates were found for this image.\n\r(The world file was missing)");
@@ -994,9 +994,9 @@ namespace Mapper
 							onInspectEventArgs.location_Pixel = new Point(e.GetPosition(gridView).X, e.GetPosition(gridView).Y);
 							onInspectEventArgs.location_Real = currPointD;
 							onInspectEventArgs.InspectionType = "InspectBox";
-							onInspectEventArgs.Rectangle_Real = new Rect(InspectBoxPinPoint, new Size(currPointD.X - InspectBoxPinPoint.X, InspectBoxPinPoint.Y - currPointD.Y));
-							if (Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down ||
-								(Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
+							onInspectEventArgs.Rectangle_Real = new Rect(new Point(Math.Min(InspectBoxPinPoint.X, currPointD.X), Math.Max(InspectBoxPinPoint.Y, currPointD.Y)), new Size(Math.Abs(currPointD.X - InspectBoxPinPoint.X), Math.Abs(InspectBoxPinPoint.Y - currPointD.Y)));
+							if (Keyboard.IsKeyDown(Key.LeftCtrl) ||
+								(Keyboard.IsKeyDown(Key.RightCtrl)))
 							{
 								onInspectEventArgs.ClearPreviousSelections = false;
 							}
@@ -1201,8 +1201,8 @@ namespace Mapper
 					OnInspectEventArgs onInspectEventArgs = new OnInspectEventArgs();
 					onInspectEventArgs.Heading = Points2Bearing(InspectHeadingPinPoint.X, InspectHeadingPinPoint.Y, currPointD.X, currPointD.Y);
 					onInspectEventArgs.InspectionType = "InspectHeading";
-					if (Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down ||
-						(Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
+					if (Keyboard.IsKeyDown(Key.LeftCtrl) ||
+						(Keyboard.IsKeyDown(Key.RightCtrl)))
 					{
 						onInspectEventArgs.ClearPreviousSelections = false;
 					}
@@ -1211,11 +1211,11 @@ namespace Mapper
 						OnInspectEvent(this, onInspectEventArgs);
 					}
 				}
-
-				DeleteDrawingLayer("zInspectHeading");
-				InspectHeadingPinPoint = new Point(-1, -1);
-				RefreshView();
 			}
+
+			DeleteDrawingLayer("zInspectHeading");
+			InspectHeadingPinPoint = new Point(-1, -1);
+			RefreshView();
 		}
 
 		private double Points2Bearing(double startX, double startY, double endX, double endY)
@@ -1344,8 +1344,8 @@ namespace Mapper
 							onInspectEventArgs.InspectionType = "InspectArea";
 							onInspectEventArgs.Polygon = new ShapePolyLine(_areaBoundary.ToArray(), Colors.Black, 1, DashStyles.Dash, PenLineCap.Flat, "shapePolyLine");
 							onInspectEventArgs.InspectInside = inside;
-							if (Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down ||
-								(Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
+							if (Keyboard.IsKeyDown(Key.LeftCtrl) ||
+								(Keyboard.IsKeyDown(Key.RightCtrl)))
 							{
 								onInspectEventArgs.ClearPreviousSelections = false;
 							}
