@@ -33,6 +33,10 @@ namespace Mapper.Layers
 
         void InspectionAreaLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (_coordConverter != null)
+            {
+                _coordConverter = new CoordConverter(new Rect(0, 0, e.NewSize.Width, e.NewSize.Height), ViewCoordinatesReal);
+            }
             UpdateInspectionArea();
         }
 
