@@ -35,6 +35,8 @@ namespace Mapper.Layers
 
         void VectorLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (_coordConverter != null)
+                _coordConverter = new CoordConverter(new Rect(0, 0, e.NewSize.Width, e.NewSize.Height), ViewCoordinatesReal);
             UpdateDrawPathLocation();
         }
 
@@ -132,6 +134,7 @@ namespace Mapper.Layers
             PathColor = color;
             ViewCoordinatesReal = viewCoordinatesReal;
             DrawPathCoordinatesReal = drawPathCoordinatesReal;
+            UpdateDrawPathLocation();
         }
 
         private void UpdateDrawPathLocation()
