@@ -51,6 +51,8 @@ namespace Mapper.Layers
 
         void DrawPathLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (_coordConverter != null)
+                _coordConverter = new CoordConverter(new Rect(0, 0, e.NewSize.Width, e.NewSize.Height), ViewCoordinatesReal);
             UpdateDrawPathLocation();
         }
 
