@@ -104,7 +104,8 @@ namespace Mapper.Layers
         {
             get
             {
-                DrawingLayer drawingLayer = (DrawingLayer)ObjectStore;
+                DrawingLayer drawingLayer = ObjectStore as DrawingLayer;
+                if (drawingLayer == null) return bmpImage;
                 bmpImage = drawingLayer.ReturnBitmap(_croppedCoordsReal, _croppedCoordsPixel.Size);
                 mLayerPixelSize = new Size(bmpImage.Width, bmpImage.Height);
                 newImage = true;
