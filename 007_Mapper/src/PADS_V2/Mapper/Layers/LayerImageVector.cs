@@ -498,6 +498,12 @@ namespace Mapper.Layers
             if (OrigY == 0 && OrigX == 0)
                 return;
 
+            if (Math.Abs(OrigX) >= bitmapSize.Width || Math.Abs(OrigY) >= bitmapSize.Height)
+            {
+                UpdateByCompleteRedraw(viewCoordinatesReal, bitmapSize);
+                return;
+            }
+
             WriteableBitmap wbNew = new WriteableBitmap((int)bitmapSize.Width,
                 (int)bitmapSize.Height, 96, 96, PixelFormats.Pbgra32, null);
 
@@ -642,7 +648,7 @@ namespace Mapper.Layers
 
         public void Update(Rect viewCoordinatesReal, Size bitmapSize, bool forceUpdate)
         {
-            _isDirty = forceUpdate;
+            _isDirty = _isDirty || forceUpdate;
             Update(viewCoordinatesReal, bitmapSize);
         }
 
