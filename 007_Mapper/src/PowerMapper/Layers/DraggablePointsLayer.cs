@@ -51,6 +51,8 @@ namespace Mapper.Layers
         private void Layer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // When the map is resized, remove and redraw the pushpins
+            if (!_viewCoordinatesReal.IsEmpty)
+                _coordConverter = new CoordConverter(new Rect(0, 0, e.NewSize.Width, e.NewSize.Height), ViewCoordinatesReal);
             UpdatePointsByFullRedraw();
         }
 
@@ -167,6 +169,8 @@ namespace Mapper.Layers
                     Point pixel = _coordConverter.RealToPixel_Point(draggablePoint.CenterUtm);
 
                     Shape shape = Children.OfType<Shape>().Where(i => i.Tag.ToString() == draggablePoint.PointName).FirstOrDefault();
+                    if (shape == null)
+                        continue;
                     Canvas.SetLeft(shape, pixel.X - shape.Width / 2);
                     Canvas.SetTop(shape, pixel.Y - shape.Height / 2);
 
@@ -184,8 +188,8 @@ namespace Mapper.Layers
         private int GetIndexOfDraggablePoint(string name)
         {
             var position = DraggablePoints.Select((item, index) => new { Item = item, Index = index })
-                       .Where(i => i.Item.PointName == name).First().Index;
-            return position;
+                       .Where(i => i.Item.PointName == name).FirstOrDefault();
+            return position == null ? -1 : position.Index;
         }
 
         private void UpdatePointsByFullRedraw()
