@@ -87,6 +87,10 @@ namespace Mapper.Layers
         #region Eventhandlers
         private void ABLinesLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (this._coordConverter != null)
+            {
+                this._coordConverter = new HelperCode.CoordConverter(new Rect(0, 0, this.ActualWidth, this.ActualHeight), this.ViewCoordinatesReal);
+            }
                        
             UpdateABLines();
             
@@ -140,7 +144,7 @@ namespace Mapper.Layers
                     else
 
                     {
-                        this._boundaryCoordinatesReal = new List<Point> { new Point(this.ViewCoordinatesReal.X, this.ViewCoordinatesReal.Y), new Point(this.ViewCoordinatesReal.X, this.ViewCoordinatesReal.Y + this.ViewCoordinatesReal.Height), new Point(this.ViewCoordinatesReal.X + this.ViewCoordinatesReal.Width, this.ViewCoordinatesReal.Y + this.ViewCoordinatesReal.Height), new Point(this.ViewCoordinatesReal.X + this.ViewCoordinatesReal.Width, this.ViewCoordinatesReal.Y) };
+                        return new List<Point> { new Point(this.ViewCoordinatesReal.X, this.ViewCoordinatesReal.Y), new Point(this.ViewCoordinatesReal.X, this.ViewCoordinatesReal.Y + this.ViewCoordinatesReal.Height), new Point(this.ViewCoordinatesReal.X + this.ViewCoordinatesReal.Width, this.ViewCoordinatesReal.Y + this.ViewCoordinatesReal.Height), new Point(this.ViewCoordinatesReal.X + this.ViewCoordinatesReal.Width, this.ViewCoordinatesReal.Y) };
                     }
                 }
 
