@@ -60,6 +60,10 @@ namespace Mapper.Layers
 
         private void SelectionLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (this._coordConverter != null)
+            {
+                this._coordConverter = new HelperCode.CoordConverter(new Rect(0, 0, this.ActualWidth, this.ActualHeight), this.ViewCoordinatesReal);
+            }
             UpdateSelectionLocation();
         }
 
