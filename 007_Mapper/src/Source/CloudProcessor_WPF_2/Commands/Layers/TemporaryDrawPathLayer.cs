@@ -44,6 +44,10 @@ namespace Mapper.Layers
         #region Eventhandlers
         private void TemporaryDrawPathLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (this._coordConverter != null)
+            {
+                this._coordConverter = new HelperCode.CoordConverter(new Rect(0, 0, this.ActualWidth, this.ActualHeight), this.ViewCoordinatesReal);
+            }
             UpdateTemporaryDrawPath();
         }
         #endregion
@@ -99,10 +103,13 @@ namespace Mapper.Layers
 
             using (StreamGeometryContext sgc = this._geometry.Open())
             {
-                sgc.BeginFigure(scaledCoords[0], false, false);
-                sgc.PolyLineTo(scaledCoords, true, true);
-                Point point1 = scaledCoords[0];
-                Console.WriteLine(point1.X + "," + scaledCoords[0].Y);
+                if (scaledCoords.Count > 0)
+                {
+                    sgc.BeginFigure(scaledCoords[0], false, false);
+                    sgc.PolyLineTo(scaledCoords, true, true);
+                    Point point1 = scaledCoords[0];
+                    Console.WriteLine(point1.X + "," + scaledCoords[0].Y);
+                }
             }
 
             this.InvalidateVisual();
