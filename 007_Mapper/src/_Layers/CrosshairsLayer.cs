@@ -36,6 +36,9 @@ namespace Mapper.Layers
 
         private void CrosshairsLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (_coordConverter != null)
+                _coordConverter = new HelperCode.CoordConverter(
+                    new Rect(0, 0, ActualWidth, ActualHeight), _viewCoordinatesReal);
             UpdateCrosshairLocation();
         }
 
