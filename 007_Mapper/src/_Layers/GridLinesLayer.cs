@@ -52,6 +52,11 @@ namespace Mapper.Layers
 
         private void GridLinesLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (_coordConverter != null)
+            {
+                _coordConverter = new HelperCode.CoordConverter(
+                    new Rect(0, 0, ActualWidth, ActualHeight), ViewCoordinatesReal);
+            }
             UpdateGridLines();
         }
         public bool ShowGridLineOffsets
@@ -95,7 +100,7 @@ namespace Mapper.Layers
             {
                 if (_boundaryCoordinatesReal.Count == 0)
                 {
-                    _boundaryCoordinatesReal = new List<Point>
+                    return new List<Point>
                                                    {
                                                        new Point(ViewCoordinatesReal.X, ViewCoordinatesReal.Y),
                                                        new Point(
