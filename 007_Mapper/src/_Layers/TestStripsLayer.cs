@@ -43,6 +43,11 @@ namespace Mapper.Layers
 
         private void TestStripsLayer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            if (_coordConverter != null)
+            {
+                _coordConverter = new HelperCode.CoordConverter(
+                    new Rect(0, 0, ActualWidth, ActualHeight), ViewCoordinatesReal);
+            }
             UpdateTestStrips();
         }
 
