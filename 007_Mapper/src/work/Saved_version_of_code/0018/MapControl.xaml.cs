@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows;
@@ -808,22 +809,22 @@ namespace Mapper
 
                     #endregion world file is created here
 
-                    worldFile.AppendLine(longDiff.ToString());
+                    worldFile.AppendLine(longDiff.ToString(CultureInfo.InvariantCulture));
                     worldFile.AppendLine("0");
                     worldFile.AppendLine("0");
-                    worldFile.AppendLine((-1 * latDiff).ToString());
-                    worldFile.AppendLine((LeftLongReal + longDiff / 2).ToString());
-                    worldFile.AppendLine((TopLat - latDiff / 2).ToString());
+                    worldFile.AppendLine((-1 * latDiff).ToString(CultureInfo.InvariantCulture));
+                    worldFile.AppendLine((LeftLongReal + longDiff / 2).ToString(CultureInfo.InvariantCulture));
+                    worldFile.AppendLine((TopLat - latDiff / 2).ToString(CultureInfo.InvariantCulture));
                 }
                 else if (utmLLchoser.GeographicCoordinateType == CoordinateType.Utm)
                 {
                     redoImage = bmp;
-                    worldFile.AppendLine(pixelSize.Width.ToString());
+                    worldFile.AppendLine(pixelSize.Width.ToString(CultureInfo.InvariantCulture));
                     worldFile.AppendLine("0");
                     worldFile.AppendLine("0");
-                    worldFile.AppendLine((-1 * pixelSize.Height).ToString());
-                    worldFile.AppendLine((bounds.X + pixelSize.Width / 2).ToString());
-                    worldFile.AppendLine((bounds.Y + (bounds.Height) - pixelSize.Height / 2).ToString());
+                    worldFile.AppendLine((-1 * pixelSize.Height).ToString(CultureInfo.InvariantCulture));
+                    worldFile.AppendLine((bounds.X + pixelSize.Width / 2).ToString(CultureInfo.InvariantCulture));
+                    worldFile.AppendLine((bounds.Y + (bounds.Height) - pixelSize.Height / 2).ToString(CultureInfo.InvariantCulture));
                 }
                 else redoImage = bmp;
                 SaveFileDialog saveFileDialog = new SaveFileDialog();
