@@ -24,12 +24,31 @@ namespace ControlMapMorpher
 
                 for (int i = 0; i < props.Length; i++)
                 {
-                    var c = System.Linq.Expressions.Expression.Equal(System.Linq.Expressions.Expression.Property(x, props[i]),
-                        System.Linq.Expressions.Expression.Property(y, props[i]));
+                    if (!props[i].CanRead || props[i].GetIndexParameters().Length > 0)
+                        continue;
+                    var px = System.Linq.Expressions.Expression.Property(x, props[i]);
+                    var py = System.Linq.Expressions.Expression.Property(y, props[i]);
+                    System.Linq.Expressions.Expression c;
+                    try
+                    {
+                        c = System.Linq.Expressions.Expression.Equal(px, py);
+                    }
+                    catch (System.InvalidOperationException)
+                    {
+                        c = System.Linq.Expressions.Expression.Call(
+                            typeof(object).GetMethod("Equals", new[] { typeof(object), typeof(object) }),
+                            System.Linq.Expressions.Expression.Convert(px, typeof(object)),
+                            System.Linq.Expressions.Expression.Convert(py, typeof(object)));
+                    }
                     if (f == null)
                         f = c;
                     else
                         f = System.Linq.Expressions.Expression.AndAlso(f, c);
+                }
+                if (f == null)
+                {
+                    Compare = (a, b) => true;
+                    return;
                 }
                 Compare = System.Linq.Expressions.Expression.Lambda<System.Func<T, T, bool>>(f, x, y).Compile();
             }
