@@ -767,6 +767,7 @@ namespace ControlMapMorpher
                     }
 
                     JointLayerInfo jointLayerInfo = RasterMorphs.CreateJointLayerInfo(dictPtiRasterStore);
+                    if (jointLayerInfo == null) return;
 
                     // check whether the resolutions of the layers match
                     int resolutions = RasterMorphs.CountResolutions(dictPtiRasterStore, jointLayerInfo);
@@ -1272,7 +1273,7 @@ namespace ControlMapMorpher
 
             worker.RunWorkerCompleted += (sender, e) =>
             {
-                this.MorphedRasterStore = (RasterStore)e.Result;
+                this.MorphedRasterStore = e.Error == null ? (RasterStore)e.Result : null;
                 MaskGrid.Visibility = System.Windows.Visibility.Collapsed;
             };
             worker.ProgressChanged += (sender, e) =>
@@ -1300,39 +1301,39 @@ namespace ControlMapMorpher
                             }
                         case ("mean"):
                             {
-                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Mean.ToString());
+                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Mean.ToString(CultureInfo.InvariantCulture));
                                 break;
                             }
                         case ("sd"):
                             {
-                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.StandardDeviation.ToString());
+                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.StandardDeviation.ToString(CultureInfo.InvariantCulture));
                                 break;
                             }
                         case ("cv"):
                             {
-                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.CoefficientOfVariance.ToString());
+                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.CoefficientOfVariance.ToString(CultureInfo.InvariantCulture));
                                 break;
                             }
                         case ("range"):
                             {
-                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Range.ToString());
+                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Range.ToString(CultureInfo.InvariantCulture));
                                 break;
                             }
                         case ("min"):
                         case ("minimum"):
                             {
-                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Minimum.ToString());
+                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Minimum.ToString(CultureInfo.InvariantCulture));
                                 break;
                             }
                         case ("max"):
                         case ("maximum"):
                             {
-                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Maximum.ToString());
+                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Maximum.ToString(CultureInfo.InvariantCulture));
                                 break;
                             }
                         case ("sum"):
                             {
-                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Sum.ToString());
+                                formula = formula.Replace(m.ToString(), rasterStore.ZStatistics.Sum.ToString(CultureInfo.InvariantCulture));
                                 break;
                             }
                     }
