@@ -21,6 +21,8 @@ namespace ControlMiniPlots
         private SolidColorBrush _borderBrushNormal;
         private SolidColorBrush _borderBrushHighlight;
 
+        private List<Line> _bestFitLines = new List<Line>();
+
         public ctrlXyScatter()
         {
             InitializeComponent();
@@ -140,6 +142,8 @@ namespace ControlMiniPlots
 
         private void DisplayPlot()
         {
+            if (XyzPoints == null) { return; }
+
             CalcStats();
 
             int x;
@@ -174,7 +178,7 @@ namespace ControlMiniPlots
             {
                 for (int j = 0; j < PlotHeight; j++)
                 {
-                    opacity[i, j] = Convert.ToByte(255 * Math.Sqrt(counts[i, j]) / maxSqrt);
+                    opacity[i, j] = maxSqrt == 0 ? (byte)0 : Convert.ToByte(255 * Math.Sqrt(counts[i, j]) / maxSqrt);
                 }
             }
 
@@ -189,6 +193,11 @@ namespace ControlMiniPlots
 
         private void DisplayLinearBestFit()
         {
+            foreach (Line oldLine in _bestFitLines) { rootCanvas.Children.Remove(oldLine); }
+            _bestFitLines.Clear();
+
+            if (LinearBestFit == null) { return; }
+
             double minX = StatsX.Minimum;
             double maxX = StatsX.Maximum;
             double rangeX = maxX - minX;
@@ -237,6 +246,7 @@ namespace ControlMiniPlots
                     line.Stroke = new SolidColorBrush(Colors.Red);
 
                     rootCanvas.Children.Add(line);
+                    _bestFitLines.Add(line);
                 }
             }
         }
