@@ -639,6 +639,7 @@ namespace ControlMinPlots
 			int pointCount = 20;
 			double yIntercept = Math.Pow(Math.E, constantsWeight[0]);
 			double slope = constantsWeight[1];
+			CurrentLinearBestFit = new ExponentialBestFitParams() { YIntercept = yIntercept, Slope = slope, R2 = LineOfBestFit.ExponentialFitR2(yIntercept, slope, points) };
 			for (int i = 0; i <= pointCount; i++)
 			{
 				double xx = minX + i * (maxX - minX) / pointCount;
@@ -876,12 +877,16 @@ namespace ControlMinPlots
 
 		private void menuItemEquationToClipboard_Click(object sender, RoutedEventArgs e)
 		{
+			if (CurrentLinearBestFit == null)
+				return;
 			Clipboard.SetText(CurrentLinearBestFit.ToString());
 			Console.Beep();
 		}
 
 		private void menuItemEquationToClipboardInMapMathFormat_Click(object sender, RoutedEventArgs e)
 		{
+			if (CurrentLinearBestFit == null)
+				return;
 			Clipboard.SetText(CurrentLinearBestFit.ToMapMathString());
 			Console.Beep();
 		}
