@@ -13,6 +13,7 @@ namespace ControlTordaraLayerBrowser {
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
 	using System.ComponentModel;
+	using System.Globalization;
 	using System.IO;
 	using System.Linq;
 	using System.Text;
@@ -71,6 +72,9 @@ namespace ControlTordaraLayerBrowser {
 
 		public ctrlLayerBrowser() {
 			this.InitializeComponent();
+			this.SetCurrentValue(SelectedDataLayersProperty, new List<ILayerPreviewInfo>());
+			this.SetCurrentValue(SelectedVectorLayersProperty, new List<ILayerPreviewInfo>());
+			this.SetCurrentValue(BusyIndicationStatusProperty, new BusyStatus());
 			this.Loaded += new RoutedEventHandler(ctrlLayerBrowser_Loaded);
 		}
 
@@ -395,7 +399,7 @@ namespace ControlTordaraLayerBrowser {
 						DualReadWrite.DeleteLayer(layerPreviewInfo.Filename, layerPreviewInfo.LayerIndex);
 						// if the file isn't deleted, it means that there is more than one layer... 
 						// we have to modify the indices as found in layerPreviewInfo.LayerIndex of all greater layers in layerPreviewInfo.Filename by subtracting 1
-						foreach (ILayerPreviewInfo lpi in this.DataLayers) {
+						foreach (ILayerPreviewInfo lpi in this.AllDataLayers) {
 							if (lpi.Filename == layerPreviewInfo.Filename && lpi.LayerIndex > layerPreviewInfo.LayerIndex) {
 								lpi.LayerIndex = lpi.LayerIndex - 1;
 							}
@@ -2291,12 +2295,12 @@ namespace ControlTordaraLayerBrowser {
 					source = pngImage;
 					double cellWidth = (east - west) / source.PixelWidth;
 					double cellHeight = (south - north) / source.PixelHeight;
-					sbWorldFile.AppendLine(Math.Abs(cellWidth).ToString()); //pixels measured left to right
+					sbWorldFile.AppendLine(Math.Abs(cellWidth).ToString(CultureInfo.InvariantCulture)); //pixels measured left to right
 					sbWorldFile.AppendLine("0");
 					sbWorldFile.AppendLine("0");
-					sbWorldFile.AppendLine((-1 * Math.Abs(cellHeight)).ToString()); //pixels measured top to bottom
-					sbWorldFile.AppendLine((west + cellWidth / 2).ToString()); //Upper left edge 
-					sbWorldFile.AppendLine((north - cellHeight / 2).ToString()); //Upper left edge 
+					sbWorldFile.AppendLine((-1 * Math.Abs(cellHeight)).ToString(CultureInfo.InvariantCulture)); //pixels measured top to bottom
+					sbWorldFile.AppendLine((west + cellWidth / 2).ToString(CultureInfo.InvariantCulture)); //Upper left edge 
+					sbWorldFile.AppendLine((north - cellHeight / 2).ToString(CultureInfo.InvariantCulture)); //Upper left edge 
 				} else {
 					WriteableBitmap wbImage;
 					if (ColorTablesLib.DiscreteColorTablesAreValid(rasterStore)) {
@@ -2306,12 +2310,12 @@ namespace ControlTordaraLayerBrowser {
 					}
 					source = wbImage;
 					if (coordinateType == CoordinateType.UTM) {
-						sbWorldFile.AppendLine(rasterStore.CellWidth.ToString()); //pixels measured left to right
+						sbWorldFile.AppendLine(rasterStore.CellWidth.ToString(CultureInfo.InvariantCulture)); //pixels measured left to right
 						sbWorldFile.AppendLine("0");
 						sbWorldFile.AppendLine("0");
-						sbWorldFile.AppendLine((-1 * rasterStore.CellHeight).ToString()); //pixels measured top to bottom
-						sbWorldFile.AppendLine((rasterStore.Envelope.X + rasterStore.CellWidth / 2).ToString()); //Upper left edge 
-						sbWorldFile.AppendLine((rasterStore.Envelope.Y + rasterStore.Envelope.Height - rasterStore.CellHeight / 2).ToString()); //Upper left edge 
+						sbWorldFile.AppendLine((-1 * rasterStore.CellHeight).ToString(CultureInfo.InvariantCulture)); //pixels measured top to bottom
+						sbWorldFile.AppendLine((rasterStore.Envelope.X + rasterStore.CellWidth / 2).ToString(CultureInfo.InvariantCulture)); //Upper left edge 
+						sbWorldFile.AppendLine((rasterStore.Envelope.Y + rasterStore.Envelope.Height - rasterStore.CellHeight / 2).ToString(CultureInfo.InvariantCulture)); //Upper left edge 
 					}
 				}
 				using (FileStream fileStream = File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.None)) {
@@ -2459,12 +2463,12 @@ namespace ControlTordaraLayerBrowser {
 			Size cellsize = new Size(rasterStore.CellWidth, rasterStore.CellHeight);
 			Rect envelope = rasterStore.Envelope;
 			if (coordinateType == CoordinateType.UTM) {
-				sb.AppendLine((cellsize.Width).ToString()); //pixels measured left to right
+				sb.AppendLine((cellsize.Width).ToString(CultureInfo.InvariantCulture)); //pixels measured left to right
 				sb.AppendLine("0");
 				sb.AppendLine("0");
-				sb.AppendLine((-1 * cellsize.Height).ToString()); //pixels measured top to bottom
-				sb.AppendLine((envelope.X + cellsize.Width / 2).ToString()); //Upper left edge 
-				sb.AppendLine((envelope.Y + envelope.Height - cellsize.Width / 2).ToString()); //Upper left edge 
+				sb.AppendLine((-1 * cellsize.Height).ToString(CultureInfo.InvariantCulture)); //pixels measured top to bottom
+				sb.AppendLine((envelope.X + cellsize.Width / 2).ToString(CultureInfo.InvariantCulture)); //Upper left edge 
+				sb.AppendLine((envelope.Y + envelope.Height - cellsize.Width / 2).ToString(CultureInfo.InvariantCulture)); //Upper left edge 
 			} else { // assume coordinateType == CoordinateType.latLon 
 				if (rasterStore.UTMZone == -1) {
 					MessageBox.Show("It seems that the bozo who programmed this function neglected to supply a UTM Zone. This is not good as it means you cannot export in geographic coords :-( ");
@@ -2485,12 +2489,12 @@ namespace ControlTordaraLayerBrowser {
 				cc.iUTM2LatLon(ul_y, ul_x, zone, ref lat, ref lon);
 				double cell_x = Math.Abs(lat2 - centerLat);
 				double cell_y = Math.Abs(lon2 - centerLon);
-				sb.AppendLine(cell_y.ToString());
+				sb.AppendLine(cell_y.ToString(CultureInfo.InvariantCulture));
 				sb.AppendLine("0");
 				sb.AppendLine("0");
-				sb.AppendLine((-1 * cell_x).ToString());
-				sb.AppendLine((lon + cell_y / 2).ToString()); //Upper left edge 
-				sb.AppendLine((lat - cell_x / 2).ToString()); //Upper left edge 
+				sb.AppendLine((-1 * cell_x).ToString(CultureInfo.InvariantCulture));
+				sb.AppendLine((lon + cell_y / 2).ToString(CultureInfo.InvariantCulture)); //Upper left edge 
+				sb.AppendLine((lat - cell_x / 2).ToString(CultureInfo.InvariantCulture)); //Upper left edge 
 			}
 			try {
 				File.WriteAllText(filename, sb.ToString());
