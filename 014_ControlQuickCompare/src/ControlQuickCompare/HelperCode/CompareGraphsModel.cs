@@ -942,7 +942,7 @@ namespace ControlQuickCompare.HelperCode
             var sumOfProfitAreaPerZoneDict = new Dictionary<double, double>();
             var sumOfCostAreaPerZoneDict = new Dictionary<double, double>();
 
-            if (ShowCostRevenueData)
+            if (ShowCostRevenueData && HistogramBins != null)
             {
                 // Compute the revenue, cost, and area by zone.
                 foreach (var bin in HistogramBins)
@@ -977,7 +977,10 @@ namespace ControlQuickCompare.HelperCode
 
             // Update the optimal yield, remember that it is adjustable.
             if (double.IsNaN(OptimalYield))
-                OptimalYield = HistogramBins.Select((hb) => hb.Stats.Mean).Max();
+            {
+                if (HistogramBins != null && HistogramBins.Count > 0)
+                    OptimalYield = HistogramBins.Select((hb) => hb.Stats.Mean).Max();
+            }
             else
                 UpdateTotalOpportunity();
 
