@@ -110,7 +110,7 @@ namespace ControlQuickCompare.HelperCode
 
             if (VerticalWaggleHandleMouseUpEvent != null)
             {
-                VerticalWaggleHandleMouseUpEvent(this, new Tuple<int, double>(Convert.ToInt32(this.Tag), this.VerticalValue));
+                VerticalWaggleHandleMouseUpEvent(this, new Tuple<int, double>(Convert.ToInt32(this.Tag), this.VerticalCenter));
             }
         }
         private void WaggleLine_MouseDown(object sender, MouseButtonEventArgs e)
