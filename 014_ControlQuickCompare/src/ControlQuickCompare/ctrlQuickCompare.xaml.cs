@@ -145,12 +145,9 @@ namespace ControlQuickCompare
 
             RasterStore zones = baseMap1.MorphedRasterStore ?? baseMap1.ProcessedRasterStore ?? baseMap1.RawRasterStore;
             RasterStore values = baseMap2.ProcessedRasterStore ?? baseMap2.RawRasterStore;
-            if (zones == null || values == null)
-                return;
-
-            ObservableCollection<MeanValueHistogramBin> bins = GetZoneBins(zones, values, baseMap1.SelectedBitArray);
-            if (bins.Count == 0)
-                return;
+            ObservableCollection<MeanValueHistogramBin> bins = zones == null || values == null
+                ? new ObservableCollection<MeanValueHistogramBin>()
+                : GetZoneBins(zones, values, baseMap1.SelectedBitArray);
 
             CompareGraphsModel graphsModel = compareGraphs.GraphsModel;
             graphsModel.HistogramBins = bins;
