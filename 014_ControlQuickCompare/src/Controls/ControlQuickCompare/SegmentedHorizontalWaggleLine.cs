@@ -132,7 +132,7 @@ namespace ControlQuickCompare
         }
         private void waggleHandle_VerticalWaggleHandleChangedEvent(object sender, Tuple<int,double> indexAndValue)
         {
-            this._pointList.ReplaceAtIndex(indexAndValue.Item1, new CommonLib.HelperCode.XYZPoint<double>(this._pointList.Points[indexAndValue.Item1].X, indexAndValue.Item2, indexAndValue.Item2));
+            this._pointList.ReplaceAtIndex(indexAndValue.Item1, new CommonLib.HelperCode.XYZPoint<double>(this._pointList.Points[indexAndValue.Item1].X, indexAndValue.Item2, this._pointList.Points[indexAndValue.Item1].Z));
             this.DrawSegmentedLine();
             if (this.VerticalWaggleHandleChangedEvent != null)
             {
