@@ -313,8 +313,11 @@ namespace ControlQuickCompare
                     _graphsModel.CalculateCostRevenueData();
                 }
                 this.UpdateLayout();
-                double max = _graphsModel.HistogramBins.Select(hb => hb.Stats.Mean).Max();
-                OptimizedMaximum = max;
+                if (_graphsModel.HistogramBins.Count > 0)
+                {
+                    double max = _graphsModel.HistogramBins.Select(hb => hb.Stats.Mean).Max();
+                    OptimizedMaximum = max;
+                }
             }
         }
 
