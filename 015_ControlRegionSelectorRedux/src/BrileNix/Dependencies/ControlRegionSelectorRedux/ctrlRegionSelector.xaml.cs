@@ -1501,6 +1501,10 @@ namespace ControlRegionSelector
 
         private void SaveSelection()
         {
+            if (CurrentRasterStore == null || SelectedBitArray == null)
+            {
+                return;
+            }
             int cellCount = SelectedBitArray.Cast<bool>().Where(m => m).Count();
 
             string area = Math.Round(Units.SquareMeters2ChosenAreaUnits(cellCount * CurrentRasterStore.CellHeight * CurrentRasterStore.CellWidth), 2, MidpointRounding.AwayFromZero) + " " + Units.CurrentAreaUnitAbbreviation();
