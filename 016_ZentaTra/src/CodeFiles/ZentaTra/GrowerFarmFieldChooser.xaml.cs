@@ -206,6 +206,10 @@ namespace ZentaTra.GrowerFarmField
 						SelectedFarm = Farms[0];
 					}
 				}
+				else if (Farms.Contains(SelectedFarm))
+				{
+					SetupFarm(SelectedFarm);
+				}
 			}
 			else
 			{
@@ -261,7 +265,7 @@ namespace ZentaTra.GrowerFarmField
 			MaskGrid.Visibility = Visibility.Visible;
 			worker.RunWorkerCompleted += ((sender, e) =>
 			{
-				AllLayers = (List<ILayerPreviewInfo>)e.Result;
+				AllLayers = e.Error == null ? (List<ILayerPreviewInfo>)e.Result : new List<ILayerPreviewInfo>();
 				FindAllFields(this.AllLayers);
 				MaskGrid.Visibility = Visibility.Hidden;
 			});
