@@ -68,10 +68,17 @@ namespace ZentaTra.FileBrowser.ViewModel
                 {
                     foreach (var directoryInfo in ((DirectoryInfo)_object).GetDirectories().OrderBy(x => x.FullName))
                     {
-                        if (FolderStructureContainsFilesMatching(directoryInfo, "*.dds_mif"))
+                        try
                         {
-                            ObjectViewModel objectViewModel = new ObjectViewModel(directoryInfo, this);
-                            _children.Add(objectViewModel);
+                            if (FolderStructureContainsFilesMatching(directoryInfo, "*.dds_mif"))
+                            {
+                                ObjectViewModel objectViewModel = new ObjectViewModel(directoryInfo, this);
+                                _children.Add(objectViewModel);
+                            }
+                        }
+                        catch (Exception exe)
+                        {
+                            Console.WriteLine(exe.Message);
                         }
                     }
                 }
