@@ -92,7 +92,7 @@ namespace ZentaTra
                 for (int i = 0; i < numberOfChannels; i++)
                 {
                     var channelHeader = SelectiveRead.ReadChannelHeaderInfoRecord(filename, i);
-                    allChannelsDataLength += imageWidth * imageHeight * channelHeader.BytesPerPixel;
+                    allChannelsDataLength += imageHeight * bytesPerDataRecord;
                     bytesPerPixels.Add((int)channelHeader.BytesPerPixel);
                 }
 
@@ -111,10 +111,10 @@ namespace ZentaTra
                         dataRowPointer = 0;
                         for (int k = 0; k < j; k++)
                         {
-                            dataRowPointer += imageWidth * bytesPerPixels[k];
+                            dataRowPointer += bytesPerDataRecord;
                         }
                         //calculate current pointer in the channel we are looking at
-                        output.Write(pixelData, dataRowPointer + i * numberOfChannels * imageWidth * bytesPerPixels[j], imageWidth * bytesPerPixels[j]);
+                        output.Write(pixelData, dataRowPointer + i * (allChannelsDataLength / imageHeight), bytesPerDataRecord);
                     }
                 }
             }
