@@ -13,6 +13,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Text;
+using System.Globalization;
 
 namespace ZentaTra
 {
@@ -20,6 +21,7 @@ namespace ZentaTra
     {
         public WindowMultiExport()
         {
+            this.LayersFormatsToExport = new List<LayerExportFormats>();
             InitializeComponent();
             this.IsCancelled = true;
             this.DataContext = this; 
@@ -278,7 +280,14 @@ namespace ZentaTra
 
             worker.RunWorkerCompleted += (sender, e) =>
                 {
-                    MessageBox.Show("Export complete!");
+                    if (e.Error != null)
+                    {
+                        MessageBox.Show("There was a problem exporting." + Environment.NewLine + e.Error.Message);
+                    }
+                    else
+                    {
+                        MessageBox.Show("Export complete!");
+                    }
                     this.BusyIndicatorText = string.Empty;
                     this.BusyIndicatorIsBusy = false;
                 };
@@ -295,10 +304,11 @@ namespace ZentaTra
 
             worker.DoWork += (sender, e) =>
                 {
-                    int total = layers.Count * layersFormatsToExport.Count;
+                    var selectedLayers = layers.Where(l => l.Key.IsSelected).ToList();
+                    int total = selectedLayers.Count * layersFormatsToExport.Count;
                     int i = 0;
 
-                    foreach (var kvp in (layers))
+                    foreach (var kvp in (selectedLayers))
                     {
                         var layerName = kvp.Key.LayerName;
                         var rasterStore = kvp.Value;
@@ -668,12 +678,12 @@ namespace ZentaTra
 
             if (coordinateType == CoordinateType.UTM)
             {
-                sb.AppendLine(cellSizeM.Width.ToString()); //x size
+                sb.AppendLine(cellSizeM.Width.ToString(CultureInfo.InvariantCulture)); //x size
                 sb.AppendLine("0"); //?
                 sb.AppendLine("0"); //?
-                sb.AppendLine((-1 * cellSizeM.Height).ToString()); //y size
-                sb.AppendLine((utmEnvelopeM.X + (cellSizeM.Width / 2)).ToString());
-                sb.AppendLine((utmEnvelopeM.Y + utmEnvelopeM.Height - (cellSizeM.Width / 2)).ToString());
+                sb.AppendLine((-1 * cellSizeM.Height).ToString(CultureInfo.InvariantCulture)); //y size
+                sb.AppendLine((utmEnvelopeM.X + (cellSizeM.Width / 2)).ToString(CultureInfo.InvariantCulture));
+                sb.AppendLine((utmEnvelopeM.Y + utmEnvelopeM.Height - (cellSizeM.Width / 2)).ToString(CultureInfo.InvariantCulture));
             }
             else
             {
@@ -716,12 +726,12 @@ namespace ZentaTra
                 double cellSizeDegreesX = Math.Abs(LatDest3 - LatDest2);
                 double cellSizeDegreesY  = Math.Abs(LonDest3 - LonDest2);
 
-                sb.AppendLine(cellSizeDegreesY.ToString()); //x size
+                sb.AppendLine(cellSizeDegreesY.ToString(CultureInfo.InvariantCulture)); //x size
                 sb.AppendLine("0"); //?
                 sb.AppendLine("0"); //?
-                sb.AppendLine((-1 * cellSizeDegreesX).ToString()); //y size
-                sb.AppendLine((LonDest1 + cellSizeDegreesY / 2).ToString());
-                sb.AppendLine((LatDest1 - cellSizeDegreesX / 2).ToString());
+                sb.AppendLine((-1 * cellSizeDegreesX).ToString(CultureInfo.InvariantCulture)); //y size
+                sb.AppendLine((LonDest1 + cellSizeDegreesY / 2).ToString(CultureInfo.InvariantCulture));
+                sb.AppendLine((LatDest1 - cellSizeDegreesX / 2).ToString(CultureInfo.InvariantCulture));
             }
 
             try { File.WriteAllText(filename, sb.ToString()); }
