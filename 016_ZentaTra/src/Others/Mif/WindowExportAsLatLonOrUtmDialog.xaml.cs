@@ -26,6 +26,7 @@ namespace ZentaTra.ComboBrowser
 
         private void buttonGeographic_Click(object sender, RoutedEventArgs e)
         {
+            DialogResult = true;
             GeographicCoordinateType = CoordinateType.LatLon;
             Close();
         }
