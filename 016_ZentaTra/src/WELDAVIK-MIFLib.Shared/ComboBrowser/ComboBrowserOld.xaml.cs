@@ -27,6 +27,7 @@ namespace ZentaTra.ComboBrowser
         public ComboBrowserOld()
         {
             InitializeComponent();
+            SelectedLayers = new List<ILayerPreviewInfo>();
             _defaultField = _allFieldsString;
             _defaultSeason = _allSeasonsString;
             _defaultLayerType = _allLayerTypesString;
@@ -363,8 +364,8 @@ namespace ZentaTra.ComboBrowser
         {
             DeselectAllLayers();
             FindAllGrowers(DefaultRootFolder);
-            FindAllFarms(_defaultGrower); //default grower gets set in FindAllGrowers
-            SetupFarm(_defaultFarm); //default farm gets set in FindAllFarms
+            FindAllFarms(SelectedGrower); //selected grower gets set in FindAllGrowers
+            SetupFarm(SelectedFarm); //selected farm gets set in FindAllFarms
             ResetFieldSeasonAndLayerType();
         }
 
@@ -499,7 +500,10 @@ namespace ZentaTra.ComboBrowser
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
                 delegate(object sender, RunWorkerCompletedEventArgs e)
                 {
-                    AllLayers = (List<ILayerPreviewInfo>)(e.Result);
+                    if (e.Error == null)
+                    {
+                        AllLayers = (List<ILayerPreviewInfo>)(e.Result);
+                    }
                     ResetFieldSeasonAndLayerType();
                     MaskGrid.Visibility = Visibility.Collapsed;            
                 }
@@ -702,7 +706,7 @@ namespace ZentaTra.ComboBrowser
                     { //in a multilayer file, just remove the current layer (channel)
                         ChannelDelete.Delete(curLayer.Filename, curLayer.LayerIndex);
                         //now decrement the layernumber of all subsequent layers for the same file, because we removed one from the file                        
-                        foreach (ILayerPreviewInfo layer in Layers)
+                        foreach (ILayerPreviewInfo layer in AllLayers)
                         {
                             if ((layer.Filename == curLayer.Filename) && (layer.LayerIndex > curLayer.LayerIndex))
                             {
@@ -715,6 +719,7 @@ namespace ZentaTra.ComboBrowser
                     RaiseUnselectedLayerEvent(curLayer); //remove it from the map if it's still there
                     //remove the layer from the observable collection
                     Layers.Remove(curLayer);
+                    AllLayers.Remove(curLayer);
 
                 }
                 else //jic the layer doesn't exist anymore
