@@ -224,7 +224,7 @@ namespace ZentaTra
             byte[] bytes;
             using (FileStream stream = File.OpenRead(filename))
             {
-                long dataLength = (long)numberOfChannels * numElements * numLines * bytesPerPixel;
+                long dataLength = (long)numberOfChannels * numLines * bytesPerDataRecord;
                 if (dataLength > int.MaxValue)
                     throw new InvalidDataException("The file header describes a data block that is too large");
                 if (dataLength > stream.Length - initialOffset)
@@ -268,10 +268,14 @@ namespace ZentaTra
                     {
                         case DataTypes.Bit:
                         case DataTypes.UnsignedChar:
-                        case DataTypes.Char:
                             val = bytes[offset];
                             break;
+                        case DataTypes.Char:
+                            val = (sbyte)bytes[offset];
+                            break;
                         case DataTypes.UnsignedShort:
+                            val = (ushort)ByteHelpers.GetInt16(bytes, offset, 2);
+                            break;
                         case DataTypes.Short:
                             val = ByteHelpers.GetInt16(bytes, offset, 2);
                             break;
