@@ -179,7 +179,7 @@ namespace ZentaTra
             byte[] outputArray;
             using (var fileStream = File.OpenRead(filename))
             {
-                outputArray = SelectiveRead.ReadBytes(fileStream, startPointAll, numChannels * rows * columns * bytesPerPixel);
+                outputArray = SelectiveRead.ReadBytes(fileStream, startPointAll, numChannels * rows * bytesRecordLength);
             }
 
 
@@ -197,9 +197,12 @@ namespace ZentaTra
                             outputArray[startPoint] = Convert.ToByte(grid[j, i] == nullValue ? 0 : grid[j, i]);
                             break;
                         case DataTypes.Char:
-                            outputArray[startPoint] = Convert.ToByte(grid[j, i] == nullValue ? 0 : grid[j, i]);
+                            outputArray[startPoint] = unchecked((byte)Convert.ToSByte(grid[j, i] == nullValue ? 0 : grid[j, i]));
                             break;
                         case DataTypes.UnsignedShort:
+                            Buffer.BlockCopy(BitConverter.GetBytes(Convert.ToUInt16(grid[j, i] == nullValue ? 32768 : grid[j, i])), 0,
+                                             outputArray, startPoint, bytesPerPixel);
+                            break;
                         case DataTypes.Short:
                         {
                             //Short
