@@ -98,8 +98,10 @@ namespace KmzLib
 
     public static MemoryStream GetKmzPNGFromBitmapSource(BitmapSource bitmapSource, System.Windows.Media.Color nullColor, Rect envelope, string utmZone, out double north, out double south, out double west, out double east)
     {
-      double nullValue = Convert.ToDouble(BitConverter.ToInt32(new byte[] { nullColor.A, nullColor.R, nullColor.G, nullColor.B }, 0));
+      double nullValue = Convert.ToDouble(BitConverter.ToInt32(new byte[] { nullColor.B, nullColor.G, nullColor.R, nullColor.A }, 0));
       double cellSize = envelope.Width / bitmapSource.PixelWidth;
+      if (bitmapSource.Format.BitsPerPixel < 32)
+        bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Bgra32, null, 0);
       int bytesPerPixel = bitmapSource.Format.BitsPerPixel / 8;
       int stride = bitmapSource.PixelWidth * bytesPerPixel;
       byte[] pixels = new byte[stride * bitmapSource.PixelHeight];
