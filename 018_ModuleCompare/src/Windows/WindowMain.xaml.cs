@@ -343,6 +343,10 @@ namespace Module_Compare
         //PrintCommand
         private void PrintCommandHandler(object sender, ExecutedRoutedEventArgs e)
         {
+            if (string.IsNullOrEmpty(this.PrintTemplatesFolder))
+            {
+                return;
+            }
             FixedDocument doc = GetFixedDocument();
             WindowReport wr = new WindowReport(doc);
             wr.WindowState = WindowState.Maximized;
