@@ -64,6 +64,7 @@ namespace Module_DataManager
 
         private WindowProgressMessages windowEnumerateOnlineFolders;
         private string _nextProcess = string.Empty;
+        private bool _downloadSelectionOnly = false;
         #endregion
 
         List<OnlineObjectViewModel> FoldersToFill = new List<OnlineObjectViewModel>();
@@ -107,6 +108,11 @@ namespace Module_DataManager
         {
             if (!UseFileSystemWatcher)
             {
+                return;
+            }
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => fsw_Renamed(sender, e)));
                 return;
             }
             if (BRIRORENFileServerHelpers.IsFile(e.OldFullPath))
@@ -153,6 +159,11 @@ namespace Module_DataManager
             {
                 return;
             }
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => fsw_Deleted(sender, e)));
+                return;
+            }
             if (BRIRORENFileServerHelpers.IsFile(e.FullPath))
             {
                 this.treeviewLocal.FileTreeViewModel.RemoveFile(e.FullPath);
@@ -169,6 +180,11 @@ namespace Module_DataManager
         {
             if (!UseFileSystemWatcher)
             {
+                return;
+            }
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => fsw_Changed(sender, e)));
                 return;
             }
 
@@ -760,8 +776,11 @@ namespace Module_DataManager
                                     catch (System.IO.IOException ex)
                                     {
                                         System.Console.WriteLine("Directory.Delete(target_dir, false);" + System.Environment.NewLine + ex.Message);
-                                        // Might be caused by HDD overload of Windows issues (switching to some other task). Wait for some time, try again.
-                                        System.Threading.Thread.Sleep(0);
+                                        // Might be caused by HDD overload of Windows issues (switching to some other task). Let the user decide whether to try again.
+                                        if (MessageBoxResult.Yes != System.Windows.MessageBox.Show("The folder could not be deleted:" + System.Environment.NewLine + target_dir + System.Environment.NewLine + ex.Message + System.Environment.NewLine + "Try again?", "Deleting...", MessageBoxButton.YesNo))
+                                        {
+                                            break;
+                                        }
                                     }
                                 }
                                 this.UseFileSystemWatcher = true;
@@ -1526,6 +1545,7 @@ namespace Module_DataManager
             this.IsEnabled = false;
             this.Cursor = Cursors.Wait;
             this._nextProcess = "ContinueDownloadSelectedFiles";
+            this._downloadSelectionOnly = true;
 
             List<OnlineObjectViewModel> foldersToFill = new List<OnlineObjectViewModel>();
             foreach (OnlineObjectViewModel onlineObjectViewModel in this.treeviewOnline.SelectedObjects)
@@ -1554,6 +1574,7 @@ namespace Module_DataManager
             this.IsEnabled = false;
             this.Cursor = Cursors.Wait;
             this._nextProcess = "ContinueDownloadSelectedFiles";
+            this._downloadSelectionOnly = false;
             List<OnlineObjectViewModel> selectedRootFolders = GetSelectedRootFoldersOnline();
             FillOnlineFolders(selectedRootFolders);
         }
@@ -1702,6 +1723,14 @@ namespace Module_DataManager
                 {
                     filesToDownload.AddRange(GetFirstGenChildFilesOnline(folder));
                 }
+            }
+
+            if (this._downloadSelectionOnly)
+            {
+                // only the selected files and the files under the selected folders, each to its place under its top-level folder
+                List<OnlineObjectViewModel> selectedObjects = this.treeviewOnline.SelectedObjects;
+                filesToDownload = filesToDownload.FindAll(file => selectedObjects.Exists(selected => selected == file || (selected.Type == OnlineObjectType.Folder && (file.Path == selected.Path || file.Path.StartsWith(selected.Path + "\\")))));
+                rootFilesToDownload = rootFilesToDownload.FindAll(file => selectedObjects.Contains(file));
             }
 
             if (rootFilesToDownload.Count > 0)
