@@ -246,6 +246,8 @@ namespace Module_DataManager.Controls.LocalFileExplorer
 
             while (stack.Count > 0)
             {
+                if (treeViewItem == null)
+                    return;
                 //If the item is collapsed this is null
                 elem = treeViewItem.ItemContainerGenerator.ContainerFromItem(stack.Pop());
                 treeViewItem = (TreeViewItem)elem;
