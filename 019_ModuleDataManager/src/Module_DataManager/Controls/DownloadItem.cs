@@ -258,7 +258,7 @@ namespace Module_DataManager.Controls
 
             worker.RunWorkerCompleted += (s, args) =>
             {
-                if (args.Result is bool)
+                if (!(args.Result is byte[]))
                 {
                     RetryCount++;
                     // try again...
