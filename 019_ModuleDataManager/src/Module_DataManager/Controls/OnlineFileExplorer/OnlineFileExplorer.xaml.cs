@@ -275,7 +275,10 @@ namespace Module_DataManager.Controls.OnlineFileExplorer
                     for (int count = clicked; count < current + 1; count++)
                     {
                         siblings[count].IsSelected = true;
-                        this._selectedObjects.Add(siblings[count]);
+                        if (!this._selectedObjects.Contains(siblings[count]))
+                        {
+                            this._selectedObjects.Add(siblings[count]);
+                        }
                     }
                 }
                 else
