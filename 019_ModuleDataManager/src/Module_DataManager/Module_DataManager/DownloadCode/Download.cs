@@ -140,6 +140,7 @@ namespace Module_DataManager.DownloadCode
                         {
                             Console.WriteLine("ProtocolError:," + (int)_httpResponse1.StatusCode + ": " + _httpResponse1.StatusCode + ", " + downloadObject.Uri.Host);
                         }
+                        _httpResponse1.Close();
 
                     break;
                 case WebExceptionStatus.ProxyNameResolutionFailure:
@@ -219,9 +220,9 @@ namespace Module_DataManager.DownloadCode
                     //      as the obsolete 16-bit Universal Character Set [UCS] form"
                     //we'll replace UCS-2 with utf-16 [which is apparently UCS-2 or UTF-16]
                     var _encodingTemp = "utf-8";
-                    if (_httpResponse.ContentEncoding != string.Empty)
+                    if (!string.IsNullOrEmpty(_httpResponse.CharacterSet))
                     {
-                        downloadObject.Encoding = _httpResponse.ContentEncoding;
+                        downloadObject.Encoding = _httpResponse.CharacterSet;
                     }
                     else
                     {
@@ -259,8 +260,8 @@ namespace Module_DataManager.DownloadCode
                             _httpResponse.ContentEncoding.ToLowerInvariant().Contains("deflate"))
                         {
                             downloadObject.Zipped = true;
-                            //has to be the default encoding.
-                            _streamReader = new StreamReader(_remoteStream, Encoding.Default);
+                            //use the stated encoding.
+                            _streamReader = new StreamReader(_remoteStream, Encoding.GetEncoding(downloadObject.Encoding));
                         }
                         else
                         {
