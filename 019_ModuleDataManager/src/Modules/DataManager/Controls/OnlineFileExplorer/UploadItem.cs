@@ -315,9 +315,22 @@ namespace Module_DataManager.Controls
                     GetResponseDel d = new GetResponseDel(GetResponse);
                     var requestData = new ResponseData { del = d };
                     object response = d(wr); // delegate BeginInvoke is not supported on .NET; this worker thread may wait
-                    requestData.responseString = response is WebResponse ? new StreamReader(((WebResponse)response).GetResponseStream()).ReadToEnd() : ((WebException)response).Message;
+                    if (response is WebResponse)
+                    {
+                        using (var webResponse = (WebResponse)response)
+                        using (var reader = new StreamReader(webResponse.GetResponseStream()))
+                        {
+                            requestData.responseString = reader.ReadToEnd();
+                        }
+                    }
+                    else
+                    {
+                        requestData.responseString = ((WebException)response).Message;
+                        if (((WebException)response).Response != null)
+                            ((WebException)response).Response.Close();
+                    }
 
-                    while (!wr.HaveResponse)
+                    while (!wr.HaveResponse && response is WebResponse)
                     {
                         System.Threading.Thread.Sleep(50);
                     }
