@@ -13,6 +13,7 @@ namespace Module_DataManager.Controls.LocalFileExplorer.ViewModel
     {
         SortableObservableCollection<ObjectViewModel> _rootFolders = new SortableObservableCollection<ObjectViewModel>();
         private IEnumerator<ObjectViewModel> _matchingObjectsEnumerator;
+        private string _matchingSearchText;
         private ICommand _searchCommand;
 
         public TreeViewModel()
@@ -24,6 +25,7 @@ namespace Module_DataManager.Controls.LocalFileExplorer.ViewModel
         {
             ObjectViewModel newObject = new ObjectViewModel(objectType);
             RootFolders.Add(newObject);
+            _matchingObjectsEnumerator = null;
         }
 
         public SortableObservableCollection<ObjectViewModel> RootFolders
@@ -39,6 +41,7 @@ namespace Module_DataManager.Controls.LocalFileExplorer.ViewModel
             if (parent != null && !parent.ContainsChildWithPathOf(path))
             {
                 parent.AddChild(new ObjectViewModel(new FileInfo(path)));
+                _matchingObjectsEnumerator = null;
             }
         }
 
@@ -48,6 +51,7 @@ namespace Module_DataManager.Controls.LocalFileExplorer.ViewModel
             if (parent != null && !parent.ContainsChildWithPathOf(path))
             {
                 parent.AddChild(new ObjectViewModel(new DirectoryInfo(path)));
+                _matchingObjectsEnumerator = null;
             }
         }
 
@@ -88,6 +92,7 @@ namespace Module_DataManager.Controls.LocalFileExplorer.ViewModel
             {
                 objectViewModel.Parent.Children.Remove(objectViewModel);
             }
+            _matchingObjectsEnumerator = null;
         }
 
         private ObjectViewModel Find(IEnumerable<ObjectViewModel> objects, string path)
@@ -118,8 +123,9 @@ namespace Module_DataManager.Controls.LocalFileExplorer.ViewModel
 
         void PerformSearch()
         {
-            if (_matchingObjectsEnumerator == null || !_matchingObjectsEnumerator.MoveNext())
+            if (_matchingObjectsEnumerator == null || _matchingSearchText != SearchText || !_matchingObjectsEnumerator.MoveNext())
             {
+                _matchingSearchText = SearchText;
                 _matchingObjectsEnumerator = FindMatches(SearchText, RootFolders).GetEnumerator();
                 if (!_matchingObjectsEnumerator.MoveNext())
                 {
