@@ -42,7 +42,11 @@ namespace Module_DataManager.Controls.OnlineFileExplorer.ViewModel
                 so.Add(item);
             }
 
-            _rootObjects = so;
+            _rootObjects.Clear();
+            foreach (var item in so)
+            {
+                _rootObjects.Add(item);
+            }
             so = null;
         }
 
@@ -348,7 +352,7 @@ namespace Module_DataManager.Controls.OnlineFileExplorer.ViewModel
 
         void VerifyMatchingPeopleEnumerator()
         {
-            var enumerator = FindMatches(_searchText, RootObjects);
+            var enumerator = FindMatches(_searchText, RootObjects).ToList();
             _matchingFoldersEnumerator = enumerator.GetEnumerator();
 
             if (!_matchingFoldersEnumerator.MoveNext())
