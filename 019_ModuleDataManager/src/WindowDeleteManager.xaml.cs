@@ -95,6 +95,9 @@ namespace Module_DataManager
                 {
                     if (args.Result is bool)
                     {
+                        //skip the failed item and process next item
+                        ObjectsToDelete.RemoveAt(0);
+                        OnPropertyChanged("ObjectsToDelete");//reset index
                         DeleteNextRemoteFileOrFolder();
                     }
                     else
