@@ -303,7 +303,7 @@ namespace Module_GoogleViewer.Controls
             }
             catch (Exception)
             {
-                return new Bitmap(0, 0);
+                return new Bitmap(1, 1);
             }
         }
     }
