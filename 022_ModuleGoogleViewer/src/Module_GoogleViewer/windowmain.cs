@@ -607,6 +607,14 @@ namespace Module_GoogleViewer
             
             string errStr;
             CurrentRasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out errStr);
+            if (!string.IsNullOrEmpty(errStr) || CurrentRasterStore == null)
+            {
+                CurrentRasterStore = null;
+                this.IsEnabled = true;
+                this.Cursor = Cursors.Arrow;
+                MessageBox.Show("Problem reading the layer!" + Environment.NewLine + errStr);
+                return;
+            }
             UtmZone = CurrentRasterStore.UTMZone;
 
             // Make the lat/lon grid
@@ -667,10 +675,10 @@ namespace Module_GoogleViewer
 
             // Parse the KML for values
             XDocument xDoc = XDocument.Parse(returnedKml);
-            north = Convert.ToDouble((from p1 in xDoc.Descendants("{http://www.opengis.net/kml/2.2}north") select p1.Value).FirstOrDefault());
-            south = Convert.ToDouble((from p2 in xDoc.Descendants("{http://www.opengis.net/kml/2.2}south") select p2.Value).FirstOrDefault());
-            west = Convert.ToDouble((from p3 in xDoc.Descendants("{http://www.opengis.net/kml/2.2}west") select p3.Value).FirstOrDefault());
-            east = Convert.ToDouble((from p4 in xDoc.Descendants("{http://www.opengis.net/kml/2.2}east") select p4.Value).FirstOrDefault());
+            north = Convert.ToDouble((from p1 in xDoc.Descendants("{http://www.opengis.net/kml/2.2}north") select p1.Value).FirstOrDefault(), System.Globalization.CultureInfo.InvariantCulture);
+            south = Convert.ToDouble((from p2 in xDoc.Descendants("{http://www.opengis.net/kml/2.2}south") select p2.Value).FirstOrDefault(), System.Globalization.CultureInfo.InvariantCulture);
+            west = Convert.ToDouble((from p3 in xDoc.Descendants("{http://www.opengis.net/kml/2.2}west") select p3.Value).FirstOrDefault(), System.Globalization.CultureInfo.InvariantCulture);
+            east = Convert.ToDouble((from p4 in xDoc.Descendants("{http://www.opengis.net/kml/2.2}east") select p4.Value).FirstOrDefault(), System.Globalization.CultureInfo.InvariantCulture);
 
             
           
@@ -776,10 +784,10 @@ namespace Module_GoogleViewer
             sb.AppendLine("\t\t<viewBoundScale>0.75</viewBoundScale>");
             sb.AppendLine("\t</Icon>");
             sb.AppendLine("\t<LatLonBox>");
-            sb.AppendLine("\t\t<north>" + north.ToString() + "</north>");
-            sb.AppendLine("\t\t<south>" + south.ToString() + "</south>");
-            sb.AppendLine("\t\t<east>" + east.ToString() + "</east>");
-            sb.AppendLine("\t\t<west>" + west.ToString() + "</west>");
+            sb.AppendLine("\t\t<north>" + north.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</north>");
+            sb.AppendLine("\t\t<south>" + south.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</south>");
+            sb.AppendLine("\t\t<east>" + east.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</east>");
+            sb.AppendLine("\t\t<west>" + west.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</west>");
             sb.AppendLine("\t</LatLonBox>");
             sb.AppendLine("</GroundOverlay>");
             sb.AppendLine("</kml>");
