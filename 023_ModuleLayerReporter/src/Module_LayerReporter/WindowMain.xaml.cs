@@ -218,9 +218,13 @@ namespace Module_LayerReporter
       layerBrowser.RootFolder = Settings.VADataPath;
 
       //Load print template
-      string fileName = Path.Combine(PrintTemplatesFolder, Settings.SelectedPageTemplate + ".xaml");
-      _printTemplateFile = FileIoHelpers.ReadFile(fileName);
-      _printTemplateFileParserContext = new ParserContext { BaseUri = new Uri(Path.GetDirectoryName(fileName) + "\\") };
+      string printTemplatesFolder = PrintTemplatesFolder;
+      if (printTemplatesFolder.Length > 0)
+      {
+        string fileName = Path.Combine(printTemplatesFolder, Settings.SelectedPageTemplate + ".xaml");
+        _printTemplateFile = FileIoHelpers.ReadFile(fileName);
+        _printTemplateFileParserContext = new ParserContext { BaseUri = new Uri(Path.GetDirectoryName(fileName) + "\\") };
+      }
 
       RootGrid.DataContext = this;
     }
@@ -294,6 +298,7 @@ namespace Module_LayerReporter
 
     private void PrintCommandHandler(object sender, ExecutedRoutedEventArgs e)
     {
+      if (_printTemplateFile.Length == 0) return;
       ShowAllLayersAsPrintDocument(SelectedLayers.ToList());
     }
     private void PrintCommandCanExecute(object sender, CanExecuteRoutedEventArgs e)
