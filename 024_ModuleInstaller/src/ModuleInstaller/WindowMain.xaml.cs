@@ -18,6 +18,7 @@ namespace Module_ModuleInstaller
     {
         #region declarations
         private string _clientModulesPath = string.Empty;
+        private readonly HashSet<string> _failedUpdates = new HashSet<string>();
         #endregion declarations
 
         public WindowMain()
@@ -150,6 +151,10 @@ namespace Module_ModuleInstaller
             foreach (string file in coreProgramUpdates)
             {
                 FileInfo fileInfo = new FileInfo(file);
+                if (_failedUpdates.Contains(file))
+                {
+                    continue;
+                }
                 if (fileInfo.Length > 0 &&  ZipFile.IsZipFile(file) && ZipFile.CheckZip(file))
                 {
                     zipFiles.Add(file);
@@ -252,6 +257,10 @@ namespace Module_ModuleInstaller
                             {
                                 try
                                 {
+                                    if (!IsInsideFolder(tempArchiveUnpackDir, Path.Combine(tempArchiveUnpackDir, e.FileName)))
+                                    {
+                                        throw new IOException("Archive entry '" + e.FileName + "' is outside the unpack folder.");
+                                    }
                                     e.Extract(tempArchiveUnpackDir, ExtractExistingFileAction.OverwriteSilently);
                                 }
                                 catch (Exception e1)
@@ -265,6 +274,7 @@ namespace Module_ModuleInstaller
                     catch (Exception ex)
                     {
                         MessageBox.Show("Error with de-archiving: " + ex.Message);
+                        throw;
                     }
 
                     // get a target folder
@@ -294,7 +304,7 @@ namespace Module_ModuleInstaller
                                 ModuleMetaData mmd = LoadModuleMetaData(filename1);
                                 if (mmd != null)
                                 {
-                                    if (mmd.ModuleName.Length > 0)
+                                    if (mmd.ModuleName.Length > 0 && IsInsideFolder(ClientModulesPath, Path.Combine(ClientModulesPath, mmd.ModuleName)))
                                     {
                                         targetFolder = Path.Combine(ClientModulesPath, mmd.ModuleName);
                                     }
@@ -338,6 +348,7 @@ namespace Module_ModuleInstaller
                         catch (Exception ex2)
                         {
                             MessageBox.Show("Copy file problem. " + Environment.NewLine + "tempArchiveUnpackDir: " + tempArchiveUnpackDir + Environment.NewLine + "targetFolder: " + targetFolder + Environment.NewLine + ex2.Message + Environment.NewLine);
+                            throw;
                         }
                         FileIoHelpers.SetFullAccessPermissionsForEveryone(targetFolder);
                     }
@@ -380,11 +391,18 @@ namespace Module_ModuleInstaller
                 catch (Exception ex)
                 {
                     MessageBox.Show("Worker Exception! " + ex.Message);
+                    _failedUpdates.Add(filename);
                 }
                 return;
             });
 
             worker.RunWorkerAsync(filename);
+        }
+
+        private static bool IsInsideFolder(string folder, string path)
+        {
+            string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         private ModuleMetaData LoadModuleMetaData(string filename)
