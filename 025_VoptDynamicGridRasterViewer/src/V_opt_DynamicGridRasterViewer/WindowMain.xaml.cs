@@ -673,6 +673,13 @@ namespace Module_MultiViewer
 
             string errorMessage;
             RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out errorMessage);
+            if (rasterStore == null)
+            {
+                MessageBox.Show(errorMessage);
+                this.IsEnabled = true;
+                this.Cursor = Cursors.Arrow;
+                return;
+            }
             rasterStore.RasterName = layerPreviewInfo.Filename + "_" + layerPreviewInfo.LayerIndex.ToString();
             this.UtmZone = rasterStore.UTMZone;
 
@@ -909,6 +916,8 @@ namespace Module_MultiViewer
                 }
             }
 
+            if (this.CurrentRasterStore == null || !this.SelectedRasterStores.ContainsKey(this.CurrentRasterStore.RasterName)) return;
+
             ShowRasterInfo(this.CurrentRasterStore);
             this.tabControlLayerInfo.SelectedIndex = 0;
 
@@ -1031,6 +1040,7 @@ namespace Module_MultiViewer
 
         private void PrintCommandHandler(object sender, ExecutedRoutedEventArgs e)
         {
+            if (this.PrintTemplatesFolder.Length == 0) return;
             FixedDocument document = GetFixedDocument();
             WindowReport reportWindow = new WindowReport(document);
             reportWindow.WindowState = WindowState.Maximized;
