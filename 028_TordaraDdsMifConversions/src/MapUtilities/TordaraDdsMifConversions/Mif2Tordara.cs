@@ -22,12 +22,12 @@ namespace TordaraDdsMifConversions
         {
             processingMessages = string.Empty;
 
-            TordaraDocumentInfo di = GetTordaraDocumentInfoFromMifLayer(mifLayers[0], out processingMessages, compressionMethod);
+            TordaraDocumentInfo di = GetTordaraDocumentInfoFromMifLayers(mifLayers, out processingMessages, compressionMethod);
 
+            byte[] tordaraDataSectionByteArray = GetTordaraDataSectionFromMifLayers(di, mifLayers);
             string diText = SerializeToAndFromString.Serialize(di);
             byte[] tordaraPrviewSectionByteArray = TordaraRead.GetTordaraDocumentPreviewSection(di, "BRIROREN Image", 1);
             byte[] tordaraDocumentInfoSectionByteArray = TordaraByteHelpers.SetString(new byte[diText.Length], 0, diText.Length, diText);
-            byte[] tordaraDataSectionByteArray = GetTordaraDataSectionFromMifLayers(di, mifLayers);
 
             return TordaraWrite.CreateTordaraByteArray(tordaraPrviewSectionByteArray, tordaraDocumentInfoSectionByteArray, tordaraDataSectionByteArray, compressionMethod);
         }
@@ -194,8 +194,10 @@ namespace TordaraDdsMifConversions
                 double[,] grid = rs.GetGrid();
                 TordaraDataTypes dt = tordaraDocumentInfo.DataLayers[m].DataType;
                 BitArray ba = RasterStoreToTordara.GetBitmaskFromRasterStore(rs);
+                tordaraDocumentInfo.DataLayers[m].BitmaskStartByteOffset = bitarrayByteCounter;
                 System.Buffer.BlockCopy(ba.GetInternalByteArray(), 0, dataSection, bitarrayByteCounter, bitmaskSectionByteLength);
                 bitarrayByteCounter += (bitmaskSectionByteLength);
+                tordaraDocumentInfo.DataLayers[m].DataStartByteOffset = bitarrayByteCounter;
                 int viableValues = ba.Cast<bool>().Where(x => x == true).Count();
                 int typeMemoryFootprint = TordaraDataTypesByteSizes.Sizes[dt];
                 minimumByteSize += viableValues * typeMemoryFootprint;
