@@ -115,6 +115,7 @@ namespace VelroRa.HelperCode
         bool _isSelected = false;
         TordaraCompressionMethods _compressionMethod;
 
+        [field: System.NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         void OnPropertyChanged(string propName)
