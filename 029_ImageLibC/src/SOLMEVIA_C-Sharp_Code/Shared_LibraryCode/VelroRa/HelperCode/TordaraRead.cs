@@ -155,7 +155,7 @@ namespace VelroRa.HelperCode
 
                                  while (numberOfBytesRead > 0)
                                    {
-                                      section.Append(new string(buffer));
+                                      section.Append(buffer, 0, numberOfBytesRead);
                                       if (section.ToString().Contains("</TordaraDocumentInfo>"))
                                         {
                                            int endOfTordaraDocumentInfo = section.ToString().IndexOf("</TordaraDocumentInfo>") +
