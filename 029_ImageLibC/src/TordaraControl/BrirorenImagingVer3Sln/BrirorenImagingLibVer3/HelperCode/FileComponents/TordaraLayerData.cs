@@ -126,7 +126,7 @@ namespace VelroRa.HelperCode.FileComponents
             // Now, loop over all cells in the full 'BitMask'.
             // Those cells are always equal, or larger than the
             // actual number of cells in the output grid.
-            for (int i = 0; i < this.BitMask.Length; i++)
+            for (int i = 0; i < this.BitMask.Length && i < columnCount * rowCount; i++)
             {
                 // Calculate the grid position of each position in 'BitMask'
                 int rowIndex = (int)Math.Floor((i / (double)columnCount));
