@@ -24,9 +24,9 @@ namespace VelroRa.HelperCode.FileComponents
             this.Season = season;
             this.DataDerivativeType = dataDerivativeType;
             this.IndexType = indexType;
-            this.IndexCount = indexNames.Count;
+            this.IndexCount = _numberOfIndexes;
             this.LayerTagsCount = (layerTags == null ? 0 : layerTags.Count);
-            this.IndexNames = indexNames;
+            this.IndexNames = indexNames ?? new List<string>();
             this.LayerTags = layerTags;
         }
 
@@ -191,7 +191,7 @@ namespace VelroRa.HelperCode.FileComponents
             }
             set
             {
-                int startIndex = 0x110 + _numberOfIndexes * 0x80;
+                int startIndex = 0x110 + this.IndexCount * 0x80;
                 if (value != null)
                 {
                     foreach (string name in value)
