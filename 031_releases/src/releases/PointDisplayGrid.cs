@@ -491,7 +491,7 @@ namespace PointDisplayGrid
                         if (cntr >= firstDataLine)
                         {
                             string[] items = s.Split(fileOpenDefinitions.FieldDelimiter);
-                            if ((!string.IsNullOrWhiteSpace(items[fileOpenDefinitions.XIndex])) && (!string.IsNullOrWhiteSpace(items[fileOpenDefinitions.YIndex])))
+                            if ((items.Length > Math.Max(fileOpenDefinitions.XIndex, fileOpenDefinitions.YIndex)) && (fileOpenDefinitions.HemisphereIndicator != ImportHemisphereIndicator.FromColumn || items.Length > Math.Max(fileOpenDefinitions.LatitudeHemisphereIndex, fileOpenDefinitions.LongitudeHemisphereIndex)) && (!string.IsNullOrWhiteSpace(items[fileOpenDefinitions.XIndex])) && (!string.IsNullOrWhiteSpace(items[fileOpenDefinitions.YIndex])))
                             {
                                 string latHemisphere = string.Empty;
                                 string lonHemisphere = string.Empty;
@@ -543,7 +543,7 @@ namespace PointDisplayGrid
                                         break;
                                 }
                                 XYZPoint<double> pt = new XYZPoint<double>(x, y);
-                                if (fileOpenDefinitions.ZIndex >= 0)
+                                if (fileOpenDefinitions.ZIndex >= 0 && fileOpenDefinitions.ZIndex < items.Length)
                                 {
                                     pt.Tag = items[fileOpenDefinitions.ZIndex];
                                 }
