@@ -144,19 +144,20 @@ namespace ShapefileLib
 
                     for (int rowNum = 0; rowNum < dataTable.Rows.Count; rowNum++)
                     {
+                        int fieldNum = 0;
                         for (int colNum = 0; colNum < dataTable.Columns.Count; colNum++)
                         {
                             switch (dataTable.Columns[colNum].DataType.ToString())
                             {
                                 case "System.Double":
-                                    ShapeLib.DBFWriteDoubleAttribute(dbfHandle, rowNum, colNum,
+                                    ShapeLib.DBFWriteDoubleAttribute(dbfHandle, rowNum, fieldNum++,
                                                                      Convert.ToDouble(dataTable.Rows[rowNum][colNum]));
                                     break;
                                 case "System.Int32":
-                                    ShapeLib.DBFWriteIntegerAttribute(dbfHandle, rowNum, colNum, Convert.ToInt32(dataTable.Rows[rowNum][colNum]));
+                                    ShapeLib.DBFWriteIntegerAttribute(dbfHandle, rowNum, fieldNum++, Convert.ToInt32(dataTable.Rows[rowNum][colNum]));
                                     break;
                                 case "System.String":
-                                    ShapeLib.DBFWriteStringAttribute(dbfHandle, rowNum, colNum,
+                                    ShapeLib.DBFWriteStringAttribute(dbfHandle, rowNum, fieldNum++,
                                                                      dataTable.Rows[rowNum][colNum].ToString());
                                     break;
                             }
@@ -382,7 +383,7 @@ namespace ShapefileLib
             double[] bounds_min = new double[4];
             double[] bounds_max = new double[4];
             IntPtr shpHandle = ShapeLib.SHPOpen(filename, "rb");
-            ShapeLib.DBFOpen(filename, "rb");
+            IntPtr dbfHandle = ShapeLib.DBFOpen(filename, "rb");
 
             ShapeLib.SHPGetInfo(shpHandle, ref numberOfShapes, ref shpType, bounds_min, bounds_max);
 
@@ -404,6 +405,8 @@ namespace ShapefileLib
                     outList.Add(new Point(dfX[0], dfY[0]));
                 }
             }
+            if (dbfHandle != IntPtr.Zero) ShapeLib.DBFClose(dbfHandle);
+            if (shpHandle != IntPtr.Zero) ShapeLib.SHPClose(shpHandle);
             return outList;
         }
 
@@ -607,6 +610,7 @@ namespace ShapefileLib
             string error = string.Empty;
 
             var retListList = new List<List<List<Point>>>();
+            IntPtr shpHandle = IntPtr.Zero;
 
 
             try
@@ -615,7 +619,7 @@ namespace ShapefileLib
                 double[] bounds_min = new double[4];
                 double[] bounds_max = new double[4];
                 ShapeLib.ShapeType shpType = ShapeLib.ShapeType.Polygon;
-                IntPtr shpHandle = ShapeLib.SHPOpen(filename, "rb");
+                shpHandle = ShapeLib.SHPOpen(filename, "rb");
 
                 ShapeLib.SHPGetInfo(shpHandle, ref numberOfShapes, ref shpType, bounds_min, bounds_max);
 
@@ -688,6 +692,10 @@ namespace ShapefileLib
             {
                 error = "GetAllRings Error: " + ex.Message;
             }
+            finally
+            {
+                if (shpHandle != IntPtr.Zero) ShapeLib.SHPClose(shpHandle);
+            }
 
             return new Tuple<string, List<List<List<Point>>>>(error, retListList);
         }
@@ -700,7 +708,7 @@ namespace ShapefileLib
             double[] bounds_max = new double[4];
             ShapeLib.ShapeType shpType = ShapeLib.ShapeType.Polygon;
             IntPtr shpHandle = ShapeLib.SHPOpen(filename, "rb");
-            ShapeLib.DBFOpen(filename, "rb");
+            IntPtr dbfHandle = ShapeLib.DBFOpen(filename, "rb");
 
             ShapeLib.SHPGetInfo(shpHandle, ref numberOfShapes, ref shpType, bounds_min, bounds_max);
 
@@ -905,6 +913,8 @@ namespace ShapefileLib
                 extractedPolygons.AddRange(list);
             }
 
+            if (dbfHandle != IntPtr.Zero) ShapeLib.DBFClose(dbfHandle);
+            if (shpHandle != IntPtr.Zero) ShapeLib.SHPClose(shpHandle);
             utmZoneString = utmZoneString2;
             return extractedPolygons;
         }
