@@ -8,7 +8,7 @@ namespace Shapes2DHelper
     {
         public static List<Point> DouglasPeuckerRingReduction(List<Point> points, double tolerance)
         {
-            if (points == null)
+            if (points == null || points.Count == 0)
             {
                 return points;
             }
@@ -51,17 +51,17 @@ namespace Shapes2DHelper
             Int32 lastPoint = Points.Count - 1;
             List<Int32> pointIndexsToKeep = new List<Int32>();
 
-            //Add the first and last index to the keepers
-            pointIndexsToKeep.Add(firstPoint);
-            pointIndexsToKeep.Add(lastPoint);
-
             // Note - if the first and last points of the polygon are one and the same, then the last
             // point should be eliminated.
 
-            while (Points[firstPoint].Equals(Points[lastPoint]))
+            while (lastPoint > firstPoint && Points[firstPoint].Equals(Points[lastPoint]))
             {
                 lastPoint--;
             }
+
+            //Add the first and last index to the keepers
+            pointIndexsToKeep.Add(firstPoint);
+            pointIndexsToKeep.Add(lastPoint);
 
             int depth = 0;
 
@@ -147,7 +147,7 @@ namespace Shapes2DHelper
 
             if (points.Count > 1)
             {
-                while (points[0] == points[points.Count - 1])
+                while (points.Count > 1 && points[0] == points[points.Count - 1])
                 {
                     points.RemoveAt(points.Count - 1);
                     lastPointDuplicated = true;
