@@ -134,6 +134,7 @@ namespace Shapes2DHelper
         {
             double area = 0;
 
+            points = new List<Point>(points);
             while (points.Count > 1 && points[0] == points[points.Count - 1])
             {
                 points.RemoveAt(points.Count - 1);
@@ -182,6 +183,7 @@ namespace Shapes2DHelper
         {
             List<Point> interectionPoints = new List<Point>();
 
+            points = new List<Point>(points);
             while (points.Count > 1 && points[0] == points[points.Count - 1])
             {
                 points.RemoveAt(points.Count - 1);
@@ -326,8 +328,9 @@ namespace Shapes2DHelper
 
         public static bool RingIsSelfIntersecting(List<Point> points)
         {
-            if (points[0] != points[points.Count - 1])
+            if (points.Count > 0 && points[0] != points[points.Count - 1])
             {
+                points = new List<Point>(points);
                 points.Add(points[0]);
             }
 
