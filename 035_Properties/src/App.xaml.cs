@@ -150,6 +150,12 @@ namespace WelriTix
                 catch (FormatException)
                 {
                 }
+                catch (ArgumentException)
+                {
+                }
+                catch (OverflowException)
+                {
+                }
             }
             return onlyVersionedFolders;
         }
