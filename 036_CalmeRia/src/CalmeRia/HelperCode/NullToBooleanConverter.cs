@@ -26,7 +26,7 @@ namespace CalmeRia.HelperCode
                     result = count > 0;
                 }
 
-                if (!(value is bool) && !(value is bool?))
+                else if (!(value is bool) && !(value is bool?))
                 {
                     result = true;
                 }
@@ -69,6 +69,9 @@ namespace CalmeRia.HelperCode
             string parameterString = parameter as string;
             if (parameterString == null)
                 return DependencyProperty.UnsetValue;
+
+            if (value is bool && !(bool)value)
+                return Binding.DoNothing;
 
             return Enum.Parse(targetType, parameterString);
         }
