@@ -66,6 +66,7 @@ namespace CalmeRia.HelperCode
                                     {
                                         Directory.CreateDirectory(Path.Combine(rootDataPath, addEditGrowerAndFarm.Grower, addEditGrowerAndFarm.Farm)); //create the farm sub-directory
                                     }
+                                    returnVal = new Tuple<string, string, string>(addEditGrowerAndFarm.Grower, addEditGrowerAndFarm.Farm, returnVal.Item3);
                                 }
                                 else
                                 {
@@ -110,6 +111,7 @@ namespace CalmeRia.HelperCode
                                 {
                                     Directory.CreateDirectory(Path.Combine(rootDataPath, addEditGrowerAndFarm.Grower, addEditGrowerAndFarm.Farm)); //create the farm sub-directory
                                 }
+                                returnVal = new Tuple<string, string, string>(addEditGrowerAndFarm.Grower, addEditGrowerAndFarm.Farm, returnVal.Item3);
                             }
                             else
                             {
