@@ -120,6 +120,7 @@ namespace VelroRa.HelperCode.FileComponents
         /// <summary>
         /// An event for notifying listeners that a property value has changed.
         /// </summary>
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>

@@ -245,6 +245,7 @@ namespace VelroRa.HelperCode.FileComponents
         #endregion
         #region INotifyPropertyChanged Members
 
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         void OnPropertyChanged(string propName)

@@ -73,6 +73,7 @@ namespace VelroRa.HelperCode.FileComponents
         }
         #region INotifyPropertyChanged Members
 
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         void OnPropertyChanged(string propName)

@@ -11,6 +11,7 @@ namespace VelroRa.HelperCode.FileComponents
         private DateTime _endDate = DateTime.MaxValue;
 
         // Events
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         // Methods
