@@ -464,6 +464,7 @@ namespace Module_SimpleViewer
 
         private void PrintCommandHandler(Object sender, ExecutedRoutedEventArgs e)
         {
+            if (PrintTemplatesFolder.Length == 0) return;
             System.Windows.Documents.FixedDocument fixedDoc = GetFixedDocument();
             WindowReport print = new WindowReport(fixedDoc) { WindowState = WindowState.Maximized };
             print.Show();
