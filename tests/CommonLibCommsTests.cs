@@ -37,6 +37,35 @@ namespace Tests
         }
 
         [Fact]
+        public void GpsReadsGgaAndGsaUnderCommaDecimalCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                GPS gps = new GPS();
+                List<NmeaGGAReading> ggaReadings = new List<NmeaGGAReading>();
+                List<NmeaGSAReading> gsaReadings = new List<NmeaGSAReading>();
+                gps.GGA_NMEAEvent += (s, r) => ggaReadings.Add(r);
+                gps.GSA_NMEAEvent += (s, r) => gsaReadings.Add(r);
+
+                gps.AddData(Gga + "\r\n" + Gsa + "\r\n");
+
+                NmeaGGAReading reading = Assert.Single(ggaReadings);
+                Assert.Equal(48.1173, reading.LatitudeDD, 4);
+                Assert.Equal(11.516667, reading.LongitudeDD, 5);
+                Assert.Equal(0.9, reading.DOP);
+                Assert.Equal(545.4, reading.Altitude);
+                Assert.Equal(46.9, reading.GeoidalSeparation);
+                Assert.Equal(1.3, Assert.Single(gsaReadings).HDOP);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void GpsRefusesSentenceWithBadChecksum()
         {
             GPS gps = new GPS();

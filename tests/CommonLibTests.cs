@@ -76,6 +76,30 @@ namespace Tests
         }
 
         [Fact]
+        public void XYZPoints_RoundTripUnderCommaDecimalCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                List<XYZPoint<double>> points = new List<XYZPoint<double>> { new XYZPoint<double>(687299.5, 5332401.25, 12.75) { Tag = "gate" }, new XYZPoint<double>(1.5, 2.5, 3.5) };
+
+                List<XYZPoint<double>> back = XYZPointHelpers.StringToXYZPoints(XYZPointHelpers.XYZPointsToString(points));
+
+                Assert.Equal(2, back.Count);
+                Assert.Equal(687299.5, back[0].X);
+                Assert.Equal(5332401.25, back[0].Y);
+                Assert.Equal(12.75, back[0].Z);
+                Assert.Equal("gate", back[0].Tag);
+                Assert.Equal(3.5, back[1].Z);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void ParseDBF_ReadsAShapefileAttributeTable()
         {
             string[] names = { "NAME", "YIELD", "COUNT" };

@@ -43,6 +43,22 @@ namespace Tests
             File.Delete(file);
         }
 
+        [Fact]
+        public void Gpx_ReadsWaypointsOfGpx10AndNamespacelessFiles()
+        {
+            foreach (string root in new[] { "<gpx version=\"1.0\" xmlns=\"http://www.topografix.com/GPX/1/0\">", "<gpx version=\"1.1\">" })
+            {
+                Gpx gpx;
+                using (MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(root + "<wpt lat=\"-33.5\" lon=\"151.25\"><name>Gate</name></wpt></gpx>")))
+                {
+                    gpx = new Gpx(stream);
+                }
+                GpxWaypoint wpt = Assert.Single(gpx.Wpts);
+                Assert.Equal(-33.5m, wpt.Lat);
+                Assert.Equal(151.25m, wpt.Lon);
+            }
+        }
+
         private static Document MakeKml()
         {
             LineString line = new LineString();
@@ -78,6 +94,19 @@ namespace Tests
             new KMLDocument(MakeKml()).WriteToFile(file);
 
             AssertKml(KMLDocument.ReadFromFile(file));
+
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                new KMLDocument(MakeKml()).WriteToFile(file);
+                Assert.Contains("151.3,-33.6,12.5", File.ReadAllText(file));
+                AssertKml(KMLDocument.ReadFromFile(file));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
             File.Delete(file);
         }
 

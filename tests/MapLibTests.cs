@@ -112,5 +112,21 @@ namespace Tests
             Assert.Equal(new[] { ids[0, 0] }, surrounding.Keys.ToArray());
             Assert.Equal(4 * 1.0 + 4 * 0.5, surrounding[ids[0, 0]]);
         }
+
+        [Fact]
+        public void PointsStores_TwoDTreeSeesPointsAddedAfterItWasRead()
+        {
+            PointsStore points = new PointsStore();
+            points.AddPointXYZPoint(new XYZPoint<double>(0, 0, 1));
+            Assert.Empty(points.PointsTwoDTree.RadialSearch(10, 10, 1));
+            points.AddPointXYZPoint(new XYZPoint<double>(10, 10, 5));
+            Assert.Equal(new[] { 5.0 }, points.PointsTwoDTree.RadialSearch(10, 10, 1));
+
+            MultiPointsStore multiPoints = new MultiPointsStore();
+            multiPoints.AddPointMultiXYZPoint(new MultiXYZPoint<double>(0, 0, 1));
+            Assert.Empty(multiPoints.PointsTwoDTree.RadialSearch(10, 10, 1));
+            multiPoints.AddPointMultiXYZPoint(new MultiXYZPoint<double>(10, 10, 5));
+            Assert.Equal(5.0, Assert.Single(multiPoints.PointsTwoDTree.RadialSearch(10, 10, 1)).Z[0]);
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -31,7 +33,22 @@ namespace Tests
             Assert.Equal(string.Empty, downloadObject.AllText);
         }
 
-        private static DownloadObject Fetch(string pathAndQuery, string contentType, byte[] body)
+        // 019: a text answer is read in the charset its content type names, also when it comes gzip-compressed
+        [Fact]
+        public void DownloadNow_TextReadInStatedCharset()
+        {
+            byte[] latin1 = Encoding.Latin1.GetBytes("Gr\u00fc\u00dfe");
+            Assert.Equal("Gr\u00fc\u00dfe", Fetch("FolderSearcher.aspx", "text/plain; charset=iso-8859-1", latin1).AllText);
+
+            MemoryStream zipped = new MemoryStream();
+            using (GZipStream gzip = new GZipStream(zipped, CompressionMode.Compress))
+            {
+                gzip.Write(latin1, 0, latin1.Length);
+            }
+            Assert.Equal("Gr\u00fc\u00dfe", Fetch("FolderSearcher.aspx", "text/plain; charset=iso-8859-1", zipped.ToArray(), "gzip").AllText);
+        }
+
+        private static DownloadObject Fetch(string pathAndQuery, string contentType, byte[] body, string contentEncoding = null)
         {
             TcpListener port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
@@ -46,6 +63,8 @@ namespace Tests
                 {
                     HttpListenerContext context = server.GetContext();
                     context.Response.ContentType = contentType;
+                    if (contentEncoding != null)
+                        context.Response.Headers.Add("Content-Encoding", contentEncoding);
                     context.Response.Headers.Add("Set-Cookie", ".ASPXAUTH=session1; path=/");
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();

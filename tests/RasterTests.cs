@@ -108,6 +108,25 @@ namespace Tests
             // bits 1, 2 and 4 set = 0x16 in a 4-byte word; -5 as a signed byte
             Assert.Equal(new byte[] { 0x16, 0, 0, 0, 0xFB, 7, 100 }, layerData.GetAllBytes(TordaraDataTypes.Sbyte));
             Assert.Equal(Grid(new[] { Null, -5, 7 }, new[] { Null, 100, Null }), layerData.GetDataAsGrid(3, 2, Null));
+
+            // read back from a file the bit mask holds the whole 32-bit word, longer than the 6 cells
+            TordaraLayerData readBack = new TordaraLayerData(new BitArray(layerData.BitMaskBytes), layerData.Data);
+            Assert.Equal(Grid(new[] { Null, -5, 7 }, new[] { Null, 100, Null }), readBack.GetDataAsGrid(3, 2, Null));
+        }
+
+        [Fact]
+        public void TordaraLayerPreview_KeepsIndexNamesAndLayerTagsInTheirOwnPlaces()
+        {
+            TordaraLayerPreview noIndexNames = new TordaraLayerPreview("Yield", "2024", new List<string> { "Yield" }, DataDerivativeTypes.Surfaced, IndexTypes.None, null);
+            Assert.Equal(0, noIndexNames.IndexCount);
+            Assert.Equal(new List<string> { "Yield" }, noIndexNames.LayerTags);
+
+            // tags set on a preview read back from its bytes go after its index names
+            TordaraLayerPreview indexed = new TordaraLayerPreview("Soil", "2024", new List<string> { "Old" }, DataDerivativeTypes.Surfaced, IndexTypes.Single, new List<string> { "Clay", "Sand" });
+            TordaraLayerPreview readBack = new TordaraLayerPreview(indexed.DataArray);
+            readBack.LayerTags = new List<string> { "Soil" };
+            Assert.Equal(new List<string> { "Clay", "Sand" }, readBack.IndexNames);
+            Assert.Equal(new List<string> { "Soil" }, readBack.LayerTags);
         }
 
         [Fact]
@@ -127,6 +146,37 @@ namespace Tests
             FarmProductData farmData = SelectiveRead.ReadFarmProductData(file, 1);
             Assert.Equal(("North 40", "2024", "Yield"), (farmData.FieldName, farmData.SeasonName, farmData.LayerName));
             Assert.Equal(60, SelectiveRead.ReadChannelHeaderInfoRecord(file, 1).MaximumZDataValueInChannel);
+        }
+
+        [Fact]
+        public void Mif_UnsignedShortAndSignedCharChannelsInPaddedRecords_ReadBackTheirValues()
+        {
+            // NewMif's records are 8 bytes a pixel wide; these channels use 2 and 1 of them
+            string file = NewMif(2, 2, 2);
+            SelectiveWrite.WriteChannelHeaderInfoRecord(file, new ChannelHeaderInfoRecord { BytesPerPixel = 2, DataTypeFlag = (short)DataTypes.UnsignedShort }, 0);
+            SelectiveWrite.WriteChannelHeaderInfoRecord(file, new ChannelHeaderInfoRecord { BytesPerPixel = 1, DataTypeFlag = (short)DataTypes.Char }, 1);
+            double[,] counts = Grid(new double[] { 40000, 65535 }, new double[] { 7, 32768 });
+            double[,] offsets = Grid(new double[] { -5, 100 }, new double[] { -128, 0 });
+
+            SelectiveWrite.WriteLayerGrid(file, 0, counts, Null, 7, 65535);
+            SelectiveWrite.WriteLayerGrid(file, 1, offsets, Null, -128, 100);
+
+            Assert.Equal(counts, SelectiveRead.ReadLayerGrid(file, 0, Null));
+            Assert.Equal(offsets, SelectiveRead.ReadLayerGrid(file, 1, Null));
+        }
+
+        [Fact]
+        public void ChannelDelete_BesideAChannelOfAnotherPixelSize_KeepsTheOtherChannelsData()
+        {
+            string file = NewMif(2, 3, 2);
+            SelectiveWrite.WriteChannelHeaderInfoRecord(file, new ChannelHeaderInfoRecord { BytesPerPixel = 2, DataTypeFlag = (short)DataTypes.Short }, 1);
+            double[,] grid = Grid(new double[] { 1, 2, 3 }, new double[] { 4, 5, 6 });
+            SelectiveWrite.WriteLayerGrid(file, 0, Grid(new double[] { 9, 9, 9 }, new double[] { 9, 9, 9 }), Null, 9, 9);
+            SelectiveWrite.WriteLayerGrid(file, 1, grid, Null, 1, 6);
+
+            ChannelDelete.Delete(file, 0);
+
+            Assert.Equal(grid, SelectiveRead.ReadLayerGrid(file, 0, Null));
         }
 
         [Fact]
