@@ -42,13 +42,13 @@ namespace GpxLib
             XElement gpx = doc.Root;
 
             XNamespace ns = gpx.Name.Namespace;
-            List<GpxWaypoint> waypointsNoNamespace = gpx.Elements(ns + "wpt").Select(x => new GpxWaypoint(x)).ToList();
-            List<GpxWaypoint> waypointsWithNamespace = gpx.Elements("wpt").Select(x => new GpxWaypoint(x)).ToList();
+            List<GpxWaypoint> waypointsWithNamespace = gpx.Elements(ns + "wpt").Select(x => new GpxWaypoint(x)).ToList();
+            List<GpxWaypoint> waypointsNoNamespace = gpx.Elements("wpt").Select(x => new GpxWaypoint(x)).ToList();
 
             List<GpxWaypoint> waypoints = new List<GpxWaypoint>();
 
-            if (waypointsNoNamespace.Count > 0) waypoints.AddRange(waypointsNoNamespace);
-            if (waypointsWithNamespace.Count > 0 && ns != XNamespace.None) waypoints.AddRange(waypointsWithNamespace);
+            if (waypointsWithNamespace.Count > 0) waypoints.AddRange(waypointsWithNamespace);
+            if (waypointsNoNamespace.Count > 0 && ns != XNamespace.None) waypoints.AddRange(waypointsNoNamespace);
 
             this.Wpts = waypoints;
         }
