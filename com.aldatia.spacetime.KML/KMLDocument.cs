@@ -151,8 +151,8 @@ namespace com.aldatia.spacetime.KML
 		public void Write(Stream kmlStream)
 		{
 			string kmldoc = this.WriteToString();
-			UTF8Encoding ae = new UTF8Encoding();
-			byte[] fbytes = ae.GetBytes(kmldoc);
+			UTF8Encoding encoding = new UTF8Encoding();
+			byte[] fbytes = encoding.GetBytes(kmldoc);
 			kmlStream.Write(fbytes, 0, fbytes.Length);
 		}
 
