@@ -65,7 +65,7 @@ namespace GpxLib
             if (this.Time != null)
             {
                 node = xml.CreateElement("time");
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Time);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Time);
                 xmlMetaData.AppendChild(node);
             }
 
@@ -338,7 +338,7 @@ namespace GpxLib
             if (this.Year != null)
             {
                 node = xml.CreateElement("year");
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Year);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Year);
                 xmlCopyright.AppendChild(node);
             }
 

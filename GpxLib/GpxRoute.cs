@@ -70,7 +70,7 @@ namespace GpxLib
             if (this.Number.HasValue)
             {
                 node = xml.CreateElement("number", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Number);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Number);
                 xmlRoute.AppendChild(node);
             }
 

@@ -72,7 +72,7 @@ namespace GpxLib
             if (this.Number.HasValue)
             {
                 node = xml.CreateElement("number", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Number);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Number);
                 xmlTrack.AppendChild(node);
             }
 

@@ -77,10 +77,10 @@ namespace GpxLib
 
             // <wpt lat="x.x" lon="x.x" />
             xmlAtt = xml.CreateAttribute("lat");
-            xmlAtt.Value = StringFormatingHelper.ToXmlString((object)this.Lat);
+            xmlAtt.Value = StringFormatingHelper.ToXmlString(this.Lat);
             xmlWayPoint.Attributes.Append(xmlAtt);
             xmlAtt = xml.CreateAttribute("lon");
-            xmlAtt.Value = StringFormatingHelper.ToXmlString((object)this.Lon);
+            xmlAtt.Value = StringFormatingHelper.ToXmlString(this.Lon);
             xmlWayPoint.Attributes.Append(xmlAtt);
 
 
@@ -88,7 +88,7 @@ namespace GpxLib
             if (this.Ele != null)
             {
                 node = xml.CreateElement("ele", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Ele);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Ele);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -96,7 +96,7 @@ namespace GpxLib
             if (this.Time != null)
             {
                 node = xml.CreateElement("time", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Time);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Time);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -104,7 +104,7 @@ namespace GpxLib
             if (this.MagVar != null)
             {
                 node = xml.CreateElement("magvar", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.MagVar);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.MagVar);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -112,7 +112,7 @@ namespace GpxLib
             if (this.GeoidHeight != null)
             {
                 node = xml.CreateElement("geoidheight", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.GeoidHeight);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.GeoidHeight);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -175,7 +175,7 @@ namespace GpxLib
             if (this.Fix.HasValue == true)
             {
                 node = xml.CreateElement("fix", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Fix);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Fix);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -183,7 +183,7 @@ namespace GpxLib
             if (this.Sat.HasValue == true)
             {
                 node = xml.CreateElement("sat", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Sat);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Sat);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -191,7 +191,7 @@ namespace GpxLib
             if (this.Hdop != null)
             {
                 node = xml.CreateElement("hdop", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Hdop);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Hdop);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -199,7 +199,7 @@ namespace GpxLib
             if (this.Vdop != null)
             {
                 node = xml.CreateElement("vdop", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Vdop);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Vdop);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -207,7 +207,7 @@ namespace GpxLib
             if (this.Pdop != null)
             {
                 node = xml.CreateElement("pdop", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.Pdop);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.Pdop);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -215,7 +215,7 @@ namespace GpxLib
             if (this.AgeOfGpsData != null)
             {
                 node = xml.CreateElement("ageofgpsdata", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.AgeOfGpsData);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.AgeOfGpsData);
                 xmlWayPoint.AppendChild(node);
             }
 
@@ -223,7 +223,7 @@ namespace GpxLib
             if (this.DgpsId != null)
             {
                 node = xml.CreateElement("dgpsid", _namespace);
-                node.InnerText = StringFormatingHelper.ToXmlString((object)this.DgpsId);
+                node.InnerText = StringFormatingHelper.ToXmlString(this.DgpsId);
                 xmlWayPoint.AppendChild(node);
             }
 
