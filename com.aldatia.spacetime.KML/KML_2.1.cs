@@ -28,7 +28,7 @@ namespace com.aldatia.spacetime.KML
 		{
 			get
 			{
-				return (double)this.leftFovField;
+				return this.leftFovField;
 			}
 			set
 			{
@@ -42,7 +42,7 @@ namespace com.aldatia.spacetime.KML
 		{
 			get
 			{
-				return (double)this.rightFovField;
+				return this.rightFovField;
 			}
 			set
 			{
@@ -56,7 +56,7 @@ namespace com.aldatia.spacetime.KML
 		{
 			get
 			{
-				return (double)this.bottomFovField;
+				return this.bottomFovField;
 			}
 			set
 			{
@@ -70,7 +70,7 @@ namespace com.aldatia.spacetime.KML
 		{
 			get
 			{
-				return (double)this.topFovField;
+				return this.topFovField;
 			}
 			set
 			{
@@ -84,7 +84,7 @@ namespace com.aldatia.spacetime.KML
 		{
 			get
 			{
-				return (double)this.nearField;
+				return this.nearField;
 			}
 			set
 			{
@@ -675,7 +675,7 @@ namespace com.aldatia.spacetime.KML
 
 		public LineStyle()
 		{
-			this.widthField = ((float)(1));
+			this.widthField = 1;
 		}
 	}
 
