@@ -74,10 +74,8 @@ namespace SharpKmlHelpers
             // create a parser object
             var parser = new SharpKml.Base.Parser();
 
-            var txt = kmlString;
-
             // parse the string into a kml structure
-            parser.ParseString(txt, false);
+            parser.ParseString(kmlString, false);
 
             kmlFile = SharpKml.Engine.KmlFile.Create(parser.Root, true);
 
