@@ -150,13 +150,13 @@ namespace CommonLib.HelperCode
 		        - ( 35.0*eccSquared * eccSquared * eccSquared/3072.0 ) * Math.Sin( 6.0*rLat ) );
 
 
-            UTMEasting = ((double)(dScaleFactor * N *
+            UTMEasting = (dScaleFactor * N *
 		        ( A + (1.0-T+C)*A*A*A/6.0
 		        + (5.0-18.0*T + T * T + 72.0*C - 58.0*eccPrimeSq )*A*A*A*A*A/120.0 )
-		        + 500000.0));
+		        + 500000.0);
 
-	        UTMNorthing = ((double)(dScaleFactor*( M+N * Math.Tan( rLat )*( A*A/2+(5-T+9*C+4*C*C)*A*A*A*A/24
-	        + (61-58*T + T*T + 600*C - 330*eccPrimeSq )*A*A*A*A*A*A/720 )))) ;
+	        UTMNorthing = (dScaleFactor*( M+N * Math.Tan( rLat )*( A*A/2+(5-T+9*C+4*C*C)*A*A*A*A/24
+	        + (61-58*T + T*T + 600*C - 330*eccPrimeSq )*A*A*A*A*A*A/720 ))) ;
 
 	        if( dLat < 0 ) //Adjust for S latitudes  
             {
@@ -250,8 +250,7 @@ namespace CommonLib.HelperCode
         //Returns the central meridian (in degrees) of the given UTM zone number
         public double dSet_CentralMeridian_from_UtmZone(int iZoneNum)
         {
-            double dMid_Latitude = ((183 - (6 * (iZoneNum))) * -1);
-            return dMid_Latitude;
+            return ((183 - (6 * (iZoneNum))) * -1);
         }
 
         //Accepts a Latitude/Longitude [decimal degrees] pair and calculates the corresponding UTM zone number

@@ -906,8 +906,7 @@ namespace CommonLib.HelperCode
           currentCoordinateValue = Math.Abs(currentCoordinateValue);
           double hold = Math.Floor(currentCoordinateValue);
           double remainder = 60 * (currentCoordinateValue - hold);
-          double newCurrentCoordinateValue = (hold * 100) + remainder;
-          return newCurrentCoordinateValue;
+          return (hold * 100) + remainder;
       }
 
       /// <summary>
