@@ -10,7 +10,7 @@ namespace ZentaTra
     {
         public static List<ChannelHeaderInfoRecord> GetAllChannelHeaderInfoRecords(string filename)
         {
-            WELDAVIK_MIFObject mif = new WELDAVIK_MIFObject(filename);
+            DDS_MIFObject mif = new DDS_MIFObject(filename);
 
             MainHeaderInfoRecord main = mif.MainHeaderInfo;
             List<ChannelHeaderInfoRecord> layers = new List<ChannelHeaderInfoRecord>();
@@ -93,7 +93,7 @@ namespace ZentaTra
 
         public static List<ILayerPreviewInfo> GetAllMifLayers(string filename)
         {
-            WELDAVIK_MIFObject mif = new WELDAVIK_MIFObject(filename);
+            DDS_MIFObject mif = new DDS_MIFObject(filename);
             List<ILayerPreviewInfo> miflayers = new List<ILayerPreviewInfo>();
 
             try

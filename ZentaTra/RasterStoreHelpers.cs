@@ -19,7 +19,7 @@ namespace ZentaTra
             result = string.Empty;
             try
             {
-                WELDAVIK_MIFObject mifObj = new WELDAVIK_MIFObject(filename);
+                DDS_MIFObject mifObj = new DDS_MIFObject(filename);
                 MainHeaderInfoRecord mainHeaderInfoRecord = mifObj.MainHeaderInfo;
                 GeoreferenceRecord georefRecord = mifObj.GeoreferenceRecordInfo1;
                 int bytesPerDataRecord = mainHeaderInfoRecord.BytesPerDataRecord;

@@ -6,9 +6,9 @@ using RecordHolders.ZentaTra;
 
 namespace ZentaTra
 {
-    public class WELDAVIK_MIFObject
+    public class DDS_MIFObject
     {
-        public WELDAVIK_MIFObject(string filename)
+        public DDS_MIFObject(string filename)
         {
             Filename = filename;
             if (File.Exists(Filename))
