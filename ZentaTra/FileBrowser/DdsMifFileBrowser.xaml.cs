@@ -13,9 +13,9 @@ using ZentaTra.FileBrowser.ViewModel;
 namespace ZentaTra.FileBrowser
 {
     /// <summary>
-    /// Interaction logic for WeldavikMifFileBrowser.xaml
+    /// Interaction logic for DdsMifFileBrowser.xaml
     /// </summary>
-    public partial class WeldavikMifFileBrowser : UserControl, INotifyPropertyChanged
+    public partial class DdsMifFileBrowser : UserControl, INotifyPropertyChanged
     {
         public delegate void LayerSelectedHandler(object sender, ILayerPreviewInfo mifLayer);
         public event LayerSelectedHandler LayerSelectedEvent;
@@ -26,7 +26,7 @@ namespace ZentaTra.FileBrowser
         private List<string> _seasonList = new List<string>();
         private TreeViewModel _treeViewModel = new TreeViewModel();
 
-        public WeldavikMifFileBrowser()
+        public DdsMifFileBrowser()
         {
             InitializeComponent();
         }
