@@ -168,7 +168,7 @@ namespace ZentaTra
 						byte[] rowData = new byte[mainHeaderInfoRecord.BytesPerDataRecord];
 						for (int columnIndex = 0; columnIndex < numberOfColumns; columnIndex++)
 						{
-							Buffer.BlockCopy(BitConverter.GetBytes(Convert.ToDouble(grid[columnIndex, rowIndex])), 0, rowData, columnIndex * bytesPerPixel, bytesPerPixel);
+							Buffer.BlockCopy(BitConverter.GetBytes(grid[columnIndex, rowIndex]), 0, rowData, columnIndex * bytesPerPixel, bytesPerPixel);
 						}
 						mif.Write(rowData, 0, rowData.Length);
 					}
