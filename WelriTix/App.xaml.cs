@@ -86,29 +86,29 @@ namespace WelriTix
             if (listOfVerifiedFolders.Count > 1)
             {
                 // Get the version of the first folder to start comparing with.
-                string v3 = System.IO.Path.GetFileName(listOfVerifiedFolders[0]);
-                if (v3 == "0")
+                string firstFolderVersion = System.IO.Path.GetFileName(listOfVerifiedFolders[0]);
+                if (firstFolderVersion == "0")
                 {
-                    v3 = "0.0.0.0";
+                    firstFolderVersion = "0.0.0.0";
                 }
-                if (v3.ToLowerInvariant().StartsWith("v"))
+                if (firstFolderVersion.ToLowerInvariant().StartsWith("v"))
                 {
-                    v3 = v3.Remove(0, 1);
+                    firstFolderVersion = firstFolderVersion.Remove(0, 1);
                 }
-                Version existingVersion = new Version(v3);
+                Version existingVersion = new Version(firstFolderVersion);
                 // Loop through all the folders and see if there are greater version numbers folders.
                 foreach (string folderPath in listOfVerifiedFolders)
                 {
-                    string v4 = System.IO.Path.GetFileName(folderPath);
-                    if (v4 == "0")
+                    string folderVersion = System.IO.Path.GetFileName(folderPath);
+                    if (folderVersion == "0")
                     {
-                        v4 = "0.0.0.0";
+                        folderVersion = "0.0.0.0";
                     }
-                    if (v4.ToLowerInvariant().StartsWith("v"))
+                    if (folderVersion.ToLowerInvariant().StartsWith("v"))
                     {
-                        v4 = v4.Remove(0, 1);
+                        folderVersion = folderVersion.Remove(0, 1);
                     }
-                    Version newVersion = new Version(v4);
+                    Version newVersion = new Version(folderVersion);
                     switch (newVersion.CompareTo(existingVersion))
                     {
                         case 1:
