@@ -144,7 +144,7 @@ namespace WelriTix
                 }
                 try
                 {
-                    Version hmmm = new Version(folderName);
+                    new Version(folderName);
                     onlyVersionedFolders.Add(folderPath);
                 }
                 catch (FormatException)
