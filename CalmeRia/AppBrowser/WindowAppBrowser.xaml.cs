@@ -481,7 +481,7 @@ namespace CalmeRia.AppBrowser
 
         private void DownloadAll()
         {
-            int y = tabControlModules.SelectedIndex;
+            int selectedTabIndex = tabControlModules.SelectedIndex;
             int numbeDownloadsStarted = 0;
 
             tabControlModules.SelectedIndex = 0;
@@ -539,7 +539,7 @@ namespace CalmeRia.AppBrowser
                 }
             }
 
-            tabControlModules.SelectedIndex = y;
+            tabControlModules.SelectedIndex = selectedTabIndex;
 
             if (numbeDownloadsStarted == 0)
             {
@@ -554,7 +554,7 @@ namespace CalmeRia.AppBrowser
         {
             int totalActiveDownloads = 0;
 
-            int y = tabControlModules.SelectedIndex;
+            int selectedTabIndex = tabControlModules.SelectedIndex;
 
             tabControlModules.SelectedIndex = 0;
             listBoxBasicModules.UpdateLayout();
@@ -609,7 +609,7 @@ namespace CalmeRia.AppBrowser
             }
 
 
-            tabControlModules.SelectedIndex = y;
+            tabControlModules.SelectedIndex = selectedTabIndex;
 
             return totalActiveDownloads;
         }
