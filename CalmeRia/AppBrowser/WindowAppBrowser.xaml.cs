@@ -145,7 +145,6 @@ namespace CalmeRia.AppBrowser
 
         private void Image_Loaded (object sender, RoutedEventArgs e)
         {
-            Image img = sender as Image;
         }
 
         private void labelChangeLog_MouseDown (object sender, MouseButtonEventArgs e)
@@ -311,7 +310,7 @@ namespace CalmeRia.AppBrowser
             DependencyProperty.Register("AllDownloadsComplete",
             typeof(bool),
             typeof(WindowAppBrowser),
-            new UIPropertyMetadata((bool)false));
+            new UIPropertyMetadata(false));
         public bool AllDownloadsComplete
         {
             get { return (bool)GetValue(AllDownloadsCompleteProperty); }
