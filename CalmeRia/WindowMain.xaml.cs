@@ -80,8 +80,7 @@ namespace CalmeRia
         {
             get
             {
-                var version1 = AssemblyInfoHelper.AssemblyVersionRemote(Assembly.GetEntryAssembly());
-                return version1.ToString();
+                return AssemblyInfoHelper.AssemblyVersionRemote(Assembly.GetEntryAssembly()).ToString();
             }
         }
 
