@@ -130,9 +130,9 @@ namespace ControlTordaraLayerBrowser {
 
 					};
 					worker.DoWork += (s, ea) => {
-						string phonyPath;
+						string errorMessage;
 						WriteableBitmap wbImage = null;
-						RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out phonyPath);
+						RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out errorMessage);
 						if (rasterStore != null) {
 							if (ColorTablesLib.DiscreteColorTablesAreValid(rasterStore)) {
 								wbImage = BitmapHelpers.CreateBitmapUsingThematicColors(rasterStore);
@@ -485,9 +485,9 @@ namespace ControlTordaraLayerBrowser {
 				CoordinateType coordinateType = dlgUtmOrLl.GeographicCoordinateType;
 				string csvHeaderString = (coordinateType == CoordinateType.UTM ? "\"UTM Easting\",\"UTM Northing\",\"" + currentLayer.LayerName + "\"" : "\"Longitude\",\"Latitude\",\"" + currentLayer.LayerName + "\"");
 
-				string phonyPath;
+				string errorMessage;
 				// get the raster we are exporting..
-				RasterStore exportRasterStore = DualReadWrite.GetRasterStore(currentLayer, out phonyPath);
+				RasterStore exportRasterStore = DualReadWrite.GetRasterStore(currentLayer, out errorMessage);
 				exportRasterStore.RasterName = currentLayer.Filename + "_" + currentLayer.LayerIndex.ToString();
 
 				bool exportAsName = false;
@@ -754,8 +754,8 @@ namespace ControlTordaraLayerBrowser {
 				Directory.CreateDirectory(tempImageFolder);
 			}
 			string tempFilename = Path.Combine(tempImageFolder, Guid.NewGuid().ToString() + ".kmz");
-			string phonyPath;
-			RasterStore rasterStore = DualReadWrite.GetRasterStore(currentLayer, out phonyPath);
+			string errorMessage;
+			RasterStore rasterStore = DualReadWrite.GetRasterStore(currentLayer, out errorMessage);
 			//save in the default model-view for now...
 			KmzRelated.SaveRasterStoreAsKmz(tempFilename, currentLayer.FieldName + " " + currentLayer.LayerName + " " + currentLayer.SeasonName, rasterStore);
 			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(tempFilename) { UseShellExecute = true });
@@ -2149,8 +2149,8 @@ namespace ControlTordaraLayerBrowser {
 			dlg.FileName = fileName;
 			if (dlg.ShowDialog() == true) {
 				fileName = dlg.FileName;
-				string phonyPath;
-				RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out phonyPath);
+				string errorMessage;
+				RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out errorMessage);
 				rasterStore.RasterName = layerPreviewInfo.Filename + "_" + layerPreviewInfo.LayerIndex.ToString();
 				try {
 					string esriGridString = RasterMorphs.GetEsriGridFromRasterStore(rasterStore, ImportCoordinateType.UTM);
@@ -2173,8 +2173,8 @@ namespace ControlTordaraLayerBrowser {
 			dlg.FileName = fileName;
 			if (dlg.ShowDialog() == true) {
 				fileName = dlg.FileName;
-				string phonyPath;
-				RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out phonyPath);
+				string errorMessage;
+				RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out errorMessage);
 				rasterStore.RasterName = layerPreviewInfo.Filename + "_" + layerPreviewInfo.LayerIndex.ToString();
 				try {
 					string surferGridString = RasterMorphs.GetSurferGridFromRasterStore(rasterStore, ImportCoordinateType.UTM);
@@ -2197,8 +2197,8 @@ namespace ControlTordaraLayerBrowser {
 			dlg.FileName = fileName;
 			if (dlg.ShowDialog() == true) {
 				fileName = dlg.FileName;
-				string phonyPath;
-				RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out phonyPath);
+				string errorMessage;
+				RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out errorMessage);
 				rasterStore.RasterName = layerPreviewInfo.Filename + "_" + layerPreviewInfo.LayerIndex.ToString();
 				try {
 					string surferGridString = RasterMorphs.GetSurferGridFromRasterStore(rasterStore, ImportCoordinateType.Geographic);
@@ -2237,8 +2237,8 @@ namespace ControlTordaraLayerBrowser {
 		}
 
 		private void CopyLayerToClipboard(ILayerPreviewInfo layerPreviewInfo) {
-			string phonyPath;
-			RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out phonyPath);
+			string errorMessage;
+			RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out errorMessage);
 			WriteableBitmap wbImage;
 			if (ColorTablesLib.DiscreteColorTablesAreValid(rasterStore)) {
 				wbImage = BitmapHelpers.CreateBitmapUsingThematicColors(rasterStore);
@@ -2258,8 +2258,8 @@ namespace ControlTordaraLayerBrowser {
 			dlg.FileName = fileName;
 			if (dlg.ShowDialog() == true) {
 				fileName = dlg.FileName;
-				string phonyPath;
-				RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out phonyPath);
+				string errorMessage;
+				RasterStore rasterStore = DualReadWrite.GetRasterStore(layerPreviewInfo, out errorMessage);
 				if (fileType == "TXT") {
 					SaveAsciiArt(rasterStore, fileName);
 				} else {
