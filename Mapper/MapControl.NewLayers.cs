@@ -427,9 +427,9 @@ namespace Mapper
         /// <param name="e">The event.</param>
         private void vectorLayer_ShapeMouseUp(object sender, ShapeMouseEventArgs e)
         {
-            if (ce != null)
+            if (_shapeMouseUp != null)
             {
-                ce(this, e); // Pass the event on to my sub
+                _shapeMouseUp(this, e); // Pass the event on to my sub
             }
         }
 
@@ -870,15 +870,15 @@ namespace Mapper
             {
                 var shapename = ((DraggablePointsLayer)sender).NameOfDragPoint;
 
-                if (cd != null)
-                    cd(sender, point);
+                if (_draggablePointDoubleClick != null)
+                    _draggablePointDoubleClick(sender, point);
             };
             newLayer.PointDraggedEvent += (sender, point) =>
             {
                 var shapename = ((DraggablePointsLayer)sender).NameOfDragPoint;
 
-                if (cc != null)
-                    cc(sender, point);
+                if (_draggablePointDragged != null)
+                    _draggablePointDragged(sender, point);
             };
 
             gridDraggablePointsLayers.Children.Add(newLayer);

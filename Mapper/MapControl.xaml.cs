@@ -54,35 +54,35 @@ namespace Mapper
         private ObservableCollection<VectorLayer> _listOfVectorLayers = new ObservableCollection<VectorLayer>();
 
         private WindowLayers _windowLayers = new WindowLayers();        
-        private DraggablePointsLayer.PointDraggedEventHandler cc;
-        private DraggablePointsLayer.PointDraggedEventHandler cd;
-        private InteractiveVectorLayer.ShapeMouseUpEventHandler ce;
-        private NotifyCollectionChangedEventHandler cf;
+        private DraggablePointsLayer.PointDraggedEventHandler _draggablePointDragged;
+        private DraggablePointsLayer.PointDraggedEventHandler _draggablePointDoubleClick;
+        private InteractiveVectorLayer.ShapeMouseUpEventHandler _shapeMouseUp;
+        private NotifyCollectionChangedEventHandler _layerCollectionChanged;
         #endregion
         #region Events
 
         public event DraggablePointsLayer.PointDraggedEventHandler DraggablePointDraggedEvent
         {
-            add { cc += value; }
-            remove { cc -= value; }
+            add { _draggablePointDragged += value; }
+            remove { _draggablePointDragged -= value; }
         }
 
         public event DraggablePointsLayer.PointDraggedEventHandler DraggablePointDoubleClickEvent
         {
-            add { cd += value; }
-            remove { cd -= value; }
+            add { _draggablePointDoubleClick += value; }
+            remove { _draggablePointDoubleClick -= value; }
         }
 
         public event InteractiveVectorLayer.ShapeMouseUpEventHandler ShapeMouseUp
         {
-            add { ce += value; }
-            remove { ce -= value; }
+            add { _shapeMouseUp += value; }
+            remove { _shapeMouseUp -= value; }
         }
 
         public event NotifyCollectionChangedEventHandler OnLayerCollectionChangedEvent
         {
-            add { cf += value; }
-            remove { cf -= value; }
+            add { _layerCollectionChanged += value; }
+            remove { _layerCollectionChanged -= value; }
         }
 
         #endregion
@@ -185,16 +185,16 @@ namespace Mapper
         }
 
         void ListOfDrawingLayers_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        { if (cf != null) { cf(sender, e); } }
+        { if (_layerCollectionChanged != null) { _layerCollectionChanged(sender, e); } }
 
         void ListOfInteractiveVectorLayers_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        { if (cf != null) { cf(sender, e); } }
+        { if (_layerCollectionChanged != null) { _layerCollectionChanged(sender, e); } }
 
         void ListOfVectorLayers_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        { if (cf != null) { cf(sender, e); } }
+        { if (_layerCollectionChanged != null) { _layerCollectionChanged(sender, e); } }
 
         void ListOfRasterLayers_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {  if (cf != null) { cf(sender, e); } }
+        {  if (_layerCollectionChanged != null) { _layerCollectionChanged(sender, e); } }
 
         void MapControl_Loaded(object sender, RoutedEventArgs e)
         {
