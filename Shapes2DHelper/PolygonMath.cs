@@ -263,7 +263,7 @@ namespace Shapes2DHelper
             return intersectionPoint;
         }
 
-        public static Point FindIntersectionOfLineSegmentWithLineSegment(Point start1, Point end1, Point start2, Point end2, bool includingEndPoints = false)
+        public static Point FindIntersectionOfLineSegmentWithLineSegment(Point start1, Point end1, Point start2, Point end2, bool excludingEndPoints = false)
         {
             /*
              * Noting the equations of an intersecting pair lines are:
@@ -303,7 +303,7 @@ namespace Shapes2DHelper
             double ub = (start1.Y - start2.Y) * (end1.X - start1.X) - (start1.X - start2.X) * (end1.Y - start1.Y);
             double ubPb = ub / denominator;
 
-            if (!includingEndPoints)
+            if (!excludingEndPoints)
             {
                 if (uaPa < 0 || uaPa > 1 || ubPb < 0 || ubPb > 1)
                 {
