@@ -136,7 +136,7 @@ namespace MapLib
                             if (pointValue <= zones[j].Y)
                             {
                                 valuesList[j].Add(pointValue);
-                                newRasterGrid[x, i] = (double)j;
+                                newRasterGrid[x, i] = j;
                                 break;
                             }
                         }
@@ -224,7 +224,7 @@ namespace MapLib
                 }
             }
 
-            return total / (double)count;
+            return total / count;
         }
 
         public static double[,] SkeletonizeGrid(double[,] grid, double nullValue)
@@ -955,7 +955,7 @@ namespace MapLib
 
             foreach (int point in gridIndicies)
             {
-                bitArray.Set((int)point, true);
+                bitArray.Set(point, true);
             }
 
             return bitArray;

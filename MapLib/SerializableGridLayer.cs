@@ -76,7 +76,7 @@ namespace MapLib
         public Rect Envelope 
         {
             get {
-                return new Rect(Origin, new Size((double)Grid.GetLength(0) * PixelSize, (double)Grid.GetLength(1) * PixelSize));
+                return new Rect(Origin, new Size(Grid.GetLength(0) * PixelSize, Grid.GetLength(1) * PixelSize));
             }
         }
 

@@ -436,7 +436,7 @@ namespace MapLib
 
                     sortedArrayOfKeysAndCounts = this.GetSortedArrayOfKeysAndCounts();
 
-                    if (clumpIndex < sortedArrayOfKeysAndCounts.Length && (uint)sortedArrayOfKeysAndCounts[clumpIndex][1] < this.CutoffAreaPixelCount)
+                    if (clumpIndex < sortedArrayOfKeysAndCounts.Length && sortedArrayOfKeysAndCounts[clumpIndex][1] < this.CutoffAreaPixelCount)
                     {
                         again = true;
                     }

@@ -937,7 +937,7 @@ namespace PointDisplayGrid
 
                         DataGridRow dgRow = e.Row;
                         var data = dgRow.DataContext as System.Data.DataRowView;
-                        var row = data.Row as DataRow;
+                        var row = data.Row;
 
                         //update the cust id
                         IdChangedEvent(this, new Tuple<int, string>(Convert.ToInt32(row["Point #"]), row["Id"].ToString()));
