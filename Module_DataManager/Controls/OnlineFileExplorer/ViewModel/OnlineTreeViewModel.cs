@@ -332,25 +332,25 @@ namespace Module_DataManager.Controls.OnlineFileExplorer.ViewModel
         {
             if (_matchingFoldersEnumerator == null || !_matchingFoldersEnumerator.MoveNext())
             {
-                VerifyMatchingPeopleEnumerator();
+                VerifyMatchingFoldersEnumerator();
             }
 
-            var personViewModel = _matchingFoldersEnumerator.Current;
-            if (personViewModel == null)
+            var onlineObjectViewModel = _matchingFoldersEnumerator.Current;
+            if (onlineObjectViewModel == null)
                 return;
 
 
-            if (personViewModel.Parent != null)
+            if (onlineObjectViewModel.Parent != null)
             {
-                personViewModel.Parent.IsExpanded = true;
+                onlineObjectViewModel.Parent.IsExpanded = true;
             }
 
-            personViewModel.IsSelected = true;
+            onlineObjectViewModel.IsSelected = true;
         }
 
 
 
-        void VerifyMatchingPeopleEnumerator()
+        void VerifyMatchingFoldersEnumerator()
         {
             var enumerator = FindMatches(_searchText, RootObjects).ToList();
             _matchingFoldersEnumerator = enumerator.GetEnumerator();
@@ -368,14 +368,14 @@ namespace Module_DataManager.Controls.OnlineFileExplorer.ViewModel
 
         IEnumerable<OnlineObjectViewModel> FindMatches(string searchText, IEnumerable<OnlineObjectViewModel> onlineObjectViewModels)
         {
-            foreach (var personViewModel in onlineObjectViewModels)
+            foreach (var onlineObjectViewModel in onlineObjectViewModels)
             {
-                if (personViewModel.NameContainsText(searchText))
-                    yield return personViewModel;
+                if (onlineObjectViewModel.NameContainsText(searchText))
+                    yield return onlineObjectViewModel;
 
-                if (personViewModel.Children != null && personViewModel.Children.Count > 0)
+                if (onlineObjectViewModel.Children != null && onlineObjectViewModel.Children.Count > 0)
                 {
-                    foreach (var match in FindMatches(searchText, personViewModel.Children))
+                    foreach (var match in FindMatches(searchText, onlineObjectViewModel.Children))
                     {
                         yield return match;
                     }
