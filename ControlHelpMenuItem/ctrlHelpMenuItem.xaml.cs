@@ -21,7 +21,7 @@ using System.Windows.Markup;
 namespace ControlHelpMenuItem
 {
     /// <summary>
-    /// Interaction logic for ctrlhelpmenuitem.xaml
+    /// Interaction logic for ctrlHelpMenuItem.xaml
     /// </summary>
     public partial class ctrlHelpMenuItem :  MenuItem 
     {
