@@ -51,6 +51,30 @@ namespace GpxLib
             if (waypointsNoNamespace.Count > 0 && ns != XNamespace.None) waypoints.AddRange(waypointsNoNamespace);
 
             this.Wpts = waypoints;
+
+            this.Creator = (string)gpx.Attribute("creator");
+            this.Rtes = gpx.Elements(ns + "rte").Select(x => new GpxRoute
+            {
+                Name = (string)x.Element(ns + "name"),
+                Cmt = (string)x.Element(ns + "cmt"),
+                Desc = (string)x.Element(ns + "desc"),
+                Src = (string)x.Element(ns + "src"),
+                Links = x.Elements().Where(l => l.Name.LocalName == "link").Select(l => new GpxLink(l)).ToList(),
+                Number = (uint?)x.Element(ns + "number"),
+                Type = (string)x.Element(ns + "type"),
+                RtePts = x.Elements(ns + "rtept").Select(p => new GpxWaypoint(p)).ToList()
+            }).ToList();
+            this.Trks = gpx.Elements(ns + "trk").Select(x => new GpxTrack
+            {
+                Name = (string)x.Element(ns + "name"),
+                Cmt = (string)x.Element(ns + "cmt"),
+                Desc = (string)x.Element(ns + "desc"),
+                Src = (string)x.Element(ns + "src"),
+                Links = x.Elements().Where(l => l.Name.LocalName == "link").Select(l => new GpxLink(l)).ToList(),
+                Number = (uint?)x.Element(ns + "number"),
+                Type = (string)x.Element(ns + "type"),
+                TrkSegs = x.Elements(ns + "trkseg").Select(s => new GpxTrackSegment { TrkPts = s.Elements(ns + "trkpt").Select(p => new GpxWaypoint(p)).ToList() }).ToList()
+            }).ToList();
         }
 
         public XmlDocument GetGpxXml()

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Xml;
+using System.Xml.Linq;
 
 namespace GpxLib
 {
@@ -47,6 +48,13 @@ namespace GpxLib
 			this._href = _href;
 			this._text = null;
 			this._type = null;
+		}
+
+		public GpxLink(XElement node)
+		{
+			this._href = new Uri(node.Attribute("href").Value, UriKind.RelativeOrAbsolute);
+			this._text = (string)node.Elements().FirstOrDefault(x => x.Name.LocalName == "text");
+			this._type = (string)node.Elements().FirstOrDefault(x => x.Name.LocalName == "type");
 		}
 
 		#endregion Constructors

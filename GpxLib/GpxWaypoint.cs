@@ -41,26 +41,28 @@ namespace GpxLib
         {
             this._lat = Convert.ToDecimal(node.Attribute("lat").Value, CultureInfo.InvariantCulture);
             this._lon = Convert.ToDecimal(node.Attribute("lon").Value, CultureInfo.InvariantCulture);
+            XNamespace ns = node.Name.Namespace;
 
-            this._ele = null;
-            this._time = null;
-            this._magvar = null;
-            this._geoidheight = null;
+            this._ele = (decimal?)node.Element(ns + "ele");
+            this._time = (DateTime?)node.Element(ns + "time");
+            this._magvar = (decimal?)node.Element(ns + "magvar");
+            this._geoidheight = (decimal?)node.Element(ns + "geoidheight");
 
-            this._name = null;
-            this._cmt = null;
-            this._desc = null;
-            this._src = null;
-            this._link = null;
-            this._sym = null;
-            this._type = null;
-            this._fix = null;
-            this._sat = null;
-            this._hdop = null;
-            this._vdop = null;
-            this._pdop = null;
-            this._ageofgpsdata = null;
-            this._dgpsid = null;
+            this._name = (string)node.Element(ns + "name");
+            this._cmt = (string)node.Element(ns + "cmt");
+            this._desc = (string)node.Element(ns + "desc");
+            this._src = (string)node.Element(ns + "src");
+            this._link = node.Elements().Where(x => x.Name.LocalName == "link").Select(x => new GpxLink(x)).ToList();
+            this._sym = (string)node.Element(ns + "sym");
+            this._type = (string)node.Element(ns + "type");
+            string fix = (string)node.Element(ns + "fix");
+            this._fix = fix == null ? (GpsFix?)null : (GpsFix)Enum.Parse(typeof(GpsFix), Char.IsDigit(fix[0]) ? "_" + fix : fix);
+            this._sat = (uint?)node.Element(ns + "sat");
+            this._hdop = (decimal?)node.Element(ns + "hdop");
+            this._vdop = (decimal?)node.Element(ns + "vdop");
+            this._pdop = (decimal?)node.Element(ns + "pdop");
+            this._ageofgpsdata = (decimal?)node.Element(ns + "ageofgpsdata");
+            this._dgpsid = (int?)node.Element(ns + "dgpsid");
             this._extensions = null;
         }
 

@@ -18,7 +18,7 @@ namespace Tests
         public void Gpx_WaypointRouteAndTrack_RoundTrip()
         {
             Gpx gpx = new Gpx("FormatsTests");
-            gpx.Wpts = new List<GpxWaypoint> { new GpxWaypoint(-33.5m, 151.25m) { Name = "Gate", Ele = 1200m } };
+            gpx.Wpts = new List<GpxWaypoint> { new GpxWaypoint(-33.5m, 151.25m) { Name = "Gate", Ele = 1200m, Fix = GpsFix._3d } };
             gpx.Rtes = new List<GpxRoute> { new GpxRoute { Name = "Lane", RtePts = new List<GpxWaypoint> { new GpxWaypoint(-33.5m, 151.25m), new GpxWaypoint(-33.6m, 151.3m) } } };
             gpx.Trks = new List<GpxTrack> { new GpxTrack { Name = "Drive", TrkSegs = new List<GpxTrackSegment> { new GpxTrackSegment { TrkPts = new List<GpxWaypoint> { new GpxWaypoint(-33.5m, 151.25m), new GpxWaypoint(-33.55m, 151.27m), new GpxWaypoint(-33.6m, 151.3m) } } } } };
             string file = Path.GetTempFileName();
@@ -32,6 +32,13 @@ namespace Tests
             GpxWaypoint wpt = Assert.Single(back.Wpts);
             Assert.Equal(-33.5m, wpt.Lat);
             Assert.Equal(151.25m, wpt.Lon);
+            Assert.Equal("Gate", wpt.Name);
+            Assert.Equal(1200m, wpt.Ele);
+            Assert.Equal(GpsFix._3d, wpt.Fix);
+            Assert.Equal("FormatsTests", back.Creator);
+            Assert.Equal("Lane", Assert.Single(back.Rtes).Name);
+            Assert.Equal(2, back.Rtes[0].RtePts.Count);
+            Assert.Equal(3, Assert.Single(Assert.Single(back.Trks).TrkSegs).TrkPts.Count);
 
             XElement root = XDocument.Load(file).Root;
             XElement rte = Assert.Single(root.Elements(GpxNs + "rte"));
