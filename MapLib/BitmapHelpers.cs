@@ -704,7 +704,10 @@ namespace MapLib
 
 			for (int i = 0; i < width; i++)
 			{
-				intArray[i, 0] = (i * 255) / width;
+				for (int j = 0; j < height; j++)
+				{
+					intArray[i, j] = (i * 255) / width;
+				}
 			}
 
 			// Define the bitmap we are going to create...
