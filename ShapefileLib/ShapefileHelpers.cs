@@ -512,7 +512,7 @@ namespace ShapefileLib
 
                 foreach (var poly in polyTuple.Item2)
                 {
-                    var row = dbfTable.Rows[poly.Id];
+                    var row = columnCount > 0 ? dbfTable.Rows[poly.Id] : null;
                     poly.Attributes = new List<Tuple<string, string>>();
                     for (int i = 0; i < columnCount; i++)
                     {
