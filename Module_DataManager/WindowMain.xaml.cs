@@ -84,7 +84,7 @@ namespace Module_DataManager
 
             this.RootFolder = ClientLib.ComandLineArgs.ValueOfArg("datapath");
             this.Username = ClientLib.ComandLineArgs.ValueOfArg("username");
-            this.Password = ClientLib.ComandLineArgs.ValueOfArg("password");
+            this.Password = ClientLib.ComandLineArgs.ValueOfArg("password") ?? this.Settings.Password;
 
         }
 

@@ -75,7 +75,7 @@ namespace Tests
             Assert.Equal("secret", ServerPipe.Password());
             Assert.Equal(GlobalProperties.Instance.LicenseAreaPath, ServerPipe.LicenseAreaPath());
             Assert.Equal("grower1", ComandLineArgs.ValueOfArg("username"));
-            Assert.Equal("secret", ComandLineArgs.ValueOfArg("password"));
+            Assert.Null(ComandLineArgs.ValueOfArg("password"));
         }
 
         [Fact]

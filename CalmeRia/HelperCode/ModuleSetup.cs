@@ -94,7 +94,6 @@ namespace CalmeRia.HelperCode
             if (CredentialsAndLicenses.Instance.UserCredentials != null)
             {
                 startInfo.ArgumentList.Add("username=" + CredentialsAndLicenses.Instance.UserCredentials.Username);
-                startInfo.ArgumentList.Add("password=" + CredentialsAndLicenses.Instance.UserCredentials.Password);
             }
             return startInfo;
         }
