@@ -1,5 +1,5 @@
 // Stand-in for WCF's System.ServiceModel.ServiceHost (not served for .NET 10):
-// hosts one singleton service instance on named pipes (System.IO.Pipes), one pipe per endpoint,
+// hosts one singleton service instance on named pipes (System.IO.Pipes) open to the current user only, one pipe per endpoint,
 // and runs the calls one at a time as WCF does by default.
 using System;
 using System.Collections.Generic;
@@ -51,7 +51,7 @@ namespace System.ServiceModel
         {
             while (!closing.IsCancellationRequested)
             {
-                NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous | PipeOptions.CurrentUserOnly);
                 try
                 {
                     await pipe.WaitForConnectionAsync(closing);
