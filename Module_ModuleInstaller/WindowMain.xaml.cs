@@ -350,7 +350,7 @@ namespace Module_ModuleInstaller
                             MessageBox.Show("Copy file problem. " + Environment.NewLine + "tempArchiveUnpackDir: " + tempArchiveUnpackDir + Environment.NewLine + "targetFolder: " + targetFolder + Environment.NewLine + ex2.Message + Environment.NewLine);
                             throw;
                         }
-                        FileIoHelpers.SetFullAccessPermissionsForEveryone(targetFolder);
+                        FileIoHelpers.SetFullAccessPermissionsForCurrentUser(targetFolder);
                     }
 
                     message = "Cleaning up... ";

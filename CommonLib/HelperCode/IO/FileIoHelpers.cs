@@ -194,14 +194,14 @@ namespace CommonLib.HelperCode.IO{
 		#region Permissions
 
 		/// <summary>
-		/// Gives everyone full control of the folder and all it holds.
+		/// Gives the current user full control of the folder and all it holds.
 		/// </summary>
-		public static void SetFullAccessPermissionsForEveryone(string folder)
+		public static void SetFullAccessPermissionsForCurrentUser(string folder)
 		{
 			DirectoryInfo directoryInfo = new DirectoryInfo(folder);
 			DirectorySecurity security = directoryInfo.GetAccessControl();
-			SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-			security.AddAccessRule(new FileSystemAccessRule(everyone, FileSystemRights.FullControl,
+			SecurityIdentifier currentUser = WindowsIdentity.GetCurrent().User;
+			security.AddAccessRule(new FileSystemAccessRule(currentUser, FileSystemRights.FullControl,
 				InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None, AccessControlType.Allow));
 			directoryInfo.SetAccessControl(security);
 		}
